@@ -1,0 +1,7 @@
+namespace JaldeMex.BrandIdentity.AboutBox
+{
+    public interface IExtendedView : IView
+    {
+        ViewMetadata Metadata { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace JaldeMex.BrandIdentity.Common.Localization
+{
+    public interface ILocalizationProvider
+    {
+        object Localize(string key);
+    }
+}

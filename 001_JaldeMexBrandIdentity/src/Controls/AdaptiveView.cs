@@ -1,0 +1,9 @@
+namespace JaldeMex.BrandIdentity.Controls
+{
+    public enum AdaptiveView
+    {
+        Small,
+        Medium,
+        Large
+    }
+}

@@ -1,0 +1,11 @@
+namespace JaldeMex.BrandIdentity.Controls.Extensions
+{
+    public enum AnimationDirection
+    {
+        LeftToRight,
+        RightToLeft,
+        TopToBottom,
+        BottomToTop,
+        FadeIn
+    }
+}

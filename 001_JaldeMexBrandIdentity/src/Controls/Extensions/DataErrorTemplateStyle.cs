@@ -1,0 +1,9 @@
+namespace JaldeMex.BrandIdentity.Controls.Extensions
+{
+    public enum DataErrorTemplateStyle
+    {
+        Base,
+        Minimal,
+        Modern
+    }
+}

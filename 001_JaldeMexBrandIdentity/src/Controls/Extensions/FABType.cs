@@ -1,0 +1,10 @@
+namespace JaldeMex.BrandIdentity.Controls.Extensions
+{
+    public enum FABType
+    {
+        Add,
+        Remove,
+        Refresh,
+        Custom
+    }
+}

@@ -1,0 +1,29 @@
+using System.Resources;
+using System.Timers;
+using System.Windows;
+using System.Windows.Controls;
+using log4net;
+using JaldeMex.SDC.Contracts;
+using JaldeMex.SES.Utilities;
+using JaldeMex.SES.Utilities.ConfigurationManagement;
+using JaldeMex.SESU;
+using JaldeMex.SUT;
+using JaldeMex.SoftwareUpdate.Internal;
+using JaldeMex.UpdateManager;
+using System.Windows.Threading;
+using System.ComponentModel.Design;
+using System.Windows.Interop;
+
+namespace JaldeMex.SoftwareUpdate
+{
+    /// <summary>
+    /// Interaction logic for TabUpdates.xaml
+    /// </summary>
+    public partial class TabUpdates : UserControl
+    {
+        public TabUpdates()
+        {
+            InitializeComponent();
+        }
+    }
+}
