@@ -135,5 +135,35 @@ namespace JaldeMex.SesuBrick
             // UseSpecialCharactersInAppDataDirectory changes.
             get { return Path.Combine(SesuLocalAppDataDirectory, @"FncStorage.xml"); }
         }
+
+        /// <summary>
+        /// The file in an FNC storage folder that holds the client id
+        /// </summary>
+        public const string IdFileNameRingBuffer01 = "client.xml";
+
+        /// <summary>
+        /// The registry key (HKEY_LOCAL_MACHINE) of the Software Update application
+        /// </summary>
+        public const string RegistryKeyApplicationSesuFull = @"SOFTWARE\JaldeMex\Sesu";
+
+        /// <summary>
+        /// Registry value below RegistryKeyApplicationSesuFull: 1 disables writing and uploading the licensing ids
+        /// </summary>
+        public const string LicensingIdsWritingDisabledValueName = "LicensingIdsWritingDisabled";
+
+        /// <summary>
+        /// Profile group of the licensing ids
+        /// </summary>
+        public const string LicensingIds = "LicensingIds";
+
+        /// <summary>
+        /// Profile entry telling why the licensing ids are not uploaded
+        /// </summary>
+        public const string FulfillmentLicensingIdsUploadDisabled = "FulfillmentLicensingIdsUploadDisabled";
+
+        /// <summary>
+        /// Profile group of the application's settings
+        /// </summary>
+        public const string Settings = "Settings";
     }
 }

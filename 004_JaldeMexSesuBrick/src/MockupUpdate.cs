@@ -296,7 +296,7 @@ namespace JaldeMex.SesuBrick
         /// </summary>
         void INotification.SendStatusMessage(NotificationStatusType statusType, uint errorType)
         {
-            Logger.Info("SendStatusMessage called, statusType=" + statusType.ToString());
+            Logger.LogInfo("SendStatusMessage called, statusType=" + statusType.ToString());
         }
 
         NotificationSeverity INotification.Severity { get { return _severity; } }
@@ -438,7 +438,7 @@ namespace JaldeMex.SesuBrick
 
             if (!Directory.Exists(targetFolderPath))
             {
-                Logger.Info("targetFolderPath '" + targetFolderPath + "'does not exist, trying to create it ...");
+                Logger.LogInfo("targetFolderPath '" + targetFolderPath + "'does not exist, trying to create it ...");
                 Directory.CreateDirectory(targetFolderPath);
             }
             string fullPathToDownloadFile = Path.Combine(targetFolderPath, targetFileName);
@@ -456,7 +456,7 @@ namespace JaldeMex.SesuBrick
                 }
                 catch (IOException e)
                 {
-                    Logger.Error("IOException caught when opening file for write, message=" + e.Message);
+                    Logger.LogError("IOException caught when opening file for write, message=" + e.Message);
                     exception = e;
                     Thread.Sleep(500);
                     continue;

@@ -345,7 +345,7 @@ namespace JaldeMex.SesuBrick
             }
             else
             {
-                returnVal = FakeStartDownload( downloadProperties, withExecute, DownloadThread, proxyDescription );
+                returnVal = StartDownload( downloadProperties, withExecute, DownloadThread, proxyDescription );
             }
             return returnVal;
         }
@@ -433,10 +433,10 @@ namespace JaldeMex.SesuBrick
                 DownloadProgressEventArgs ev = new DownloadProgressEventArgs( DownloadStage.WORKER_ENDING, -1, -1, null );
                 // The cancel flag is consumed here, so only one ending event reports the
                 // cancellation.
-                if( update._cancelPending )
+                if( update._cancelDownloadRequested )
                 {
                     ev.SetStage( DownloadStage.WORKER_DOWNLOAD_CANCELLED );
-                    update._cancelPending = false;
+                    update._cancelDownloadRequested = false;
                 }
                 update.DownloadProgress( update, ev );
             }
@@ -497,14 +497,14 @@ namespace JaldeMex.SesuBrick
                     ErrorsDuringLastDownload = Resources.DownloadNotificationException + ex.Message;
                 }
 
-                DownloadProgressEventArgs ev = new DownloadProgressEventArgs( stage, bytesCompleted, bytesTotal, ex );
+                DownloadProgressEventArgs ev = new DownloadProgressEventArgs( ToDownloadStage( stage ), bytesCompleted, bytesTotal, ex );
 
                 if( DownloadProgress != null )
                 {
                     DownloadProgress( this, ev );
                 }
 
-                if( _cancelPending )
+                if( _cancelDownloadRequested )
                 {
                     Logger.LogInfo( "RealDownloadThread cancel pending detected status" + stage.ToString() );
                 }
@@ -536,7 +536,7 @@ namespace JaldeMex.SesuBrick
 
                 // The cancel flag is read after the event handlers run, so a handler can cancel in
                 // response to this very event.
-                if( _cancelPending )
+                if( _cancelDownloadRequested )
                 {
                     status = NotificationUpdateStatus.CANCELLED;
                 }
@@ -547,6 +547,32 @@ namespace JaldeMex.SesuBrick
             }
 
             return status;
+        }
+
+        /// <summary>
+        /// The download stage for a stage reported by the Flx client, matched by name
+        /// </summary>
+        /// <param name="stage">stage reported by the Flx client</param>
+        private static DownloadStage ToDownloadStage( NotificationUpdateStage stage )
+        {
+            switch( stage )
+            {
+                case NotificationUpdateStage.DownloadBegin:
+                    return DownloadStage.FNC_DOWNLOAD_START;
+                case NotificationUpdateStage.FILE_DOWNLOADING:
+                    return DownloadStage.FNC_DOWNLOADING;
+                case NotificationUpdateStage.DownloadEnd:
+                case NotificationUpdateStage.FILE_SYNCED:
+                    return DownloadStage.FNC_DOWNLOAD_END;
+                case NotificationUpdateStage.DownloadError:
+                    return DownloadStage.FNC_DOWNLOAD_FAIL;
+                case NotificationUpdateStage.ExecutionBegin:
+                    return DownloadStage.FNC_EXECUTION_START;
+                case NotificationUpdateStage.ExecutionEnd:
+                    return DownloadStage.FNC_EXECUTION_END;
+                default:
+                    return DownloadStage.FNC_IDLE;
+            }
         }
 
         /// <summary>

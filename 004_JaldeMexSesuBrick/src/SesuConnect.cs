@@ -57,6 +57,10 @@ namespace JaldeMex.SesuBrick
         {
             this.SetSkipMultiPlatformUpdates(skipMultiPlatformUpdates);
             this.SetFncStoragePath(new DirectoryInfo(Constants.FncStoragePath));
+            if (!FncStoragePath.Exists)
+            {
+                Directory.CreateDirectory(FncStoragePath.FullName);
+            }
             iConenct = CreateFlexConnectIfNotExist();
             connectionCache = new ConnectionCache(this.FncStoragePath);
         }
@@ -527,7 +531,7 @@ namespace JaldeMex.SesuBrick
                 Logger.LogError("\tError code: " + PublicConnect.Code.ToString());
                 if ((int)PublicConnect.ErrorCode == 0x73000093)
                 {
-                    Logger.ErrorLogger("Throwing an exception!");
+                    Logger.LogError("Throwing an exception!");
                     throw new NoConnectionException(GetServerUrl(NotificationServer.FromRegistry), PublicConnect);
                 }
                 else

@@ -1,0 +1,9 @@
+namespace JaldeMex.BrandIdentity.AboutBox
+{
+    public interface IAboutViewModel
+    {
+        ISoftwareInfo SoftwareInfo { get; }
+
+        LicenseInfo LicenseInfo { get; }
+    }
+}

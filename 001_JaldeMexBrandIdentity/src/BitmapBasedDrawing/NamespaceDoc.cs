@@ -1,0 +1,11 @@
+namespace JaldeMex.BrandIdentity.BitmapBasedDrawing
+{
+    /// <summary>
+    /// The bitmap-based drawings of the brand identity. The library ships none of its own; the
+    /// namespace is imported by the app.
+    /// </summary>
+    [System.Runtime.CompilerServices.CompilerGenerated]
+    public static class NamespaceDoc
+    {
+    }
+}
