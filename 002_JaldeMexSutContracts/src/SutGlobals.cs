@@ -16,6 +16,11 @@ namespace JaldeMex.SutContracts {
         public const string ValueNameInstallationType = "ProductInstallationType";
 
         /// <summary>
+        /// Start of the names of the client id folders in an FNC storage folder ("FncClientId_...").
+        /// </summary>
+        public const string FncClientIdFolder = "FncClientId";
+
+        /// <summary>
         /// Under CommonApplicationData, so the folder is machine-wide and shared by all users
         /// rather than per-user.
         /// </summary>

@@ -1,12 +1,13 @@
 /*
+ * ProfileActivation: whether the usage data (profile) is uploaded.
  * Reads and writes a registry-backed on/off switch stored as one of two strings; the value passed
  * to the base constructor as the default is the one the getter treats as true.
  */
 using JaldeMex.SoftwareUpdate.ViewModels.TabSettings;
 
-public sealed class HiddenSettingItem : RegistrySetting
+public sealed class ProfileActivation : RegistrySetting
 {
-    public HiddenSettingItem() : base(AppKeys.LookupKey10, StringLookup.qh(1046456921))
+    public ProfileActivation() : base(AppKeys.LookupKey10, StringLookup.qh(1046456921))
     {
     }
 

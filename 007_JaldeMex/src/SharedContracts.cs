@@ -1,5 +1,8 @@
 using System.Collections.ObjectModel;
 
+// The contracts of another version that nothing uses stay out of the build (README); only
+// ISettingsItem is compiled.
+#if OTHER_VERSION_CONTRACTS
 internal interface IPackageSource
 {
     IPackage GetPackage();
@@ -35,6 +38,7 @@ public interface ISettingsCollection
 
     void Reload();
 }
+#endif
 
 public interface ISettingsItem
 {
@@ -53,6 +57,7 @@ public interface ISettingsItem
     dynamic FileValue2 { get; set; }
 }
 
+#if OTHER_VERSION_CONTRACTS
 /// <summary>
 /// Numeric values run from 0 to 2 and must stay fixed if stored.
 /// </summary>
@@ -62,3 +67,4 @@ public enum ProductRemovalChoice
     Confirm = 1,
     Delete = 2
 }
+#endif

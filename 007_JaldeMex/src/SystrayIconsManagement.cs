@@ -4,33 +4,32 @@
  * subscribed to the download queue's events, the icon switches to the downloading image when the
  * queue changes and hides when the worker finishes, if that image is still shown. RefreshTrayIcon
  * picks the icon by priority and stores in the registry whether one is shown;
- * ApplyStoredTrayIconSetting reads that back. Clicks go to the main window given to SetMainWindow.
+ * RestoreIcon reads that back. Clicks go to the main window given to SetMainWindow.
  */
 using System;
 using System.IO;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media.Imaging;
-using App.Updates;
 using JaldeMex.SoftwareUpdate;
 using JaldeMex.SoftwareUpdate.SystrayManagement;
 
-public static class SystrayIconManager
+public static class SystrayManager
 {
-    static SystrayIconManager()
+    static SystrayManager()
     {
         trayIcon.IconVisibility = NotifyIconVisibility.AlwaysHidden;
         trayIcon.MouseLeftButtonUp += new MouseButtonEventHandler(OnTrayIconClick);
         updatesMenu = new System.Windows.Controls.ContextMenu();
         System.Windows.Controls.MenuItem item = new System.Windows.Controls.MenuItem
         {
-            Header = UiStrings.LocalizedText171()
+            Header = JaldeMex.SoftwareUpdate.Properties.Resources.Systray_About
         };
         item.Click += new System.Windows.RoutedEventHandler(OnAboutClick);
         updatesMenu.Items.Add(item);
         item = new System.Windows.Controls.MenuItem
         {
-            Header = UiStrings.LocalizedText174()
+            Header = JaldeMex.SoftwareUpdate.Properties.Resources.Systray_ShowDetails
         };
         item.FontWeight = FontWeights.Bold;
         item.Click += new System.Windows.RoutedEventHandler(OnShowUpdatesClick);
@@ -40,13 +39,13 @@ public static class SystrayIconManager
         checkFailedMenu = new System.Windows.Controls.ContextMenu();
         item = new System.Windows.Controls.MenuItem
         {
-            Header = UiStrings.LocalizedText171()
+            Header = JaldeMex.SoftwareUpdate.Properties.Resources.Systray_About
         };
         item.Click += new System.Windows.RoutedEventHandler(OnAboutClick);
         checkFailedMenu.Items.Add(item);
         item = new System.Windows.Controls.MenuItem
         {
-            Header = UiStrings.LocalizedText072()
+            Header = JaldeMex.SoftwareUpdate.Properties.Resources.PopupManager_CheckAgainForUpdates
         };
         item.FontWeight = FontWeights.Bold;
         item.Click += new System.Windows.RoutedEventHandler(OnCheckAgainClick);
@@ -82,27 +81,36 @@ public static class SystrayIconManager
     }
 
     /// <summary>
+    /// The window that the icon's clicks and menu items open.
+    /// </summary>
+    public static ISesuMainWindow MainWindow
+    {
+        get { return GetMainWindow(); }
+        set { SetMainWindow(value); }
+    }
+
+    /// <summary>
     /// Without a WPF Application nothing is subscribed. Each call adds the handlers again.
     /// </summary>
-    internal static void SubscribeToUpdateEvents()
+    internal static void InitializeEvents()
     {
         if (Application.Current != null)
         {
-            UpdateDownloadQueue.AddQueueChangedHandler(new EventHandler(OnQueueChanged));
-            UpdateDownloadQueue.AddStateChangedHandler(new EventHandler(OnStateChanged));
+            DownloadManager.DownloadWorkerStarted += OnQueueChanged;
+            DownloadManager.DownloadWorkerCompleted += OnStateChanged;
         }
     }
 
     /// <summary>
-    /// Acts only when aqp is true. The text is cut to at most 127 characters; a 140-character text
+    /// Acts only while the main window is closed. The text is cut to at most 127 characters; a 140-character text
     /// keeps its first 127.
     /// </summary>
     private static void OnQueueChanged(object sender, EventArgs e)
     {
-        if (UpdatePolicy.aqp())
+        if (JaldeMex.SoftwareUpdate.MainWindow.IsMainWindowClosed)
         {
             trayIcon.Icon = downloadingIcon;
-            string text = UiStrings.LocalizedText060 + StringLookup.qh(1046458183) + UiStrings.LocalizedText173();
+            string text = JaldeMex.SoftwareUpdate.Properties.Resources.General_SesuProductName + StringLookup.qh(1046458183) + JaldeMex.SoftwareUpdate.Properties.Resources.Systray_DownloadsStartedInTheBackground;
             if (text.Length > 127)
             {
                 text = text.Substring(0, 127);
@@ -147,7 +155,7 @@ public static class SystrayIconManager
     }
 
     /// <summary>
-    /// Does nothing until a main window is set. d.dr().dt() runs on both branches.
+    /// Does nothing until a main window is set. The open popup is closed on both branches.
     /// </summary>
     private static void OnTrayIconClick(object sender, MouseButtonEventArgs e)
     {
@@ -159,11 +167,11 @@ public static class SystrayIconManager
             }
             else
             {
-                d.dr().ds(InformOnUpdateKind.UpdatesAvailableInSystem, false);
+                PopupManager.Instance.CollectUpdatesToBeShown(PopupManager.AllKinds, false);
                 GetMainWindow().ShowWindow(true);
             }
 
-            d.dr().dt();
+            PopupManager.Instance.ClosePopup();
         }
     }
 
@@ -177,19 +185,19 @@ public static class SystrayIconManager
         if (UpdateManager.HasCriticalUpdates)
         {
             icon = criticalUpdatesIcon;
-            trayIcon.Text = UiStrings.LocalizedText060 + StringLookup.qh(1046458183) + UiStrings.LocalizedText172();
+            trayIcon.Text = JaldeMex.SoftwareUpdate.Properties.Resources.General_SesuProductName + StringLookup.qh(1046458183) + JaldeMex.SoftwareUpdate.Properties.Resources.Systray_CriticalUpdatesAvailable;
             trayIcon.ContextMenu = updatesMenu;
         }
         else if (UpdateManager.AvailableUpdates.Count > 0)
         {
             icon = updatesAvailableIcon;
-            trayIcon.Text = UiStrings.LocalizedText060 + StringLookup.qh(1046458183) + UiStrings.LocalizedText175();
+            trayIcon.Text = JaldeMex.SoftwareUpdate.Properties.Resources.General_SesuProductName + StringLookup.qh(1046458183) + JaldeMex.SoftwareUpdate.Properties.Resources.Systray_UpdatesAvailable;
             trayIcon.ContextMenu = updatesMenu;
         }
         else if (UpdateManager.LastCheckForUpdatesResult != CheckForUpdatesResult.Success)
         {
             icon = checkFailedIcon;
-            trayIcon.Text = UiStrings.LocalizedText060 + StringLookup.qh(1046458175);
+            trayIcon.Text = JaldeMex.SoftwareUpdate.Properties.Resources.General_SesuProductName + StringLookup.qh(1046458175);
             trayIcon.ContextMenu = checkFailedMenu;
         }
 
@@ -199,17 +207,17 @@ public static class SystrayIconManager
             trayIcon.IconVisibility = NotifyIconVisibility.Visible;
         }
 
-        // The same key is read back by ApplyStoredTrayIconSetting.
+        // The same key is read back by RestoreIcon.
         RegistryUtilities.WriteSettingToRegistry(StringLookup.qh(1046458140), icon != null);
     }
 
-    public static void HideTrayIcon()
+    public static void HideIcon()
     {
         trayIcon.IconVisibility = NotifyIconVisibility.AlwaysHidden;
         RegistryUtilities.WriteSettingToRegistry(StringLookup.qh(1046458140), false);
     }
 
-    public static void ApplyStoredTrayIconSetting()
+    public static void RestoreIcon()
     {
         bool wasVisible = RegistryUtilities.ReadSettingFromRegistry(StringLookup.qh(1046458140), false);
         Global.Log.Info(StringLookup.qh(1046458112) + wasVisible);

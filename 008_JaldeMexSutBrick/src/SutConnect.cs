@@ -170,9 +170,7 @@ namespace JaldeMex.SutBrick
                 }
                 catch (Exception exx)
                 {
-                    // This message names GetProductCounter although the call is
-                    // GetProductMinMaxAvgValue.
-                    Logger.LogError("Service call GetProductCounter failed >> " + exx.Message);
+                    Logger.LogError("Service call GetProductMinMaxAvgValue failed >> " + exx.Message);
                     proxy = null;
                 }
             }

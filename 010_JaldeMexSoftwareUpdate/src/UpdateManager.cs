@@ -7,7 +7,6 @@ using System.ComponentModel;
 using System.Globalization;
 using System.Timers;
 using JaldeMex.SesuBrick;
-using JaldeMex.SesuContracts.Model.Nodes;
 
 /// <summary>
 /// More control logic around the SESU
@@ -83,6 +82,16 @@ public static class UpdateManager
     /// Occurs on inform on change of "NoConnection".
     /// </summary>
     public static event EventHandler InformOnCheckForUpdatesFailed;
+
+    /// <summary>
+    /// Attaches the handlers of the background workers.
+    /// </summary>
+    static UpdateManager()
+    {
+        _UpdateCheckerBackgroundWorker.DoWork += _DoCheckForUpdateAndNotificationFileWork;
+        _UpdateCheckerBackgroundWorker.RunWorkerCompleted += _UpdateCheckWorkerCompleted;
+        _UpdateValidityCheckWorker.DoWork += _UpdateValidityCheckWorkerDoWork;
+    }
 
     /// <summary>
     /// Resets the download settings so we can start CyclicCheckForUpdates again. Use with care ;-)
@@ -209,17 +218,27 @@ public static class UpdateManager
                 // This in-memory start time is what FinalizeCyclicCheckForUpdates writes into the
                 // LastInfo values, so it must be set before the check begins.
                 _LastCheckForUpdatesStartTime = DateTime.Now;
-                bool startResult = StartNewCheckForUpdates();
+                bool startResult;
+                // The start/stop lock (taken again by the start) is held until the flag is set, so
+                // the completion handler of a check that ends at once still finds it.
+                lock (_CheckForUpdatesStartStopLock)
+                {
+                    startResult = StartNewCheckForUpdates();
+                    if (startResult)
+                    {
+                        // Set only when the worker actually started, so the completion handler runs
+                        // FinalizeUpdatesCheck once for this cyclic check and not for checks started
+                        // elsewhere.
+                        _InformationInFinalize = true;
+                    }
+                }
+
                 if (!startResult)
                 {
                     Global.Log.Error("UpdateManager.RunCyclicCheckTimerElapsed could not start CheckForUpdates");
                 }
                 else
                 {
-                    // Set only when the worker actually started, so the completion handler runs
-                    // FinalizeUpdatesCheck once for this cyclic check and not for checks started
-                    // elsewhere.
-                    _InformationInFinalize = true;
                     // A started check reports statistics from FinalizeUpdatesCheck instead, so the
                     // upload here is skipped to avoid doing it twice.
                     informUserThatWeCheckedForUpdates = false;
@@ -481,7 +500,7 @@ public static class UpdateManager
     /// <summary>
     /// The AvailableUpdates.
     /// </summary>
-    private static ReadOnlyCollection<ISesuUpdate> _AvailableUpdates;
+    private static ReadOnlyCollection<ISesuUpdate> _AvailableUpdates = new List<ISesuUpdate>().AsReadOnly();
 
     /// <summary>
     /// Gets the available updates.
@@ -508,7 +527,7 @@ public static class UpdateManager
     /// <summary>
     /// The HiddenUpdates.
     /// </summary>
-    private static ReadOnlyCollection<ISesuUpdate> _HiddenUpdates;
+    private static ReadOnlyCollection<ISesuUpdate> _HiddenUpdates = new List<ISesuUpdate>().AsReadOnly();
 
     /// <summary>
     /// Gets the hidden updates.
@@ -731,7 +750,7 @@ public static class UpdateManager
     {
         get
         {
-            return UpdateManagerPersistent.Settings.LastSuccessfulCheckForUpdatesEndTimePersistent;
+            return UpdateManagerPersistent.Instance.LastSuccessfulCheckForUpdatesEndTimePersistent;
         }
     }
 
@@ -741,7 +760,7 @@ public static class UpdateManager
     /// <param name="updateTime">The last successful check for updates time.</param>
     private static void SetLastSuccessfulCheckForUpdatesDateTime(DateTime updateTime)
     {
-        UpdateManagerPersistent.Settings.LastSuccessfulCheckForUpdatesEndTimePersistent = updateTime;
+        UpdateManagerPersistent.Instance.LastSuccessfulCheckForUpdatesEndTimePersistent = updateTime;
         UpdateManagerPersistent.Save();
     }
 

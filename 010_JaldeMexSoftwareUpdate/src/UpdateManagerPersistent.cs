@@ -4,7 +4,6 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Xml.Serialization;
-using JaldeMex.DI.Log;
 using System.Security.AccessControl;
 using System.Security.Principal;
 
@@ -18,6 +17,14 @@ namespace JaldeMex.SoftwareUpdate
       /// not hold a reference across a Load call.
       /// </summary>
       internal static UpdateManagerPersistent Instance = new UpdateManagerPersistent();
+
+      /// <summary>
+      /// Reads the persisted state back before the class is first used.
+      /// </summary>
+      static UpdateManagerPersistent()
+      {
+         Load();
+      }
 
       private static System.EventHandler SavePerformedEvent;
 
@@ -803,11 +810,19 @@ namespace JaldeMex.SoftwareUpdate
          newFile.Close();
          sourceFile2.Close();
 
-         // Grants the current Windows user full control of the data file before hiding it.
-         FileSecurity fileSecurity = File.GetAccessControl(decompressedFilePath);
-         SecurityIdentifier sid = WindowsIdentity.GetCurrent().User;
-         fileSecurity.AddAccessRule(new FileSystemAccessRule(sid, FileSystemRights.FullControl, AccessControlType.Allow));
-         File.SetAccessControl(decompressedFilePath, fileSecurity);
+         // Grants the current Windows user full control of the data file before hiding it. Where
+         // access control lists are not supported (Mono), the file keeps its default rights.
+         try
+         {
+            FileSecurity fileSecurity = File.GetAccessControl(decompressedFilePath);
+            SecurityIdentifier sid = WindowsIdentity.GetCurrent().User;
+            fileSecurity.AddAccessRule(new FileSystemAccessRule(sid, FileSystemRights.FullControl, AccessControlType.Allow));
+            File.SetAccessControl(decompressedFilePath, fileSecurity);
+         }
+         catch (PlatformNotSupportedException ex)
+         {
+            Global.Log.Warn("Access rights of the data file not set: " + ex.Message);
+         }
          File.SetAttributes(decompressedFilePath, File.GetAttributes(decompressedFilePath) | FileAttributes.Hidden);
       }
 

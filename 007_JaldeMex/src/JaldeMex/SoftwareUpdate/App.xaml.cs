@@ -7,7 +7,6 @@ using System;
 using System.Globalization;
 using System.Threading;
 using System.Windows;
-using ApplicationContracts.Logging.Log4Net;
 using JaldeMex.SoftwareUpdate.ViewModels.TabSettings;
 
 
@@ -20,6 +19,10 @@ namespace JaldeMex.SoftwareUpdate
     {
         private App()
         {
+            // The log configuration comes from Sesu.exe.config, so that Global.Log writes the log
+            // file that the technical support page opens.
+            log4net.Config.XmlConfigurator.Configure();
+
             // Subscribed before reading language settings, so a failure there is also logged and
             // ends the process.
             AppDomain.CurrentDomain.UnhandledException += UnhandledExceptionHandler;

@@ -16,10 +16,9 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Media;
 using Microsoft.Win32;
-using App.Updates;
 using JaldeMex.SesuBrick;
 using JaldeMex.SesuDataCollectorBrick;
-using Zallanex.FulfillmentCenter.Id;
+using JaldeMex.SoftwareUpdate.ViewModels.TabSettings;
 
 namespace JaldeMex.SoftwareUpdate
 {
@@ -887,7 +886,7 @@ namespace JaldeMex.SoftwareUpdate
 
         public void CollectAndUploadSettings()
         {
-            foreach (SettingGroup settingGroup in ApplicationHost.GetInstance().Settings)
+            foreach (SettingsBaseViewModel settingGroup in TabSettingsViewModel.Instance.SettingsViews)
             {
                 if (IsAllowedDataCollectorService(settingGroup))
                 {
@@ -903,7 +902,7 @@ namespace JaldeMex.SoftwareUpdate
                 }
             }
 
-            ProfileSettingEntry globalSettings = SettingsEntryHolder.GlobalSettings;
+            ProxyEnabledSetting globalSettings = ProxySettingViewModel.ProxyEnabledSetting;
             CollectAndUploadSetting(globalSettings.SettingsName, globalSettings.SettingsValue);
 
             Global.Log.InfoFormat("Uploading Settings {0}: {1}", globalSettings.SettingsName, globalSettings.SettingsValue);
@@ -916,19 +915,19 @@ namespace JaldeMex.SoftwareUpdate
             }
         }
 
-        private bool IsAllowedDataCollectorService(SettingGroup application)
+        private bool IsAllowedDataCollectorService(SettingsBaseViewModel application)
         {
-            return application is ServiceSettingGroup || application is UserSettingGroup ||
-                   application is CacheSizeSettings || application is DownloadSettingGroup;
+            return application is NotificationSettingsViewModel || application is LanguageSettingsViewModel ||
+                   application is DownloadSettingsViewModel || application is DownloadBehaviourViewModel;
         }
 
         private bool IsAllowedDataCollectorServiceSetting(ISettingsItem dataCollectorSettings)
         {
             bool RetVal = true;
 
-            // Download, hidden and locked items are excluded from upload even within allowed
-            // groups.
-            if (dataCollectorSettings is DownloadSettingItem || dataCollectorSettings is HiddenSettingItem || dataCollectorSettings is LockedSettingItem)
+            // The download folder and the profile activation are excluded from upload even within
+            // allowed groups.
+            if (dataCollectorSettings is DownloadLocationSettingProperty || dataCollectorSettings is ProfileActivation)
             {
                 RetVal = false;
             }
@@ -937,7 +936,7 @@ namespace JaldeMex.SoftwareUpdate
 
         private void CollectAndUploadSettingsGlobal()
         {
-            DirectoryInfo downloadFolder = ApplicationHost.GetInstance().DownloadSettings.DownloadLocation;
+            DirectoryInfo downloadFolder = TabSettingsViewModel.Instance.DownloadSettings.DownloadLocation;
 			
             // DriveInfo takes the root of the download folder. A network path throws here, which
             // CollectAndUploadSettings does not catch, so the caller's catch skips the remaining
@@ -946,7 +945,7 @@ namespace JaldeMex.SoftwareUpdate
             string driveTypeString = drive.DriveType.ToString();
             CollectAndUploadSetting(DataCollectorNames.DownloadDriveType, driveTypeString);
 
-            string sutDownloadFolder = DownloadSettingItem.SutDownloadFolder;
+            string sutDownloadFolder = DownloadLocationSettingProperty.DefaultDownloadLocation;
             bool isSutDownloadFolder = downloadFolder.FullName.Equals(sutDownloadFolder, StringComparison.OrdinalIgnoreCase);
             CollectAndUploadSetting(DataCollectorNames.DownloadFolderIsSutFolder, isSutDownloadFolder);
 
@@ -961,7 +960,7 @@ namespace JaldeMex.SoftwareUpdate
             long driveFreeGb = drive.TotalFreeSpace / (1024 * 1024 * 1024);
             CollectAndUploadSetting(DataCollectorNames.DownloadDriveFreeGb, driveFreeGb);
             
-			long driveThresholdMb = CacheSizeSettings.GetMinAvailableDownloadSize();
+			long driveThresholdMb = Convert.ToInt64(TabSettingsViewModel.Instance.DownloadSettings.MinimumDiskSpace, CultureInfo.InvariantCulture) * 1024 * 1024 * 1024;
             // long.MaxValue is treated as no threshold and reported as 0. Other values are bytes
             // and are turned into whole megabytes, rounding down.
             if (driveThresholdMb == long.MaxValue)

@@ -26,7 +26,7 @@ namespace JaldeMex.SoftwareUpdate
         {
             foreach(var update in updates)
             {
-                Items.Add(update);
+                Add(update);
             }
         }
 

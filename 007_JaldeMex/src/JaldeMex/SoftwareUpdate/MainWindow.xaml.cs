@@ -6,9 +6,7 @@ using System.Windows.Interop;
 using Microsoft.Win32;
 using JaldeMex.SesuBrick;
 using JaldeMex.SoftwareUpdate.Popups;
-using JaldeMex.SoftwareUpdate.Propagation;
 using JaldeMex.SoftwareUpdate.ViewModels;
-using JaldeMex.SoftwareUpdate.ViewModels.Logic;
 using JaldeMex.SoftwareUpdate.ViewModels.TabHiddenUpdates;
 using JaldeMex.SoftwareUpdate.ViewModels.TabSettings;
 using JaldeMex.SoftwareUpdate.ViewModels.TabUpdates;
@@ -17,14 +15,8 @@ using System.Windows.Threading;
 using System.Threading;
 using System.Globalization;
 using System.Reflection;
-using JaldeMex.SesuUtilities;
 using System.IO;
-using JaldeMex.SutContracts.SutTypes;
-using JaldeMex.SutContracts.WcfServices;
-using JaldeMex.SoftwareUpdate.Misc;
 using System.ServiceModel;
-using JaldeMex.SoftwareUpdate.WCF;
-using JaldeMex.SutBrick.SutServices;
 
 namespace JaldeMex.SoftwareUpdate
 {
@@ -210,8 +202,8 @@ namespace JaldeMex.SoftwareUpdate
         public void UnhideTestTab()
         {
             TestsTab.Visibility = Visibility.Visible;
-            // Subscribed on every call, so calling this twice makes the special key open the
-            // window twice per press.
+            // Removed first, so that calling this again keeps a single subscription.
+            KeyboardGrabber.SpecialKeyPressed -= HandlerKeyboardGrabberSpecialKeyPressed;
             KeyboardGrabber.SpecialKeyPressed += HandlerKeyboardGrabberSpecialKeyPressed;
         }
 
@@ -493,7 +485,7 @@ namespace JaldeMex.SoftwareUpdate
 
             // Only when the last check found updates does the window really close, after starting
             // a hidden restart. In every other case it hides, so background tasks keep running.
-            if (UpdateManager.LastCheckForUpdatesResult == CheckForUpdatesResult.CheckFinishedWithUpdatesAvailable)
+            if (UpdateManager.LastCheckForUpdatesResult == CheckForUpdatesResult.Succeeded && UpdateManager.AvailableUpdates.Count > 0)
             {
                 // Restart SESU with command line hidden
                 RestartSesu.RestartSesuWithArguments("hidden");
@@ -652,11 +644,11 @@ namespace JaldeMex.SoftwareUpdate
             var fncServer = SesuConnect.GetServerUrl(server);
             // Marks non-production servers in the title. Any URL other than the two known ones is
             // shown in full, in parentheses.
-            if (fncServer.Equals("https://update-preproduction.example", StringComparison.OrdinalIgnoreCase))
+            if (fncServer.Equals(SesuConnect.GetServerUrl(NotificationServer.Preproduction), StringComparison.OrdinalIgnoreCase))
             {
                 title += " (PreProduction)";
             }
-            else if (!fncServer.Equals("https://update-production.example", StringComparison.OrdinalIgnoreCase))  //Not necessary. It should always be the default url.
+            else if (!fncServer.Equals(SesuConnect.GetServerUrl(NotificationServer.Production), StringComparison.OrdinalIgnoreCase))  //Not necessary. It should always be the default url.
             {
                 title += " (" + fncServer + ")";
             }

@@ -18,6 +18,11 @@ namespace JaldeMex.SoftwareUpdate {
 		/// <summary>
 		///     Successful execution
 		/// </summary>
-		Succeeded = 0
+		Succeeded = 0,
+
+		/// <summary>
+		///     An instance of SESU is already running and the command line was handed to it: the same as Succeeded
+		/// </summary>
+		InstanceOfSESUFound = Succeeded
 	}
 }

@@ -2,7 +2,6 @@ using System.Windows;
 using JaldeMex.SoftwareUpdate.Properties;
 using JaldeMex.SoftwareUpdate.ViewModels.TabSettings;
 using JaldeMex.SoftwareUpdate.ViewModels.TabUpdates;
-using JaldeMex.SoftwareUpdate.ViewModels.TabAbout;
 
 namespace JaldeMex.SoftwareUpdate
 {
@@ -122,10 +121,10 @@ namespace JaldeMex.SoftwareUpdate
                 new WarningDialog
                     {
                         Owner = MainWindow.Instance, 
-                        WarningTitle = Resources.WarningMessage_InvalidSetting,
-                        WarningDescription = string.Format(Resources.WarningMessage_InvalidSettingDialog, Resources.General_SesuProductName), 
-                        LeftButtonContent = Resources.General_Ok, 
-                        RightButtonContent = Resources.General_Cancel
+                        WarningTitle = Properties.Resources.WarningMessage_InvalidSetting,
+                        WarningDescription = string.Format(Properties.Resources.WarningMessage_InvalidSettingDialog, Properties.Resources.General_SesuProductName), 
+                        LeftButtonContent = Properties.Resources.General_Ok, 
+                        RightButtonContent = Properties.Resources.General_Cancel
                     };
             warningDialog.ShowDialog();
             // Left button gives true, right button gives false; closing with the title bar leaves
@@ -143,10 +142,10 @@ namespace JaldeMex.SoftwareUpdate
                 new WarningDialog
                     {
                         Owner = MainWindow.Instance, 
-                        WarningTitle = Resources.WarningMessage_FileNotExist,
-                        WarningDescription = Resources.WarningMessage_DownloadAgain, 
-                        LeftButtonContent = Resources.General_Yes, 
-                        RightButtonContent = Resources.General_No
+                        WarningTitle = Properties.Resources.WarningMessage_FileNotExist,
+                        WarningDescription = Properties.Resources.WarningMessage_DownloadAgain, 
+                        LeftButtonContent = Properties.Resources.General_Yes, 
+                        RightButtonContent = Properties.Resources.General_No
                     };
             warningDialog.ShowDialog();
             return warningDialog.WarningDialogResult;
@@ -161,10 +160,10 @@ namespace JaldeMex.SoftwareUpdate
                 new WarningDialog
                     {
                         Owner = MainWindow.Instance, 
-                        WarningTitle = Resources.SettingsTab_ResetAllSettings,
-                        WarningDescription = Resources.SettingsTab_ResetAllSettingsDescription, 
-                        LeftButtonContent = Resources.General_Ok, 
-                        RightButtonContent = Resources.General_Cancel
+                        WarningTitle = Properties.Resources.SettingsTab_ResetAllSettings,
+                        WarningDescription = Properties.Resources.SettingsTab_ResetAllSettingsDescription, 
+                        LeftButtonContent = Properties.Resources.General_Ok, 
+                        RightButtonContent = Properties.Resources.General_Cancel
                     };
             warningDialog.ShowDialog();
             return warningDialog.WarningDialogResult;
@@ -179,10 +178,10 @@ namespace JaldeMex.SoftwareUpdate
                 new WarningDialog
                     {
                         Owner = MainWindow.Instance, 
-                        WarningTitle = Resources.UpdatesTab_CancelAllDownloads,
-                        WarningDescription = Resources.UpdatesTab_CancelAllDownloadsQuestions, 
-                        LeftButtonContent = Resources.General_Yes, 
-                        RightButtonContent = Resources.General_No
+                        WarningTitle = Properties.Resources.UpdatesTab_CancelAllDownloads,
+                        WarningDescription = Properties.Resources.UpdatesTab_CancelAllDownloadsQuestions, 
+                        LeftButtonContent = Properties.Resources.General_Yes, 
+                        RightButtonContent = Properties.Resources.General_No
                     };
             warningDialog.ShowDialog();
             return warningDialog.WarningDialogResult;
@@ -198,9 +197,9 @@ namespace JaldeMex.SoftwareUpdate
                 new WarningDialog
                     {
                         Owner = MainWindow.Instance, 
-                        WarningTitle = Resources.WarningMessage_LanguageChanged,
-                        WarningDescription = Resources.WarningMessage_LanguageChangedDescription, 
-                        RightButtonContent = Resources.General_Ok
+                        WarningTitle = Properties.Resources.WarningMessage_LanguageChanged,
+                        WarningDescription = Properties.Resources.WarningMessage_LanguageChangedDescription, 
+                        RightButtonContent = Properties.Resources.General_Ok
                     };
             warningDialog.ShowDialog();
             return warningDialog.WarningDialogResult;

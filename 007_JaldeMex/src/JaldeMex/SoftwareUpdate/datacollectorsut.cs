@@ -2,6 +2,7 @@ using System;
 using JaldeMex.SesuBrick;
 using JaldeMex.SutBrick;
 using JaldeMex.SutContracts;
+using Logger = JaldeMex.SutBrick.Logger;
 
 namespace JaldeMex.SoftwareUpdate
 {
@@ -59,6 +60,10 @@ namespace JaldeMex.SoftwareUpdate
             Logger.ErrorLogger = ErrorLogMessage;
             Logger.WarnLogger = WarnLogMessage;
             Logger.InfoLogger = InfoLogMessage;
+            SesuBrick.Logger.FatalLogger = FatalLogMessage;
+            SesuBrick.Logger.ErrorLogger = ErrorLogMessage;
+            SesuBrick.Logger.WarnLogger = WarnLogMessage;
+            SesuBrick.Logger.InfoLogger = InfoLogMessage;
         }
 
         /// <summary>

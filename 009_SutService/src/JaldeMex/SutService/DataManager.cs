@@ -107,6 +107,33 @@ namespace JaldeMex.SutService
 
         #endregion
 
+        #region constructor
+
+        /// <summary>
+        /// Starts with an empty list and both times at now, so the first save and the first archive
+        /// wait their full periods unless LoadPersistentData restores the archive time. Saves wait
+        /// 10 minutes, the save loop runs every 10 minutes and the upload loop every hour.
+        /// </summary>
+        DataManager()
+        {
+            _groupInfos = new List<GroupInfo>();
+            SchemaVersion = "1.0";
+
+            _cyclicSaveWorker = new BackgroundWorker();
+            _cyclicSaveWorker.DoWork += HandlerCyclicSaveWorker;
+            _uploadWorker = new BackgroundWorker();
+            _uploadWorker.DoWork += HandlerUploadWorker;
+
+            _waitTimeBetweenTwoSaves = 10 * 60 * 1000;
+            _cycleTimeSaveWorker = 10 * 60 * 1000;
+            _cycleTimeUploadWorker = 60 * 60 * 1000;
+
+            LastSaveTime = DateTime.Now;
+            LastArchiveTime = DateTime.Now;
+        }
+
+        #endregion
+
         #region public constants, properties
 
         /// <summary>
@@ -436,7 +463,7 @@ namespace JaldeMex.SutService
                     {
                         // Every group is attempted even after one fails. A single failure makes
                         // the overall result false.
-                        resultLoad = groupInfoToUpload.UploadData();
+                        resultLoad = groupInfoToUpload.UploadProfile();
 
                         if (!resultLoad)
                         {
@@ -547,7 +574,7 @@ namespace JaldeMex.SutService
             {
                 if (calledBySetMethod)
                 {
-                    groupInfo.RegisterProductVersion(groupSelector.ProductVersion);
+                    groupInfo.AddRegisteredVersion(groupSelector.ProductVersion);
                 }
             }
 
@@ -566,7 +593,7 @@ namespace JaldeMex.SutService
                 GroupInfo groupInfo = GetGroupInfo(groupSelector, true);
 
                 // set the values
-                groupInfo.SetProductValue(valueName, value);
+                groupInfo.SetNumericValue(valueName, value);
 
                 ++_numDataSetters;
             }
@@ -582,7 +609,7 @@ namespace JaldeMex.SutService
                 GroupInfo groupInfo = GetGroupInfo(groupSelector, true);
 
                 // set the values
-                groupInfo.SetProductValue(valueName, value);
+                groupInfo.SetStringValue(valueName, value);
 
                 ++_numDataSetters;
             }
@@ -602,7 +629,7 @@ namespace JaldeMex.SutService
 
             if (groupInfo != null)
             {
-                rValue = groupInfo.GetProductValue(valueName, out value);
+                rValue = groupInfo.TryGetNumericValue(valueName, out value);
             }
 
             return rValue;
@@ -621,7 +648,7 @@ namespace JaldeMex.SutService
 
             if (groupInfo != null)
             {
-                rValue = groupInfo.GetProductValue(valueName, out value);
+                rValue = groupInfo.TryGetStringValue(valueName, out value);
             }
 
             return rValue;
@@ -637,7 +664,7 @@ namespace JaldeMex.SutService
             GroupInfo groupInfo = GetGroupInfo(groupSelector, true);
 
                 // increment the value
-                groupInfo.IncreaseProductCounter(valueName, increment);
+                groupInfo.AddCounter(valueName, increment);
 
                 ++_numDataSetters;
             }
@@ -656,7 +683,7 @@ namespace JaldeMex.SutService
 
             if (groupInfo != null)
             {
-                rValue = groupInfo.GetProductCounter(valueName, out value);
+                rValue = groupInfo.TryGetCounter(valueName, out value);
             }
 
             return rValue;
@@ -854,7 +881,7 @@ namespace JaldeMex.SutService
                 GroupInfo groupInfo = GetGroupInfo(groupSelector, true);
 
                 // set the values
-                groupInfo.UpdateProductMinMaxAvgValue(valueName, value);
+                groupInfo.RecordMinMaxValue(valueName, value);
 
                 ++_numDataSetters;
             }
@@ -873,7 +900,7 @@ namespace JaldeMex.SutService
 
             if (groupInfo != null)
             {
-                rValue = groupInfo.GetProductMinMaxAvgValue(valueName, out minMaxAvg);
+                rValue = groupInfo.TryGetMinMaxValue(valueName, out minMaxAvg);
             }
 
             return rValue;
@@ -909,7 +936,7 @@ namespace JaldeMex.SutService
 
             if (groupInfo != null)
             {
-                rValue = groupInfo.GetApplicationValue(applicationId, valueName, out value);
+                rValue = groupInfo.TryGetApplicationValue(applicationId, valueName, out value);
             }
 
             return rValue;
@@ -944,7 +971,7 @@ namespace JaldeMex.SutService
 
             if (groupInfo != null)
             {
-                rValue = groupInfo.GetApplicationCharacteristic(applicationId, characteristicName, out value);
+                rValue = groupInfo.TryGetApplicationCharacteristic(applicationId, characteristicName, out value);
             }
 
             return rValue;
@@ -987,6 +1014,7 @@ namespace JaldeMex.SutService
 
             try
             {
+                Directory.CreateDirectory(SutGlobals.ServiceDataFolder);
                 fs = new FileStream(path, FileMode.Create, FileAccess.Write, FileShare.None);
                 BinaryFormatter binFormatter = new BinaryFormatter();
 

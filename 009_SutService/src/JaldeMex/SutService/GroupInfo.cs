@@ -516,6 +516,15 @@ namespace JaldeMex.SutService
     {
         public Dictionary<string, int> Counts = new Dictionary<string, int>();
 
+        /// <summary>
+        /// Counts one more occurrence of the value.
+        /// </summary>
+        public void AddVal(string value)
+        {
+            int count;
+            Counts.TryGetValue(value, out count);
+            Counts[value] = count + 1;
+        }
     }
 
     #endregion 

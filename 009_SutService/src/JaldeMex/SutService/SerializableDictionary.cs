@@ -15,12 +15,12 @@ namespace JaldeMex.SutService
 {
     [Serializable]
     [XmlRoot("Dictionary")]
-    public class SerializableDictionary<TKey, TValue>
+    public class ValueMap<TKey, TValue>
        : Dictionary<TKey, TValue>, IXmlSerializable
     {
         #region Constructors
 
-        public SerializableDictionary()
+        public ValueMap()
         {
         }
 
@@ -28,7 +28,7 @@ namespace JaldeMex.SutService
         /// Binary formatters call this to rebuild the instance; the base Dictionary restores its
         /// entries from SerializationInfo.
         /// </summary>
-        protected SerializableDictionary(SerializationInfo info, StreamingContext context)
+        protected ValueMap(SerializationInfo info, StreamingContext context)
             : base(info, context)
         {
         }

@@ -6,10 +6,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using JaldeMex.SoftwareUpdate.ViewModels.TabUpdates;
-using JaldeMex.SoftwareUpdate.Resources;
-using JaldeMex.SesuUtilitiesBrick;
 using JaldeMex.SesuBrick;
-using JaldeMex.SesuContracts;
 using JaldeMex.SesuDataCollectorBrick;
 
 // ReSharper disable CheckNamespace
@@ -218,7 +215,7 @@ namespace JaldeMex.SoftwareUpdate.ViewModels
         void OnFireCyclicCheck()
         {
             Global.Log.Info((@"OnFireCyclicCheck"));
-            UpdateManager.FireCyclicCheckTimerElapsed();
+            UpdateManager.FireCyclicCheckTimerElapsed(TabSettings.TabSettingsViewModel.Instance.NotificationSettings, TabSettings.TabSettingsViewModel.Instance.DownloadBehaviour);
         }
 
         public ICommand ModifyFailedCounter => new RelayCommand<string>(OnModifyFailedCounter);

@@ -1,6 +1,5 @@
 using System;
 using System.Windows;
-using JaldeMex.SoftwareUpdate.Messages;
 
 namespace JaldeMex.SoftwareUpdate.ViewModels.TabSettings
 {
@@ -256,7 +255,7 @@ namespace JaldeMex.SoftwareUpdate.ViewModels.TabSettings
         const string ValueReset = "Reset";
 
         public AutomaticDownloadSettingProperty()
-            : base(Messages.RegistryKeys.RegistryKeyAutomaticDownloadSetting, ValueReset)
+            : base(RegistryKeys.RegistryKeyAutomaticDownloadSetting, ValueReset)
         {
         }
 
@@ -299,7 +298,7 @@ namespace JaldeMex.SoftwareUpdate.ViewModels.TabSettings
         internal const string ValueFalse = "False";
 
         public DownloadBigFilesAllowedSettingProperty()
-            : base(Messages.RegistryKeys.RegistryKeyDownloadBigFilesAllowedSetting, ValueTrue)
+            : base(RegistryKeys.RegistryKeyDownloadBigFilesAllowedSetting, ValueTrue)
         {
         }
 
@@ -340,7 +339,7 @@ namespace JaldeMex.SoftwareUpdate.ViewModels.TabSettings
         const string ValueDefault = "1500";
 
         public DownloadBigFilesLimitSettingProperty()
-            : base(Messages.RegistryKeys.RegistryKeyDownloadBigFilesLimitSetting, ValueDefault)
+            : base(RegistryKeys.RegistryKeyDownloadBigFilesLimitSetting, ValueDefault)
         {
         }
     }

@@ -6,7 +6,6 @@ using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Forms;
 using System.Windows.Input;
-using JaldeMex.SoftwareUpdate.Components;
 using JaldeMex.SoftwareUpdate.Properties;
 
 namespace JaldeMex.SoftwareUpdate.ViewModels.TabSettings

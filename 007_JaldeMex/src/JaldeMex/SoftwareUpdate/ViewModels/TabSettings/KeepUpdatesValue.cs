@@ -4,7 +4,6 @@
  */
 namespace JaldeMex.SoftwareUpdate.ViewModels.TabSettings {
 	using System.Windows;
-	using JaldeMex.SoftwareUpdate.Brick;
 	using JaldeMex.SoftwareUpdate.ViewModels;
 	using JaldeMex.SoftwareUpdate.ViewModels.TabUpdates;
 

@@ -3,7 +3,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Globalization;
 using System.Linq;
 using System.Windows.Input;
-using JaldeMex.SoftwareUpdate.Components;
 using JaldeMex.SoftwareUpdate.Properties;
 
 namespace JaldeMex.SoftwareUpdate.ViewModels.TabSettings

@@ -1,4 +1,3 @@
-using App.Updates;
 using Microsoft.CSharp.RuntimeBinder;
 using System;
 using System.Windows;
@@ -10,7 +9,7 @@ namespace JaldeMex.SoftwareUpdate.ViewModels.TabSettings
     /// Settings row for one installed product, where the checkbox chooses whether updates manage
     /// it.
     /// </summary>
-    public sealed class ManagedProduct : ObservableBase, ISettingsItem
+    public sealed class ManagedProduct : ObservableBase, ISettingsProperty
     {
         private readonly ProductDescription description;
         private object attachedData;
@@ -29,7 +28,7 @@ namespace JaldeMex.SoftwareUpdate.ViewModels.TabSettings
         {
             // A product with no version in the registry shows a localized placeholder instead of a
             // version.
-            get { return description.VersionNotFoundInRegistry ? UiStrings.LocalizedText142() : description.Version; }
+            get { return description.VersionNotFoundInRegistry ? Properties.Resources.SettingsTab_ManagedProductsUnknown : description.Version; }
         }
 
         public bool IsManaged

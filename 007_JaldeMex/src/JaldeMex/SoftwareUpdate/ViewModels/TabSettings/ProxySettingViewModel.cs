@@ -140,7 +140,7 @@ namespace JaldeMex.SoftwareUpdate.ViewModels.TabSettings
         const string False = "False";
 
         public ProxyEnabledSetting()
-            : base(Messages.RegistryKeys.ProxyEnabled, False)
+            : base(RegistryKeys.ProxyEnabled, False)
         {
         }
 
@@ -174,7 +174,7 @@ namespace JaldeMex.SoftwareUpdate.ViewModels.TabSettings
     public class ProxyPasswordSetting : RegistrySetting
     {
         public ProxyPasswordSetting()
-            : base(Messages.RegistryKeys.ProxyPassword, string.Empty)
+            : base(RegistryKeys.ProxyPassword, string.Empty)
         {
         }
     } 
@@ -184,7 +184,7 @@ namespace JaldeMex.SoftwareUpdate.ViewModels.TabSettings
     public class ProxyUsernameSetting : RegistrySetting
     {
         public ProxyUsernameSetting()
-            : base(Messages.RegistryKeys.ProxyUsername, string.Empty)
+            : base(RegistryKeys.ProxyUsername, string.Empty)
         {
         }
     } 
@@ -194,7 +194,7 @@ namespace JaldeMex.SoftwareUpdate.ViewModels.TabSettings
     public class ProxyAddressSetting : RegistrySetting
     {
         public ProxyAddressSetting()
-            : base(Messages.RegistryKeys.ProxyAddress, string.Empty)
+            : base(RegistryKeys.ProxyAddress, string.Empty)
         {
         }
     } 
@@ -207,7 +207,7 @@ namespace JaldeMex.SoftwareUpdate.ViewModels.TabSettings
         /// The port is kept as free text with an empty default and is not checked here.
         /// </summary>
         public ProxyPortSetting()
-            : base(Messages.RegistryKeys.ProxyPort, string.Empty)
+            : base(RegistryKeys.ProxyPort, string.Empty)
         {
         }
     } 
@@ -220,7 +220,7 @@ namespace JaldeMex.SoftwareUpdate.ViewModels.TabSettings
         const string False = "False";
 
         public ProxyCredentialsRequiredSetting()
-            : base(Messages.RegistryKeys.ProxyCredentialsRequired, False)
+            : base(RegistryKeys.ProxyCredentialsRequired, False)
         {
         }
 

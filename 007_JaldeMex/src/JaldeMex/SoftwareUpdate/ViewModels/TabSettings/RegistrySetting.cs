@@ -1,4 +1,3 @@
-using JaldeMex.SoftwareUpdate.Utilities;
 using System.ComponentModel;
 using Microsoft.CSharp.RuntimeBinder;
 using System;
@@ -11,7 +10,7 @@ namespace JaldeMex.SoftwareUpdate.ViewModels.TabSettings
     /// A setting stored in the registry under SettingsName, with a default used when nothing is
     /// stored.
     /// </summary>
-    public class RegistrySetting : ObservableBase, ISettingsItem
+    public class RegistrySetting : ObservableBase, ISettingsProperty
     {
         private string _defaultValue;
         private string _settingsName;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
 using System.Windows;
-using JaldeMex.SoftwareUpdate.Messages;
 using JaldeMex.SoftwareUpdate.ViewModels.TabUpdates;
 
 namespace JaldeMex.SoftwareUpdate.ViewModels.TabSettings
@@ -57,7 +56,7 @@ namespace JaldeMex.SoftwareUpdate.ViewModels.TabSettings
             {
                 foreach (ISettingsProperty setting in Settings)
                 {
-                    setting.SettingsValue = setting.DefaultValue;
+                    setting.RegistryValue2 = setting.DefaultValueStore2;
                 }
             }
         }

@@ -4,7 +4,6 @@
  */
 namespace JaldeMex.SoftwareUpdate.ViewModels.TabSettings {
 	using System.Collections.ObjectModel;
-	using Brick;
 
 	public interface ISettingsViewModel {
 		ObservableCollection<ISettingsProperty> Settings { get; set; }
@@ -12,9 +11,10 @@ namespace JaldeMex.SoftwareUpdate.ViewModels.TabSettings {
 		void ResetSettings();
 	}
 
-	public interface ISettingsProperty {
-		string SettingsName { get; set; }
-		object SettingsValue { get; set; }
-		object DefaultValue { get; set; }
+	/// <summary>
+	/// A setting on a settings page: the settings item of the registry settings, under the name the
+	/// pages use.
+	/// </summary>
+	public interface ISettingsProperty : ISettingsItem {
 	}
 }

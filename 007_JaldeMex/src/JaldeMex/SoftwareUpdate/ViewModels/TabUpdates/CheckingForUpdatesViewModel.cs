@@ -1,7 +1,6 @@
 using System;
 using System.Globalization;
 using System.Windows.Controls;
-using JaldeMex.SesuContracts;
 using JaldeMex.SesuBrick;
 
 namespace JaldeMex.SoftwareUpdate.ViewModels.TabUpdates

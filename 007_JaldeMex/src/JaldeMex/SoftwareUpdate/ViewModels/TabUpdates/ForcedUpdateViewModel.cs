@@ -321,7 +321,7 @@ namespace JaldeMex.SoftwareUpdate.ViewModels.TabUpdates
                     ProgressBarValue = 100;
                     // Saves 100% and the byte count so the download's progress outlives the
                     // session.
-                    UpdateManagerPersistent.SetDownloadProgress(ForcedUpdate, ForcedUpdate.LastTriedDownloadPath, ProgressBarValue, BytesReceived);
+                    UpdateManagerPersistent.SetDownloadProgress(ForcedUpdate, ForcedUpdate.LastTriedDownloadPath, ProgressBarValue, BytesReceived, false);
                     UpdateManagerPersistent.Save();
                     break;
                 case SesuBrick.DownloadStage.DownloadExecuting:

@@ -35,14 +35,14 @@ namespace JaldeMex.SoftwareUpdate.ViewModels.TabUpdates
         }
 
         /// <summary>
-        /// Deletes the FncStorage folder and its contents, then always restarts, even if the delete
+        /// Deletes the brick's FNC storage folder and its contents, then always restarts, even if the delete
         /// fails, for example because the folder is missing.
         /// </summary>
         private void OnFixCollectionError()
         {
             try
             {
-                var fncStoragePath = Path.Combine(Constants.SesuLocalAppDataDirectory, "FncStorage");
+                var fncStoragePath = Constants.FncStoragePath;
                 Directory.Delete(fncStoragePath, true);
             }
             catch (Exception ex)

@@ -1,5 +1,4 @@
 using System.Windows.Controls;
-using JaldeMex.SesuContracts;
 using JaldeMex.SoftwareUpdate.ViewModels.TabUpdates;
 using JaldeMex.SesuBrick;
 namespace JaldeMex.SoftwareUpdate.ViewModels.TabUpdates

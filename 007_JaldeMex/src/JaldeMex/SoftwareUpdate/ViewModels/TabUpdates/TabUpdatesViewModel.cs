@@ -17,16 +17,9 @@ namespace JaldeMex.SoftwareUpdate.ViewModels.TabUpdates {
 	using System.Threading;
 	using System.Windows;
 	using System.Windows.Input;
-	using Annotations;
-	using Brick;
 	using Dialog;
-	using Interop.Brick;
-	using Profile;
-	using Settings;
-	using Data.Load;
 	using JaldeMex.SoftwareUpdate.ViewModels.TabHiddenUpdates;
 	using JaldeMex.SoftwareUpdate.ViewModels.TabSettings;
-	using CollectAndUploadData.Brick;
     using System.Windows.Threading;
     using JaldeMex.SesuBrick;
 
