@@ -17,7 +17,7 @@ dotnet build JaldeMex.sln -nologo -v q -clp:ErrorsOnly || exit 1
 echo "== testing"
 runner="$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
 log="$(mktemp)"
-mono "$runner" tests/bin/Debug/net48/tests.dll -parallel none 2>&1 | tee "$log"
+mono "$runner" tests/bin/Debug/net48/tests.dll -parallel none -noappdomain 2>&1 | tee "$log"
 rc=${PIPESTATUS[0]}
 summary=$(grep -E "Total: [0-9]+" "$log" | tail -n 1)
 total=$(sed -E 's/.*Total: ([0-9]+).*/\1/' <<<"$summary")

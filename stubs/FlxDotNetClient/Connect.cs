@@ -1,6 +1,6 @@
 // Stand-in for the outside update-notification client library (FlxDotNetClient): the client
-// connection. The client id and the registered products are kept in <storage>/client.xml:
-//   <client id="..."><product code="..." version="..." language="1033" platform="x64" /></client>
+// connection. The client id and the registered products are kept in <storage>/client.xml, unindented:
+//   <client><storage version="..." /><id>...</id><product code="..." version="..." language="1033" platform="x64" /></client>
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -90,7 +90,7 @@ namespace FlxDotNetClient
                 if (File.Exists(file))
                 {
                     XElement client = XDocument.Load(file).Root;
-                    ClientId = (string)client.Attribute("id");
+                    ClientId = (string)client.Element("id");
                     foreach (XElement p in client.Elements("product"))
                     {
                         Product product = new Product(this, (string)p.Attribute("code"), (string)p.Attribute("version"), (string)p.Attribute("language"), (string)p.Attribute("platform"));
@@ -167,10 +167,10 @@ namespace FlxDotNetClient
 
         private void Save()
         {
-            new XDocument(new XElement("client", new XAttribute("id", ClientId),
+            new XDocument(new XElement("client", new XElement("storage", new XAttribute("version", Version)), new XElement("id", ClientId),
                 products.Values.Select(p => new XElement("product", new XAttribute("code", p.Code), new XAttribute("version", p.Version ?? string.Empty),
                     new XAttribute("language", p.Language), new XAttribute("platform", p.Platform ?? string.Empty)))))
-                .Save(Path.Combine(StoragePath, ClientFileName));
+                .Save(Path.Combine(StoragePath, ClientFileName), SaveOptions.DisableFormatting);
         }
     }
 
