@@ -681,8 +681,10 @@ namespace JaldeMex.SoftwareUpdate
 
       /// <summary>
       /// Writes the plain XML first, then gzips it under the compressed name and deletes the XML.
-      /// Errors are only logged.
+      /// Errors are only logged. One save at a time: the check's worker and the thread that started
+      /// the check save at the same moment.
       /// </summary>
+      [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
       public static void Save()
       {
          string filename = Path.Combine(XmlFileDirectory, CompressedFileName);

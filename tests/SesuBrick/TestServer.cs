@@ -79,7 +79,8 @@ namespace JaldeMex.Tests.SesuBrick
         internal static StartDownloadResult StartWhenFree(ISesuUpdate update, string folder, bool execute = false)
         {
             StartDownloadResult result = update.StartDownload(folder, null, null, execute);
-            for (int i = 0; i < 50 && result == StartDownloadResult.MaxDownloadsInParallelReached; i++)
+            // The worker of an ended download of the same update may still be finishing after its last event.
+            for (int i = 0; i < 50 && (result == StartDownloadResult.MaxDownloadsInParallelReached || result == StartDownloadResult.UpdateIsCurrentlyDownloaded); i++)
             {
                 Thread.Sleep(100);
                 result = update.StartDownload(folder, null, null, execute);

@@ -447,6 +447,10 @@ namespace JaldeMex.Tests.UpdateManager
             UpdateManagerPersistent.MarkDownloadAsCancelledOrPausedByUser(paused);
             UpdateManagerPersistent.IncreaseImplicitDownloadErrors(paused, out level1, out level2);
             UpdateManagerPersistent.AddUnmanagedProductVersion(unmanaged);
+            // Load and Save leave their file streams to the finalizer when they fail, and Mono then
+            // refuses the data file to the next save: let the finalizer close them first.
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
             UpdateManagerPersistent.Save();
 
             string directory = UpdateManagerPersistent.XmlFileDirectory;
