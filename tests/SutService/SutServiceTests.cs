@@ -30,7 +30,8 @@ namespace JaldeMex.Tests.SutServiceJobs
 
         public SutServiceTests()
         {
-            // Empty memory, no pending changes, no data files.
+            // Empty memory, no pending changes, no data files; the folder exists, as the service's log makes it.
+            Directory.CreateDirectory(DataFolder);
             data.ClearGroupInfos();
             SaveBeforeShutdown();
             DeleteDataFiles();

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Collections.ObjectModel;
 using System.Diagnostics;
 using System.Windows.Input;
 using JaldeMex.SesuBrick;
@@ -9,10 +10,37 @@ namespace JaldeMex.SoftwareUpdate.ViewModels.TabSettings
 {
     public class TechnicalSupportViewModel : SettingsBaseViewModel
     {
-        
+        static readonly ImprovementProgramSetting ImprovementProgramSetting = new ImprovementProgramSetting();
+
         public TechnicalSupportViewModel()
-            : base(Resources.SettingsTab_TechnicalSupportTitle)
+            : base(Resources.SettingsTab_TechnicalSupportTitle, new Collection<ISettingsProperty>
+            {
+                ImprovementProgramSetting
+            })
         {
+        }
+
+        /// <summary>
+        /// Gets or sets if taking part in the improvement program is checked; only then are usage
+        /// data sent to the SUT service.
+        /// </summary>
+        public bool IsImprovementProgramAccepted
+        {
+            get { return ImprovementProgramSetting.IsAccepted; }
+            set
+            {
+                ImprovementProgramSetting.IsAccepted = value;
+                OnPropertyChanged("IsImprovementProgramAccepted");
+            }
+        }
+
+        /// <summary>
+        /// Method to reset the GUI settings
+        /// </summary>
+        public override void ResetSettings()
+        {
+            base.ResetSettings();
+            OnPropertyChanged("IsImprovementProgramAccepted");
         }
 
         /// <summary>
@@ -43,4 +71,40 @@ namespace JaldeMex.SoftwareUpdate.ViewModels.TabSettings
             }
         }
     }
+
+    #region ImprovementProgramSetting
+    public class ImprovementProgramSetting : RegistrySetting
+    {
+        const string True = "True";
+        const string False = "False";
+
+        public ImprovementProgramSetting()
+            : base(RegistryKeys.RegistryKeyImprovementProgram, False)
+        {
+        }
+
+        public bool IsAccepted
+        {
+            get
+            {
+                switch (SettingsValue)
+                {
+                    case True:
+                        return true;
+                    case False:
+                        return false;
+                    default:
+                        // Like the proxy switch, an unknown value is reset to the default False
+                        // and read again.
+                        ResetSetting();
+                        return IsAccepted;
+                }
+            }
+            set
+            {
+                SettingsValue = value ? True : False;
+            }
+        }
+    }
+    #endregion
 }
