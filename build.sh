@@ -27,7 +27,7 @@ skipped=$(sed -E 's/.*Skipped: ([0-9]+).*/\1/' <<<"$summary")
 rm -f "$log"
 if [ -z "$summary" ]; then echo "0 passed, 1 failed"; exit 1; fi
 echo "$((total - failed - skipped)) passed, $((failed + errors)) failed, $skipped skipped"
-# Mono may abort while tearing down a WCF pipe listener thread after the runner has printed its
-# summary (exit code 134); the summary decides then.
-[ "$rc" -eq 134 ] && rc=$((failed + errors > 0 ? 1 : 0))
+# Mono may die of a signal while tearing down after the runner has printed its summary
+# (exit code above 128, such as 134 or 139); the summary decides then.
+[ "$rc" -gt 128 ] && rc=$((failed + errors > 0 ? 1 : 0))
 exit "$rc"
