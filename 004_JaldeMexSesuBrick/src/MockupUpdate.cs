@@ -238,7 +238,7 @@ namespace JaldeMex.SesuBrick
         /// Formatted with the current culture's short date pattern, unlike ID, which uses the
         /// invariant culture.
         /// </summary>
-        string INotification.AvailabilityDate { get { return _availabilityDate.ToShortDateString(); } }
+        string INotification.AvailabilityDate { get { return _availabilityDate.ToString("d", CultureInfo.InvariantCulture); } }
 
         string INotification.Category { get { return "category"; } }
 
@@ -386,9 +386,9 @@ namespace JaldeMex.SesuBrick
             Random random = new Random((int)DateTime.Now.Ticks & 0xFFFF);
             double downloadSpeed = 1.0;
             string downloadSpeedString = GetMockupDownloadSpeedFromRegistry();
-            // The registry text is parsed with the current culture; when that fails, the decimal
-            // separator is swapped once and parsed again.
-            bool parseSuccess = double.TryParse(downloadSpeedString, out downloadSpeed);
+            // The registry text is parsed with the current culture, without group separators; when
+            // that fails, the decimal separator is swapped once and parsed again.
+            bool parseSuccess = double.TryParse(downloadSpeedString, NumberStyles.Float, CultureInfo.CurrentCulture, out downloadSpeed);
             if(!parseSuccess)
             {
                 // try to convert to string different region settings ("." and ",")
@@ -486,13 +486,18 @@ namespace JaldeMex.SesuBrick
             }
             catch (Exception e)
             {
-                // A write error is reported to the delegate, and execution still continues to the
+                // A write error is reported to the delegate and ends the download without the
                 // DownloadEnd report below.
                 System.Console.WriteLine("Exception when writing the file, " + e.Message);
                 if (statusDelegate != null)
                 {
                     statusDelegate.Invoke(NotificationUpdateStage.DownloadError, 0, downloadSize, this, e);
                 }
+                return;
+            }
+            finally
+            {
+                _stream.Dispose();
             }
 
             if (statusDelegate != null)

@@ -149,10 +149,10 @@ namespace JaldeMex.SesuBrick
             {
                 try
                 {
-                    // The date is parsed with the current culture, so the same server string can
-                    // parse differently on different machines. On a FormatException this returns
-                    // DateTime.MinValue (new DateTime()) instead of throwing.
-                    return Convert.ToDateTime(FlxUpdate.AvailabilityDate, CultureInfo.CurrentCulture);
+                    // The server's fixed format is parsed with the invariant culture, so the same
+                    // server string gives the same date on every machine. On a FormatException this
+                    // returns DateTime.MinValue (new DateTime()) instead of throwing.
+                    return Convert.ToDateTime(FlxUpdate.AvailabilityDate, CultureInfo.InvariantCulture);
                 }
                 catch (FormatException exc)
                 {

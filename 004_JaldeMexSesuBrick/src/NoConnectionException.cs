@@ -10,7 +10,7 @@ namespace JaldeMex.SesuBrick
     public class NoConnectionException : Exception
     {
         /// <summary>
-        /// This stays null for the parameterless and serialization constructors.
+        /// This stays null for the parameterless constructor; serialization keeps it.
         /// </summary>
         private string _server;
 
@@ -49,6 +49,7 @@ namespace JaldeMex.SesuBrick
         protected NoConnectionException( System.Runtime.Serialization.SerializationInfo serializationInfo, System.Runtime.Serialization.StreamingContext streamingContext )
           : base( serializationInfo, streamingContext )
         {
+            SetServer(serializationInfo.GetString("Server"));
         }
 
 
@@ -74,9 +75,9 @@ namespace JaldeMex.SesuBrick
         [System.Security.Permissions.SecurityPermission(System.Security.Permissions.SecurityAction.Demand, SerializationFormatter = true)]
         public override void GetObjectData(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context)
         {
-            // Only base state is serialized here. Server is not written to info, so it reads null
-            // after deserialization.
+            // Server is written beside the base state, so it is restored after deserialization.
             base.GetObjectData(info, context);
+            info.AddValue("Server", this._server);
         }
     }
 }

@@ -221,7 +221,7 @@ internal sealed class NotificationUpdate : INotificationUpdate, INotification, I
     {
         get
         {
-            return this._availabilityDate.ToShortDateString(); ;
+            return this._availabilityDate.ToString("d", CultureInfo.InvariantCulture);
         }
     }
     string INotification.Category
@@ -430,8 +430,9 @@ internal sealed class NotificationUpdate : INotificationUpdate, INotification, I
         double factor = 1.0;
         string sFactor = GetUnitTestDownloadSpeedFactor();
         // The registry value may use either decimal separator; on a failed parse the separator is
-        // swapped and parsing is retried under the current culture.
-        if (!double.TryParse(sFactor, out factor))
+        // swapped and parsing is retried under the current culture. Group separators are not
+        // allowed, so the other culture's decimal separator fails the first parse.
+        if (!double.TryParse(sFactor, NumberStyles.Float, CultureInfo.CurrentCulture, out factor))
         {
             if (sFactor.Contains("."))
             {
@@ -518,7 +519,6 @@ internal sealed class NotificationUpdate : INotificationUpdate, INotification, I
             for (i = 0; i < downloadSize; i++)
                 _downloadStream.WriteByte((byte)0x41);
 
-            // After a write failure the stream is left open here; Dispose closes it later.
             _downloadStream.Close();
         }
         catch (Exception e)
@@ -528,9 +528,15 @@ internal sealed class NotificationUpdate : INotificationUpdate, INotification, I
             {
                 statusCallback(NotificationUpdateStage.Error, 0L, downloadSize, this, e);
             }
+            // A write error ends the download without the completed stage.
+            return;
+        }
+        finally
+        {
+            // After a write failure the stream is closed here too.
+            _downloadStream.Dispose();
         }
 
-        // DownloadCompleted is sent even after a write error has been reported above.
         if (statusCallback != null)
         {
             statusCallback(NotificationUpdateStage.DownloadCompleted, 0L, downloadSize, this, null);

@@ -61,7 +61,7 @@ namespace JaldeMex.SesuBrick
             {
                 Directory.CreateDirectory(FncStoragePath.FullName);
             }
-            iConenct = CreateFlexConnectIfNotExist();
+            iConenct = CreateFlexConnectIfNotExist(FncStoragePath.FullName);
             connectionCache = new ConnectionCache(this.FncStoragePath);
         }
 
@@ -72,7 +72,7 @@ namespace JaldeMex.SesuBrick
             {
                 Directory.CreateDirectory(FncStoragePath.FullName);
             }
-            iConenct = CreateFlexConnectIfNotExist();
+            iConenct = CreateFlexConnectIfNotExist(FncStoragePath.FullName);
             connectionCache = new ConnectionCache(this.FncStoragePath);
         }
 
@@ -108,13 +108,13 @@ namespace JaldeMex.SesuBrick
         }
 
         /// <summary>
-        /// Initializes the FNC.
+        /// Initializes the FNC on the given storage path.
         /// </summary>
-        private static IConnect CreateFlexConnectIfNotExist()
+        private static IConnect CreateFlexConnectIfNotExist(string storagePath)
         {
             try
             {
-                return ConnectFactory.GetConnect(ClientSettings.Features, Constants.FncStoragePath);
+                return ConnectFactory.GetConnect(ClientSettings.Features, storagePath);
             }
             catch (Exception)
             {
@@ -570,9 +570,9 @@ namespace JaldeMex.SesuBrick
 
             Collection<ISesuUpdate> mpupdates = new Collection<ISesuUpdate>();
 
-            // collN is only null-checked for logging, so a null result throws
-            // NullReferenceException here. Notifications that are not updates are skipped.
-            foreach (INotification inotif in collN)
+            // A null result gives an empty collection. Notifications that are not updates are
+            // skipped.
+            foreach (INotification inotif in collN ?? new List<INotification>())
             {
                 INotificationUpdate nofifUpdate = inotif as INotificationUpdate;
                 if (nofifUpdate != null)

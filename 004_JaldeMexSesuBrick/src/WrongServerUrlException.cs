@@ -20,8 +20,7 @@ namespace JaldeMex.SesuBrick
         public WrongServerUrlException(string server)
             : base(server + " used to have online options but is not responding any more")
         {
-            // The server is kept only in the field and is not added to the serialization data.
-            // After deserialization Server is null.
+            // The server is kept in the field and added to the serialization data.
             this.SetServer(server);
         }
 
@@ -51,6 +50,7 @@ namespace JaldeMex.SesuBrick
                                           System.Runtime.Serialization.StreamingContext streamingContext)
             : base(serializationInfo, streamingContext)
         {
+            this.SetServer(serializationInfo.GetString("Server"));
         }
 
         /// <summary>
@@ -75,9 +75,10 @@ namespace JaldeMex.SesuBrick
         public override void GetObjectData(System.Runtime.Serialization.SerializationInfo info,
                                            System.Runtime.Serialization.StreamingContext context)
         {
-            // Only base data is serialized, so _server is lost across serialization boundaries
+            // _server is serialized beside the base data, so it crosses serialization boundaries
             // such as AppDomain or remoting transfers.
             base.GetObjectData(info, context);
+            info.AddValue("Server", _server);
         }
     }
 }

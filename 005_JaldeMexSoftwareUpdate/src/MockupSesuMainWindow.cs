@@ -180,9 +180,13 @@ namespace JaldeMex.SoftwareUpdate
         /// </summary>
         public bool StartAllImplicitAllowedDownloads()
         {
-            // RunWorkerAsync throws InvalidOperationException if the worker is still busy, so
-            // calling this again within the 300 ms of a running simulated download fails instead
-            // of queuing.
+            // RunWorkerAsync throws InvalidOperationException if the worker is still busy, so a
+            // call within the 300 ms of a running simulated download starts nothing and says so.
+            if (backgroundWorker.IsBusy)
+            {
+                return false;
+            }
+
             backgroundWorker.RunWorkerAsync();
             return true;
         }
@@ -192,10 +196,14 @@ namespace JaldeMex.SoftwareUpdate
         /// </summary>
         public bool GetAndResetDownloadWasStartedFlag()
         {
-            // Read and reset are two separate steps without a lock, so a set from the worker
-            // thread in between can be lost.
-            bool localWasStarted = startMethodWasCalled;
-            startMethodWasCalled = false;
+            // Read and reset are one step under the lock the worker thread sets the flag under, so
+            // no set is lost.
+            bool localWasStarted;
+            lock (backgroundWorker)
+            {
+                localWasStarted = startMethodWasCalled;
+                startMethodWasCalled = false;
+            }
 
             return localWasStarted;
         }
@@ -206,7 +214,10 @@ namespace JaldeMex.SoftwareUpdate
         {
             // The flag is set before the delay, so a test polling
             // GetAndResetDownloadWasStartedFlag can see true before FinalizeDownload has run.
-            startMethodWasCalled = true;
+            lock (backgroundWorker)
+            {
+                startMethodWasCalled = true;
+            }
             Thread.Sleep(300);
             // Runs on the background worker's thread, not the caller's, so the callback must not
             // touch UI objects directly. Copying the delegate to a local first would avoid a race

@@ -87,10 +87,15 @@ namespace JaldeMex.SutBrick
 
         /// <summary>
         /// Forces the next Proxy access to build a fresh channel, since a faulted WCF channel
-        /// cannot be reused.
+        /// cannot be reused; the dropped channel is aborted to release it.
         /// </summary>
         public void ResetServiceProxy()
         {
+            var channel = proxy as ICommunicationObject;
+            if (channel != null)
+            {
+                channel.Abort();
+            }
             proxy = null;
         }
 
@@ -110,7 +115,7 @@ namespace JaldeMex.SutBrick
                 catch (Exception ex)
                 {
                     Logger.LogError("Service call GetApplicationValue failed >> " + ex.Message);
-                    proxy = null;
+                    ResetServiceProxy();
                 }
             }
             return returnValue;
@@ -132,7 +137,7 @@ namespace JaldeMex.SutBrick
                 catch (Exception ex)
                 {
                     Logger.LogError("Service call GetApplicationCharacteristic failed >> " + ex.Message);
-                    proxy = null;
+                    ResetServiceProxy();
                 }
             }
             return returnValue;
@@ -151,7 +156,7 @@ namespace JaldeMex.SutBrick
                 catch (Exception exx)
                 {
                     Logger.LogError("Service call GetProductCounter failed >> " + exx.Message);
-                    proxy = null;
+                    ResetServiceProxy();
                 }
             }
             return returnValue;
@@ -171,7 +176,7 @@ namespace JaldeMex.SutBrick
                 catch (Exception exx)
                 {
                     Logger.LogError("Service call GetProductMinMaxAvgValue failed >> " + exx.Message);
-                    proxy = null;
+                    ResetServiceProxy();
                 }
             }
             return returnValue;
@@ -190,7 +195,7 @@ namespace JaldeMex.SutBrick
                 catch (Exception ex)
                 {
                     Logger.LogError("Service call GetProductValue (numeric) failed >> " + ex.Message);
-                    proxy = null;
+                    ResetServiceProxy();
                 }
             }
             return returnValue;
@@ -209,7 +214,7 @@ namespace JaldeMex.SutBrick
                 catch (Exception ex)
                 {
                     Logger.LogError("Service call GetProductValue (string result) failed >> " + ex.Message);
-                    proxy = null;
+                    ResetServiceProxy();
                 }
             }
             return returnValue;
@@ -233,7 +238,7 @@ namespace JaldeMex.SutBrick
                 {
                     Logger.LogError("Ping failed >> " + ex.Message);
                     errorMessage = ex.Message;
-                    proxy = null;
+                    ResetServiceProxy();
                 }
             }
             return returnValue;
@@ -319,7 +324,9 @@ namespace JaldeMex.SutBrick
             {
                 var itemAccepted = false;
                 var loop = 0;
-                while (!itemAccepted)
+                // The first attempt is always made; retries end when the instance is disposed or
+                // consent is withdrawn.
+                while (!itemAccepted && (loop == 0 || (keepRunning && ImprovementProgramWatcher.IsSutUploadAllowed)))
                 {
                     itemAccepted = itemEntry.SetQueueItemOnService();
                     if (!itemAccepted)

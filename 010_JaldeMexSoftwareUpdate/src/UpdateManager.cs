@@ -118,12 +118,19 @@ public static class UpdateManager
             throw new ArgumentNullException("notificationSettings");
         }
 
+        // A new start (after a settings reset) replaces the handlers of the earlier one.
+        if (_NotificationSettings != null)
+        {
+            _NotificationSettings.SettingsChanged -= UpdateSleepTimer;
+        }
+
         _NotificationSettings = notificationSettings;
         _NotificationSettings.SettingsChanged += UpdateSleepTimer;
 
         _AutomaticDownloadSettings = downloadSettings;
 
         _CyclicCheckTimer.Interval = notificationSettings.SleepPeriod.TotalMilliseconds;
+        _CyclicCheckTimer.Elapsed -= RunCyclicCheckTimerElapsed;
         _CyclicCheckTimer.Elapsed += new System.Timers.ElapsedEventHandler(RunCyclicCheckTimerElapsed);
         _CyclicCheckTimer.Start();
 
@@ -192,8 +199,11 @@ public static class UpdateManager
 
         Global.Log.Info("__________RUN CYCLIC CHECK__________");
         // Clears any cancel request left from an earlier run so the new check is not stopped at
-        // its first product.
-        _CheckIsCancelled = false;
+        // its first product; a cancel of a check that is still running stays.
+        if (!IsCheckForUpdatesOngoing)
+        {
+            _CheckIsCancelled = false;
+        }
 
         DateTime nowStart = DateTime.Now;
 
@@ -1190,9 +1200,9 @@ public static class UpdateManager
             {
                 if (_DescriptionsChecking != null)
                 {
-                    // Returns a read-only view of the live list, not a copy, so later adds show
-                    // through it.
-                    retVal = _DescriptionsChecking.AsReadOnly();
+                    // Returns a copy, so the check's worker can enumerate it while products are
+                    // added.
+                    retVal = new List<ProductDescription>(_DescriptionsChecking).AsReadOnly();
                 }
             }
 

@@ -658,11 +658,17 @@ namespace JaldeMex.SoftwareUpdate
             if (File.Exists(path))
             {
                FileStream file = new FileStream(path, FileMode.Open);
-               XmlSerializer domSerializer = new XmlSerializer(typeof(UpdateManagerPersistent));
-               // Deserialization runs the constructor, which resets the static implicit-download
-               // limits.
-               Instance = (UpdateManagerPersistent)domSerializer.Deserialize(file);
-               file.Close();
+               try
+               {
+                  XmlSerializer domSerializer = new XmlSerializer(typeof(UpdateManagerPersistent));
+                  // Deserialization runs the constructor, which resets the static implicit-download
+                  // limits.
+                  Instance = (UpdateManagerPersistent)domSerializer.Deserialize(file);
+               }
+               finally
+               {
+                  file.Close();
+               }
 
                File.Delete(path);
             }
@@ -698,9 +704,15 @@ namespace JaldeMex.SoftwareUpdate
             }
 
             FileStream file = new FileStream(filenameDecompressed, FileMode.Create, FileAccess.Write, FileShare.ReadWrite);
-            XmlSerializer domSerializer = new XmlSerializer(typeof(UpdateManagerPersistent));
-            domSerializer.Serialize(file, Instance);
-            file.Close();
+            try
+            {
+               XmlSerializer domSerializer = new XmlSerializer(typeof(UpdateManagerPersistent));
+               domSerializer.Serialize(file, Instance);
+            }
+            finally
+            {
+               file.Close();
+            }
 
             if (_useCompression)
             {
@@ -790,27 +802,26 @@ namespace JaldeMex.SoftwareUpdate
       /// </summary>
       private static void Compress(string compressedFilePath, string decompressedFilePath)
       {
-         FileStream sourceFile2 = File.OpenRead(compressedFilePath);
-
-         // File.Create fails on an existing hidden file, so the hidden flag is removed first and
-         // put back at the end.
-         if (File.Exists(decompressedFilePath))
+         using (FileStream sourceFile2 = File.OpenRead(compressedFilePath))
          {
-            File.SetAttributes(decompressedFilePath, File.GetAttributes(decompressedFilePath) & ~FileAttributes.Hidden);
+            // File.Create fails on an existing hidden file, so the hidden flag is removed first and
+            // put back at the end.
+            if (File.Exists(decompressedFilePath))
+            {
+               File.SetAttributes(decompressedFilePath, File.GetAttributes(decompressedFilePath) & ~FileAttributes.Hidden);
+            }
+            using (GZipStream newFile = new GZipStream(File.Create(decompressedFilePath),
+                                                       CompressionMode.Compress))
+            {
+               byte[] buffer = new byte[2048];
+               int nRead = -1;
+
+               while ((nRead = sourceFile2.Read(buffer, 0, buffer.Length)) != 0)
+               {
+                  newFile.Write(buffer, 0, nRead);
+               }
+            }
          }
-         GZipStream newFile = new GZipStream(File.Create(decompressedFilePath),
-                                             CompressionMode.Compress);
-
-         byte[] buffer = new byte[2048];
-         int nRead = -1;
-
-         while ((nRead = sourceFile2.Read(buffer, 0, buffer.Length)) != 0)
-         {
-            newFile.Write(buffer, 0, nRead);
-         }
-
-         newFile.Close();
-         sourceFile2.Close();
 
          // Grants the current Windows user full control of the data file before hiding it. Where
          // access control lists are not supported (Mono), the file keeps its default rights.
@@ -830,19 +841,17 @@ namespace JaldeMex.SoftwareUpdate
 
       private static void Decompress(string compressedFilePath, string decompressedFilePath)
       {
-         FileStream sourceFile = File.OpenRead(compressedFilePath);
-         FileStream destFile = File.Create(decompressedFilePath);
-
-         GZipStream decompStream = new GZipStream(sourceFile, CompressionMode.Decompress);
-
-         int nextByte;
-         // Copies byte by byte until ReadByte returns -1 at the end of the stream.
-         while ((nextByte = decompStream.ReadByte()) != -1)
+         using (FileStream sourceFile = File.OpenRead(compressedFilePath))
+         using (FileStream destFile = File.Create(decompressedFilePath))
+         using (GZipStream decompStream = new GZipStream(sourceFile, CompressionMode.Decompress))
          {
-            destFile.WriteByte((byte)nextByte);
+            int nextByte;
+            // Copies byte by byte until ReadByte returns -1 at the end of the stream.
+            while ((nextByte = decompStream.ReadByte()) != -1)
+            {
+               destFile.WriteByte((byte)nextByte);
+            }
          }
-         decompStream.Close();
-         destFile.Close();
       }
 
       #endregion

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Threading;
 using JaldeMex.SesuDataCollectorBrick;
 using Microsoft.Win32;
 using Xunit;
@@ -83,6 +84,33 @@ namespace JaldeMex.Tests.DataCollectorBrick
                 int traced = trace.Count;
                 getRedirectedUrl.Invoke(null, new object[] { url, null, null });
                 Assert.Equal(traced, trace.Count);
+
+                // The cache is read on another thread while new urls are added to it.
+                Exception failure = null;
+                bool added = false;
+                Thread reader = new Thread(() =>
+                {
+                    try
+                    {
+                        while (!Volatile.Read(ref added))
+                        {
+                            getRedirectedUrl.Invoke(null, new object[] { url, null, null });
+                            RedirectHelperForDataCollector.GetCacheContent();
+                        }
+                    }
+                    catch (Exception e)
+                    {
+                        failure = e;
+                    }
+                });
+                reader.Start();
+                for (int i = 0; i < 300 && failure == null; i++)
+                {
+                    getRedirectedUrl.Invoke(null, new object[] { url + "/" + i, null, null });
+                }
+                Volatile.Write(ref added, true);
+                reader.Join();
+                Assert.Null(failure);
             }
             finally
             {

@@ -2,6 +2,7 @@ using System;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Threading;
 using JaldeMex.SesuBrick;
 using Xunit;
 
@@ -69,6 +70,33 @@ namespace JaldeMex.Tests.SesuBrick
                 RedirectHelperForSesuBrick.InvalidateCache();
                 Assert.Equal("https://redirected.test/sesu", GetRedirectedUrl(url));
                 Assert.Equal(2, requests);
+
+                // The cache is read on another thread while new urls are added to it.
+                Exception failure = null;
+                bool added = false;
+                Thread reader = new Thread(() =>
+                {
+                    try
+                    {
+                        while (!Volatile.Read(ref added))
+                        {
+                            GetRedirectedUrl(url);
+                            RedirectHelperForSesuBrick.GetCacheContent();
+                        }
+                    }
+                    catch (Exception e)
+                    {
+                        failure = e;
+                    }
+                });
+                reader.Start();
+                for (int i = 0; i < 300 && failure == null; i++)
+                {
+                    Assert.Equal("https://redirected.test/sesu", GetRedirectedUrl(url + "/" + i));
+                }
+                Volatile.Write(ref added, true);
+                reader.Join();
+                Assert.Null(failure);
             }
         }
 

@@ -37,6 +37,17 @@ namespace JaldeMex.Tests.SesuBrick
                 Assert.Equal(SeverityType.Critical, first.Severity);
                 Assert.Equal(SecurityType.Signed, first.SecurityType);
                 Assert.Equal(new DateTime(2024, 1, 31), first.AvailabilityDate);
+                // The server's date reads the same on a machine with another calendar.
+                CultureInfo culture = CultureInfo.CurrentCulture;
+                CultureInfo.CurrentCulture = new CultureInfo("th-TH");
+                try
+                {
+                    Assert.Equal(new DateTime(2024, 1, 31), first.AvailabilityDate);
+                }
+                finally
+                {
+                    CultureInfo.CurrentCulture = culture;
+                }
                 Assert.Equal(new Uri("http://info.test/a"), first.AdditionalInfoUri);
                 Assert.Equal(1234L, first.DownloadSize);
                 Assert.Equal(UpdateType.SingleFile, first.UpdateType);
@@ -93,16 +104,17 @@ namespace JaldeMex.Tests.SesuBrick
         }
 
         [Fact]
-        public void ClientData_ComeFromTheDefaultStorage()
+        public void ClientData_ComeFromTheGivenStorage()
         {
             using (TestServer server = new TestServer(string.Empty))
             {
                 SesuConnect first = new SesuConnect(new DirectoryInfo(server.Storage));
                 SesuConnect second = new SesuConnect();
 
-                Assert.Equal(Path.GetFullPath(Constants.FncStoragePath), first.StoragePath);
+                Assert.Equal(Path.GetFullPath(server.Storage), first.StoragePath);
+                Assert.Equal(Path.GetFullPath(Constants.FncStoragePath), second.StoragePath);
                 Assert.False(string.IsNullOrEmpty(first.ClientId));
-                Assert.Equal(first.ClientId, second.ClientId);
+                Assert.NotEqual(first.ClientId, second.ClientId);
                 Assert.Equal(typeof(FlxDotNetClient.IConnect).Assembly.GetName().Version.ToString(), first.Version);
             }
         }

@@ -188,6 +188,22 @@ namespace JaldeMex.Tests.SutServiceJobs
             Assert.Equal(new[] { "Os" }, names);
             Assert.True(DateTime.Now - service.GetLastSaveTime() < TimeSpan.FromMinutes(1));
             Assert.Equal(data.LastArchiveTime, service.GetLastArchiveTime());
+
+            // Reads while another client adds groups.
+            Thread setter = new Thread(() =>
+            {
+                for (int i = 0; i < 3000; i++)
+                {
+                    service.SetNumericProductValue(new GroupSelector(Guid.NewGuid(), "1.0", "Usage"), "Speed", i);
+                }
+            });
+            setter.Start();
+            while (setter.IsAlive)
+            {
+                Assert.False(service.GetNumericProductValue(new GroupSelector(Guid.NewGuid(), null, "Usage"), "Speed", out number));
+                service.GetGroupSelectors(out selectors);
+            }
+            setter.Join();
         }
 
         [Fact]

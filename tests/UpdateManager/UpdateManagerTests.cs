@@ -3,7 +3,9 @@ namespace JaldeMex.Tests.UpdateManager
     using System;
     using System.Collections.Generic;
     using System.IO;
+    using System.IO.Compression;
     using System.Linq;
+    using System.Text;
     using System.Threading;
     using JaldeMex.SesuBrick;
     using JaldeMex.SoftwareUpdate;
@@ -447,10 +449,6 @@ namespace JaldeMex.Tests.UpdateManager
             UpdateManagerPersistent.MarkDownloadAsCancelledOrPausedByUser(paused);
             UpdateManagerPersistent.IncreaseImplicitDownloadErrors(paused, out level1, out level2);
             UpdateManagerPersistent.AddUnmanagedProductVersion(unmanaged);
-            // Load and Save leave their file streams to the finalizer when they fail, and Mono then
-            // refuses the data file to the next save: let the finalizer close them first.
-            GC.Collect();
-            GC.WaitForPendingFinalizers();
             UpdateManagerPersistent.Save();
 
             string directory = UpdateManagerPersistent.XmlFileDirectory;
@@ -495,6 +493,36 @@ namespace JaldeMex.Tests.UpdateManager
             Assert.True(UpdateManagerPersistent.IsProductVersionUnmanaged(unmanaged));
 
             UpdateManagerPersistent.RemoveUnmanagedProductVersion(unmanaged);
+            UpdateManagerPersistent.Save();
+        }
+
+        [Fact]
+        public void Persistent_ACorruptDataFileIsClosedSoTheNextSaveWritesIt()
+        {
+            string compressed = Path.Combine(UpdateManagerPersistent.XmlFileDirectory, UpdateManagerPersistent.CompressedFileName);
+            ProductDescription unmanaged = new ProductDescription { Code = Guid.NewGuid(), DisplayName = "Product", Version = "0.9" };
+            MemoryStream truncatedXml = new MemoryStream();
+            using (GZipStream zip = new GZipStream(truncatedXml, CompressionMode.Compress))
+            {
+                byte[] xml = Encoding.UTF8.GetBytes("<?xml version=\"1.0\"?><UpdateManagerPersistent><UpdateHistoriesPersistent>");
+                zip.Write(xml, 0, xml.Length);
+            }
+
+            // A file that is no gzip at all fails in the decompression, truncated XML in the deserialization.
+            foreach (byte[] corrupt in new[] { Encoding.UTF8.GetBytes("no gzip data"), truncatedXml.ToArray() })
+            {
+                Directory.CreateDirectory(UpdateManagerPersistent.XmlFileDirectory);
+                File.Delete(compressed);
+                File.WriteAllBytes(compressed, corrupt);
+                UpdateManagerPersistent.Load();
+                UpdateManagerPersistent.AddUnmanagedProductVersion(unmanaged);
+                UpdateManagerPersistent.Save();
+                UpdateManagerPersistent.RemoveUnmanagedProductVersion(unmanaged);
+                UpdateManagerPersistent.Load();
+                Assert.True(UpdateManagerPersistent.IsProductVersionUnmanaged(unmanaged));
+                UpdateManagerPersistent.RemoveUnmanagedProductVersion(unmanaged);
+            }
+
             UpdateManagerPersistent.Save();
         }
 

@@ -88,12 +88,15 @@ namespace JaldeMex.SesuBricksCommonCode
       int count = 0;
       // Three lines per entry numbered by position, e.g. OriUrl0, Cached0, Time0; the time uses
       // the current culture's format and shows DateTime.MinValue for invalidated entries.
-      foreach (var kvp in _cachedUrls)
+      lock (_cachedUrls)
       {
-        info.Append("OriUrl" + count + ": " + kvp.Key.ToString() + "\n");
-        info.Append("Cached" + count + ": " + kvp.Value.LastDetectedUrl.ToString() + "\n");
-        info.Append("Time" + count + ": " + kvp.Value.LastSuccessfulDetection.ToString() + "\n");
-        ++count;
+        foreach (var kvp in _cachedUrls)
+        {
+          info.Append("OriUrl" + count + ": " + kvp.Key.ToString() + "\n");
+          info.Append("Cached" + count + ": " + kvp.Value.LastDetectedUrl.ToString() + "\n");
+          info.Append("Time" + count + ": " + kvp.Value.LastSuccessfulDetection.ToString() + "\n");
+          ++count;
+        }
       }
       return info.ToString();
     }
@@ -105,10 +108,13 @@ namespace JaldeMex.SesuBricksCommonCode
     /// </summary>
     internal static void InvalidateCache()
     {
-      foreach (var kvp in _cachedUrls)
+      lock (_cachedUrls)
       {
-        // also leave the detected url as carrier of information when content is printed out
-        kvp.Value.LastSuccessfulDetection = DateTime.MinValue;
+        foreach (var kvp in _cachedUrls)
+        {
+          // also leave the detected url as carrier of information when content is printed out
+          kvp.Value.LastSuccessfulDetection = DateTime.MinValue;
+        }
       }
     }
     #endregion
@@ -129,15 +135,19 @@ namespace JaldeMex.SesuBricksCommonCode
       var findUrl = true;
       LogLine("GetRedirectedUrl: urlToCheck is " + urlToCheck);
 
-      // first look into the cache
-      if (findUrl && _cachedUrls.ContainsKey(urlToCheck) && (DateTime.Now - _cachedUrls[urlToCheck].LastSuccessfulDetection < CacheDuration))
+      // first look into the cache; the cache itself is locked only for its reads and writes, not
+      // for the lookup
+      lock (_cachedUrls)
       {
-        // A hit needs an age below CacheDuration: found at 08:00 with the 6-hour default, it is
-        // used until just before 14:00. With CacheDuration zero no age qualifies, so every call
-        // does a lookup.
-        urlToUse = _cachedUrls[urlToCheck].LastDetectedUrl;
-        findUrl = false;
-        LogLine("GetRedirectedUrl: returning cached url " + urlToUse);
+        if (findUrl && _cachedUrls.ContainsKey(urlToCheck) && (DateTime.Now - _cachedUrls[urlToCheck].LastSuccessfulDetection < CacheDuration))
+        {
+          // A hit needs an age below CacheDuration: found at 08:00 with the 6-hour default, it is
+          // used until just before 14:00. With CacheDuration zero no age qualifies, so every call
+          // does a lookup.
+          urlToUse = _cachedUrls[urlToCheck].LastDetectedUrl;
+          findUrl = false;
+          LogLine("GetRedirectedUrl: returning cached url " + urlToUse);
+        }
       }
 
       if (findUrl)
@@ -165,18 +175,21 @@ namespace JaldeMex.SesuBricksCommonCode
 
               // An existing entry, such as an invalidated one, is updated in place, because
               // Dictionary.Add would throw on an existing key.
-              if (_cachedUrls.ContainsKey(urlToCheck))
+              lock (_cachedUrls)
               {
-                _cachedUrls[urlToCheck].LastDetectedUrl = redirectUrl;
-                _cachedUrls[urlToCheck].LastSuccessfulDetection = DateTime.Now;
-              }
-              else
-              {
-                _cachedUrls.Add(urlToCheck, new CachedData
+                if (_cachedUrls.ContainsKey(urlToCheck))
                 {
-                  LastDetectedUrl = redirectUrl,
-                  LastSuccessfulDetection = DateTime.Now
-                });
+                  _cachedUrls[urlToCheck].LastDetectedUrl = redirectUrl;
+                  _cachedUrls[urlToCheck].LastSuccessfulDetection = DateTime.Now;
+                }
+                else
+                {
+                  _cachedUrls.Add(urlToCheck, new CachedData
+                  {
+                    LastDetectedUrl = redirectUrl,
+                    LastSuccessfulDetection = DateTime.Now
+                  });
+                }
               }
             }
           }

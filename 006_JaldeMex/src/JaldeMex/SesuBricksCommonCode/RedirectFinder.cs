@@ -48,17 +48,20 @@ namespace JaldeMex.SesuBricksCommonCode
         // Internal function intended to be used by RedirectFinderTest
         internal static string GetCacheContent() 
         {
-            // Iterates the shared dictionary without taking the lock, so a concurrent add from
-            // GetRedirectedUrl can make the enumeration throw.
+            // Iterates the shared dictionary under its own lock, the one GetRedirectedUrl takes
+            // for its reads and adds.
             StringBuilder buffer = new StringBuilder(400);
             int row = 0;
 
-            foreach (KeyValuePair<string, CachedData> entry in _cachedUrls)
+            lock (_cachedUrls)
             {
-                buffer.Append("OriUrl" + row + ": " + entry.Key.ToString() + "\n");
-                buffer.Append("Cached" + row + ": " + entry.Value.LastDetectedUrl.ToString() + "\n");
-                buffer.Append("Time" + row + ": " + entry.Value.LastSuccessfulDetection.ToString() + "\n");
-                row++;
+                foreach (KeyValuePair<string, CachedData> entry in _cachedUrls)
+                {
+                    buffer.Append("OriUrl" + row + ": " + entry.Key.ToString() + "\n");
+                    buffer.Append("Cached" + row + ": " + entry.Value.LastDetectedUrl.ToString() + "\n");
+                    buffer.Append("Time" + row + ": " + entry.Value.LastSuccessfulDetection.ToString() + "\n");
+                    row++;
+                }
             }
 
             return buffer.ToString();
@@ -67,11 +70,14 @@ namespace JaldeMex.SesuBricksCommonCode
         // Internal function intended to be used by RedirectFinderTest
         internal static void InvalidateCache() 
         {
-            foreach (KeyValuePair<string, CachedData> entry in _cachedUrls)
+            lock (_cachedUrls)
             {
-                // Setting the time to MinValue makes the age check exceed CacheDuration, so the
-                // next call re-detects while keeping the old url in the entry.
-                entry.Value.LastSuccessfulDetection = DateTime.MinValue;
+                foreach (KeyValuePair<string, CachedData> entry in _cachedUrls)
+                {
+                    // Setting the time to MinValue makes the age check exceed CacheDuration, so the
+                    // next call re-detects while keeping the old url in the entry.
+                    entry.Value.LastSuccessfulDetection = DateTime.MinValue;
+                }
             }
         }
 
@@ -82,20 +88,23 @@ namespace JaldeMex.SesuBricksCommonCode
             // Default returned value
             string resultUrl = urlToCheck;
 
-            // The cache check reads the dictionary outside the lock; only detection and cache
-            // writes are serialized.
+            // The cache check reads the dictionary under its own lock, outside the detection
+            // lock; only detections are serialized.
             bool needsDetection = true;
 
             LogLine("GetRedirectedUrl: urlToCheck is " + urlToCheck);
 
             // Use cached url if available and lastDetection is less than CacheDuration old
-            if (needsDetection && _cachedUrls.ContainsKey(urlToCheck) && 
-                (DateTime.Now - _cachedUrls[urlToCheck].LastSuccessfulDetection) < CacheDuration)
+            lock (_cachedUrls)
             {
-                resultUrl = _cachedUrls[urlToCheck].LastDetectedUrl;
-                needsDetection = false;
+                if (needsDetection && _cachedUrls.ContainsKey(urlToCheck) && 
+                    (DateTime.Now - _cachedUrls[urlToCheck].LastSuccessfulDetection) < CacheDuration)
+                {
+                    resultUrl = _cachedUrls[urlToCheck].LastDetectedUrl;
+                    needsDetection = false;
 
-                LogLine("GetRedirectedUrl: returning cached url " + resultUrl);
+                    LogLine("GetRedirectedUrl: returning cached url " + resultUrl);
+                }
             }
 
             // Do actual detection if needed
@@ -120,20 +129,23 @@ namespace JaldeMex.SesuBricksCommonCode
                         {
                             // Existing entries are updated in place rather than replaced, keeping
                             // the same object that GetCacheContent and InvalidateCache enumerate.
-                            if (_cachedUrls.ContainsKey(urlToCheck))
+                            lock (_cachedUrls)
                             {
-                                _cachedUrls[urlToCheck].LastDetectedUrl = detectedUrl;
-                                _cachedUrls[urlToCheck].LastSuccessfulDetection = DateTime.Now;
-                            }
-                            else
-                            {
-                                _cachedUrls.Add(
-                                    urlToCheck, 
-                                    new CachedData
-                                    {
-                                        LastDetectedUrl = detectedUrl,
-                                        LastSuccessfulDetection = DateTime.Now
-                                    });
+                                if (_cachedUrls.ContainsKey(urlToCheck))
+                                {
+                                    _cachedUrls[urlToCheck].LastDetectedUrl = detectedUrl;
+                                    _cachedUrls[urlToCheck].LastSuccessfulDetection = DateTime.Now;
+                                }
+                                else
+                                {
+                                    _cachedUrls.Add(
+                                        urlToCheck, 
+                                        new CachedData
+                                        {
+                                            LastDetectedUrl = detectedUrl,
+                                            LastSuccessfulDetection = DateTime.Now
+                                        });
+                                }
                             }
                         }
                     }

@@ -315,12 +315,14 @@ namespace JaldeMex.SutService
                     // Set before the fresh Save, so the new live file carries the new archive
                     // time.
                     LastArchiveTime = DateTime.Now;
+
+                    // The data just moved away is dropped from memory, still under the lock, so no
+                    // setter's change is cleared unarchived. From here on, the archive file is its
+                    // only copy until the upload loop sends it.
+                    ClearGroupInfos();
                 }
                 Global.Log.Info("ArchiveAndResetData: archive was created in " + ArchiveStoragePath);
 
-                // The data just moved away is dropped from memory. From here on, the archive file
-                // is its only copy until the upload loop sends it.
-                ClearGroupInfos();
                 // save a fresh instance
                 lock (_dataSetterAndSaveLock)
                 {
@@ -405,8 +407,16 @@ namespace JaldeMex.SutService
                     if (File.Exists(ArchiveStoragePath))
                     {
                         Global.Log.Info("HandlerUploadWorker: archive file detected");
+                        // An archive made while this one is uploaded replaces the file; it is
+                        // kept for the next cycle.
+                        DateTime uploadedArchiveTime;
+                        lock (_dataSetterAndSaveLock)
+                        {
+                            uploadedArchiveTime = LastArchiveTime;
+                        }
+
                         bool success = DataManager.Instance.UploadAllData();
-                        if (success)
+                        if (success && uploadedArchiveTime == LastArchiveTime)
                         {
                             Global.Log.Info("HandlerUploadWorker: archive file successfully uploaded; it is deleted now.");
                             File.Delete(ArchiveStoragePath);
@@ -549,23 +559,28 @@ namespace JaldeMex.SutService
         {
             GroupInfo groupInfo = null;
 
-            // find the group info object
-            foreach (GroupInfo gi in _groupInfos)
+            // The getters come here without the lock, so the list is searched under it: a setter
+            // may add a group on another thread.
+            lock (_dataSetterAndSaveLock)
             {
-                if (gi.ProductCode == groupSelector.ProductCode && gi.GroupName.Equals(groupSelector.GroupName, StringComparison.CurrentCultureIgnoreCase))
+                // find the group info object
+                foreach (GroupInfo gi in _groupInfos)
                 {
-                    groupInfo = gi;
-                    break;
+                    if (gi.ProductCode == groupSelector.ProductCode && gi.GroupName.Equals(groupSelector.GroupName, StringComparison.CurrentCultureIgnoreCase))
+                    {
+                        groupInfo = gi;
+                        break;
+                    }
                 }
-            }
 
-            // if not found, create it
-            if (groupInfo == null)
-            {
-                if (calledBySetMethod) // no need to create it for the Get methods
+                // if not found, create it
+                if (groupInfo == null)
                 {
-                    groupInfo = new GroupInfo(groupSelector.ProductCode, groupSelector.GroupName);
-                    _groupInfos.Add(groupInfo);
+                    if (calledBySetMethod) // no need to create it for the Get methods
+                    {
+                        groupInfo = new GroupInfo(groupSelector.ProductCode, groupSelector.GroupName);
+                        _groupInfos.Add(groupInfo);
+                    }
                 }
             }
 
@@ -697,9 +712,12 @@ namespace JaldeMex.SutService
         {
             groupSelectors = new List<GroupSelector>();
 
-            foreach (GroupInfo gi in _groupInfos)
+            lock (_dataSetterAndSaveLock)
             {
-                groupSelectors.Add(new GroupSelector(gi.ProductCode, null, gi.GroupName));
+                foreach (GroupInfo gi in _groupInfos)
+                {
+                    groupSelectors.Add(new GroupSelector(gi.ProductCode, null, gi.GroupName));
+                }
             }
         }
 

@@ -106,21 +106,36 @@ namespace JaldeMex.SutService
         protected override void OnStop()
         {
             Global.Log.Info("OnStop: calling SaveBeforeShutdown");
-            // The data is saved before the stop flag is set, while the pipe endpoint may still
-            // accept calls.
+            // The pipe endpoint is closed before the data is saved, so no client call changes it
+            // after the save.
+            _stopWcfServiceWorkerAsap = true;
+            CloseServiceHost();
             DataManager.Instance.SaveBeforeShutdown();
 
-            _stopWcfServiceWorkerAsap = true;
             base.OnStop();
         }
 
         protected override void OnShutdown()
         {
             Global.Log.Info("OnShutdown: calling SaveBeforeShutdown");
+            _stopWcfServiceWorkerAsap = true;
+            CloseServiceHost();
             DataManager.Instance.SaveBeforeShutdown();
 
-            _stopWcfServiceWorkerAsap = true;
             base.OnShutdown();
+        }
+
+        /// <summary>
+        /// Closes the host if the worker has opened it; the worker's own Close afterwards does
+        /// nothing more.
+        /// </summary>
+        private void CloseServiceHost()
+        {
+            ServiceHost host = serviceHost;
+            if (host != null && host.State == CommunicationState.Opened)
+            {
+                host.Close();
+            }
         }
 
         private void CheckForFasterBackgroundThreads()
@@ -175,8 +190,8 @@ namespace JaldeMex.SutService
                 serviceHost.Open();
                 Global.Log.Info("HandlerWcfServiceWorker: WCF service is open now");
 
-                // Keeps the worker thread alive while the host is open; leaving this loop is the
-                // only path that reaches Close.
+                // Keeps the worker thread alive while the host is open; OnStop and OnShutdown close
+                // the host too, before they save.
                 while (!_stopWcfServiceWorkerAsap)
                 {
                     Thread.Sleep(10 * 1000);
