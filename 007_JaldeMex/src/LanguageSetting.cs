@@ -45,10 +45,10 @@ public sealed partial class LanguageSetting : RegistrySetting
         get { return new CultureInfo(GetLcid()); }
         set
         {
-            // Handlers run before the new value is stored, so reading Language inside a handler
-            // still gives the old culture.
-            OnLanguageChanged();
+            // The new value is stored before the handlers run, so reading Language inside a
+            // handler gives the new culture.
             SettingsValue = value.LCID.ToString(CultureInfo.InvariantCulture);
+            OnLanguageChanged();
         }
     }
 

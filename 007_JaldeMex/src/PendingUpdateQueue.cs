@@ -1,7 +1,7 @@
 /*
  * Keeps pending updates in order and hands them out from the front, with one static mutex, shared
- * by every instance, serializing inserts, dequeues and removals. AddRange writes to Items
- * directly, so it skips both the lock and the InsertItem check.
+ * by every instance, serializing inserts, dequeues and removals. AddRange adds through
+ * InsertItem, so it takes the lock and skips duplicates too.
  */
 using System.Collections.ObjectModel;
 using System.Linq;
@@ -21,7 +21,7 @@ public sealed partial class PendingUpdateQueue : Collection<PendingUpdate>
     {
         foreach (var update in updates)
         {
-            Items.Add(update);
+            Add(update);
         }
     }
 
@@ -53,12 +53,12 @@ public sealed partial class PendingUpdateQueue : Collection<PendingUpdate>
 
     protected override void InsertItem(System.Int32 index, PendingUpdate item)
     {
-        // The item is inserted only when the filter's predicate matches some existing entry;
-        // otherwise the call does nothing.
+        // The item is inserted only when the duplicate filter's predicate matches no existing
+        // entry; a duplicate is ignored.
         var filter = new DuplicateUpdateFilter();
         filter.Update = item;
         queueMutex.WaitOne();
-        if (Items.Any(filter.pe))
+        if (!Items.Any(filter.pe))
         {
             base.InsertItem(index, filter.Update);
         }

@@ -272,7 +272,7 @@ public static partial class UpdateDownloadQueue
 
     public static void EnqueueUpdate(PendingUpdate update)
     {
-        pendingUpdates.RemoveItem(update);
+        pendingUpdates.Add(update);
     }
 
     /// <summary>
@@ -527,7 +527,7 @@ public static partial class UpdateDownloadQueue
         if (IsDownloading())
         {
             cancelRequested = true;
-            if (currentUpdate.UpdateInfo[0].IsDownloadBusy)
+            if (currentUpdate != null && currentUpdate.UpdateInfo[0].IsDownloadBusy)
             {
                 currentUpdate.ld();
             }

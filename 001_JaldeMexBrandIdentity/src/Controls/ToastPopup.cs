@@ -48,10 +48,11 @@ namespace JaldeMex.BrandIdentity.Controls
             base.OnOpened(e);
 
             // Only a Toast child is hooked; a popup holding any other child stays open until
-            // IsOpen is cleared elsewhere. The subscription runs on every opening and is never
-            // removed, so a reopened popup adds the handler again.
+            // IsOpen is cleared elsewhere. The subscription runs on every opening, so the handler
+            // of an earlier opening is removed first.
             if (Child is Toast)
             {
+                ((Toast)Child).Dismissed -= this.OnToastDismissed;
                 ((Toast)Child).Dismissed += this.OnToastDismissed;
             }
         }

@@ -383,9 +383,26 @@ namespace JaldeMex.BrandIdentity.Controls
                     addNode = new ListNode() { Indent = parentNode.Indent + 20, AssociatedNode = item };
                     if (parentNode.IsExpanded)
                     {
-                        // Example: parent at index 2 whose Children now count 3, the new item
-                        // included, gets the new row at index 5.
-                        this.cloneCollection.Insert(this.cloneCollection.IndexOf(parentNode) + parentNode.AssociatedNode.Children.Count(), addNode);
+                        // The new row goes below the rows of the siblings before it, their expanded
+                        // descendants included, and above the next sibling's row.
+                        int position = this.cloneCollection.IndexOf(parentNode) + 1;
+                        int siblingsBefore = parentNode.AssociatedNode.Children.TakeWhile(x => x != item).Count();
+                        while (position < this.cloneCollection.Count && this.cloneCollection[position].Indent > parentNode.Indent)
+                        {
+                            if (this.cloneCollection[position].Indent == addNode.Indent)
+                            {
+                                if (siblingsBefore == 0)
+                                {
+                                    break;
+                                }
+
+                                siblingsBefore--;
+                            }
+
+                            position++;
+                        }
+
+                        this.cloneCollection.Insert(position, addNode);
                     }
                 }
 

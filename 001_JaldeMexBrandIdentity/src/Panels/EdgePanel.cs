@@ -8,11 +8,17 @@ namespace JaldeMex.BrandIdentity.Panels
         public static readonly DependencyProperty AlignmentProperty = DependencyProperty.RegisterAttached("Alignment", typeof(EdgeAlignment), typeof(EdgePanel), new PropertyMetadata(EdgeAlignment.OuterTopLeftCorner));
 
         protected override Size MeasureOverride(Size availableSize){
+            Size largestChild = new Size();
             foreach (UIElement child in Children){
                 child.Measure(availableSize);
+                largestChild.Width = System.Math.Max(largestChild.Width, child.DesiredSize.Width);
+                largestChild.Height = System.Math.Max(largestChild.Height, child.DesiredSize.Height);
             }
 
-            return availableSize;
+            // An unbounded size (in a stack panel or scroll viewer) can't be the desired size; the
+            // largest child's size stands in for it.
+            return new Size(double.IsInfinity(availableSize.Width) ? largestChild.Width : availableSize.Width,
+                            double.IsInfinity(availableSize.Height) ? largestChild.Height : availableSize.Height);
         }
 
         protected override Size ArrangeOverride(Size finalSize){

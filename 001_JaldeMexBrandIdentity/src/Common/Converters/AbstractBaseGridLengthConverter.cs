@@ -60,14 +60,14 @@ namespace JaldeMex.BrandIdentity.Common.Converters
                     result = new System.Windows.GridLength(0, System.Windows.GridUnitType.Auto);
                     if (!string.IsNullOrEmpty(parameterValue))
                     {
-                        // When nothing matches, both groups are empty, TryParse of the empty
-                        // string fails, and the result stays Auto.
+                        // When nothing matches, the result stays Auto.
                         Match match = starValueRegex.Match(parameterValue);
 
                         double proportion = 1;
                         // The out argument replaces the default of 1. For "5*", group 1 is "5", so
-                        // proportion becomes 5 and the result below is a 5-star length.
-                        if (double.TryParse(match.Groups[1].Value, out proportion))
+                        // proportion becomes 5 and the result below is a 5-star length. A bare "*"
+                        // has no digits and keeps the proportion 1.
+                        if (match.Success && (match.Groups[1].Value.Length == 0 || double.TryParse(match.Groups[1].Value, out proportion)))
                         {
                             if (string.Compare(match.Groups[2].Value, "*", System.StringComparison.OrdinalIgnoreCase) == 0)
                             {

@@ -28,7 +28,8 @@ namespace JaldeMex.BrandIdentity.Common.Helpers
             }
             else
             {
-                ancestor = VisualTreeHelper.GetParent(control).GetVisualAncestor<T>();
+                // At the root the parent is null, and no ancestor of the type exists.
+                ancestor = VisualTreeHelper.GetParent(control)?.GetVisualAncestor<T>();
             }
 
             return ancestor;
@@ -59,7 +60,7 @@ namespace JaldeMex.BrandIdentity.Common.Helpers
                 else
                 {
                     level--;
-                    ancestor = VisualTreeHelper.GetParent(control).GetVisualAncestor<T>(level);
+                    ancestor = VisualTreeHelper.GetParent(control)?.GetVisualAncestor<T>(level);
                 }
 
                 return ancestor;

@@ -19,6 +19,12 @@ namespace JaldeMex.BrandIdentity.Common.Helpers
         {
             PresentationSource source = PresentationSource.FromVisual(reference);
 
+            // A visual not shown in a window has no source; it gets the scale of the default dpi.
+            if (source == null)
+            {
+                return new Size(1.0, 1.0);
+            }
+
             return new Size(source.CompositionTarget.TransformToDevice.M11, source.CompositionTarget.TransformToDevice.M22);
         }
     }

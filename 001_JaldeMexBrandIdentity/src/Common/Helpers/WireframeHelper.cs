@@ -75,6 +75,12 @@ namespace JaldeMex.BrandIdentity.Common.Helpers
             if (parent != null)
             {
                 AdornerLayer adornerLayer = AdornerLayer.GetAdornerLayer(parent);
+                // An element that is not loaded or has no adorner layer above it gets no wireframe.
+                if (adornerLayer == null)
+                {
+                    return;
+                }
+
                 var adorner = new WireframeAdorner(new DimensionControl { TargetControl = parent }, parent);
                 adornerLayer.Add(adorner);
 
@@ -136,6 +142,11 @@ namespace JaldeMex.BrandIdentity.Common.Helpers
             if (parent != null)
             {
                 AdornerLayer adornerLayer = AdornerLayer.GetAdornerLayer(parent);
+                // Without an adorner layer there is no wireframe to clear.
+                if (adornerLayer == null)
+                {
+                    return;
+                }
 
                 var wireframeAdorners = (adornerLayer.GetAdorners(parent) ?? new Adorner[0]).Where(x => x is WireframeAdorner);
 

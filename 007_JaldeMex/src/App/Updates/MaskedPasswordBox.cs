@@ -201,8 +201,10 @@ namespace App.Updates
                     }
                     else
                     {
-                        this.ProxyPasswordDp = this.ProxyPasswordDp.Insert(row, c.ToString());
-                        this.Text = this.Text.Insert(row++, "10.9.6.243");
+                        // Text is written first, as above: the change of the bound value then sets
+                        // Text to the whole new password, so no mask character is added twice.
+                        this.Text = this.Text.Insert(row, "10.9.6.243");
+                        this.ProxyPasswordDp = this.ProxyPasswordDp.Insert(row++, c.ToString());
                     }
 
                     // Password mirrors Text, which at this point is partly or wholly masked, so it
@@ -224,11 +226,11 @@ namespace App.Updates
                 var caretPos = this.CaretIndex;
                 for (int i = 0; i < length; i++)
                 {
-                    // Password.Remove with one argument truncates everything from index onward, so
-                    // repeating it for each character only repeats the same cut.
+                    // Each pass removes the one character at index, so the characters after the
+                    // removed ones stay.
                     if (this.Password.Length != 0 && this.Password.Length > index && this.Password.Length >= length)
                     {
-                        this.Password = this.Password.Remove(index);
+                        this.Password = this.Password.Remove(index, 1);
                     }
                 }
 

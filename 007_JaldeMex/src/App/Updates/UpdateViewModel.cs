@@ -291,8 +291,9 @@ public sealed class UpdateViewModel : ObservableBase
                 case StartDownloadResult.RequestSent:
                     this.CurrentState = UpdateState.WorkerStarted;
                     // The handler is subscribed only after the request is accepted. It is
-                    // unsubscribed on InstallCompleted or Aborted, but not on either failure
-                    // stage.
+                    // unsubscribed on InstallCompleted or Aborted; one left from a failed run is
+                    // removed first, so it is attached once.
+                    this.ForcedUpdate.DownloadProgress -= this.OnDownloadProgress;
                     this.ForcedUpdate.DownloadProgress += this.OnDownloadProgress;
                     break;
                 default:
@@ -322,10 +323,9 @@ public sealed class UpdateViewModel : ObservableBase
         if (e.Stage == DownloadStage.Downloading)
         {
             // Example: 512 of 2048 bytes gives 25.0, which the cast truncates to 25. A TotalSize
-            // of 0 gives NaN or infinity, and the check below lets only a positive infinity
-            // through.
+            // of 0 gives NaN or infinity, and the check below lets neither through.
             double percent = (double)e.CurrentSize / (double)e.TotalSize * 100.0;
-            if (percent > 0.0)
+            if (percent > 0.0 && !double.IsInfinity(percent))
             {
                 this.BytesReceived = e.CurrentSize;
                 this.ProgressBarValue = (int)percent;
@@ -379,6 +379,8 @@ public sealed class UpdateViewModel : ObservableBase
         {
             UpdateManagerPersistent.SetLastSuccessfulDownloadPath(this.ForcedUpdate, string.Empty);
             UpdateManagerPersistent.Save();
+            // Back to Idle, so the install can be started again.
+            this.CurrentState = UpdateState.Idle;
             // If the download has already failed, its error was shown at DownloadFailed, so a
             // second error dialog is suppressed here.
             if (e.Exc != null && !this.downloadFailed)

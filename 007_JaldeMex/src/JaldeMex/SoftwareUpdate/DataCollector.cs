@@ -148,8 +148,9 @@ namespace JaldeMex.SoftwareUpdate
 		{
 			try
 			{
-				var searcher = new ManagementObjectSearcher("SELECT * FROM Win32_Processor");
-				foreach (ManagementBaseObject baseObject in searcher.Get())
+				using (var searcher = new ManagementObjectSearcher("SELECT * FROM Win32_Processor"))
+				using (ManagementObjectCollection results = searcher.Get())
+				foreach (ManagementBaseObject baseObject in results)
 				{
 					ManagementObject queryObj = baseObject as ManagementObject;
 					if (queryObj != null)
@@ -160,7 +161,6 @@ namespace JaldeMex.SoftwareUpdate
 						break;
 					}
 				}
-				searcher.Dispose();
 			}
 			catch (Exception ex)
 			{
@@ -172,8 +172,9 @@ namespace JaldeMex.SoftwareUpdate
 		{
 			try
 			{
-				var searcher = new ManagementObjectSearcher("SELECT * FROM Win32_BiosSpec");
-				foreach (ManagementBaseObject baseObject in searcher.Get())
+				using (var searcher = new ManagementObjectSearcher("SELECT * FROM Win32_BIOS"))
+				using (ManagementObjectCollection results = searcher.Get())
+				foreach (ManagementBaseObject baseObject in results)
 				{
 					ManagementObject queryObj = baseObject as ManagementObject;
 					if (queryObj != null)
@@ -217,12 +218,11 @@ namespace JaldeMex.SoftwareUpdate
 								break;
 						}
 
-						// Only the first BIOS object is used. The searcher is not disposed when an
-						// exception is thrown.
+						// Only the first BIOS object is used. The searcher and its results are
+						// disposed by the using blocks, also when an exception is thrown.
 						break;  // should only be one instance
 					}
 				}
-				searcher.Dispose();
 			}
 			catch (Exception ex)
 			{
@@ -1162,10 +1162,9 @@ namespace JaldeMex.SoftwareUpdate
             item.SetValue(value);
             _itemsRelatedToUploading.Enqueue(item);
 
-            // The increment is a read followed by a write, not an atomic operation. Concurrent
-            // callers from different threads can therefore lose counts, even though the queue
-            // itself is thread safe.
-            NumItemsAddedToRuntimeQueue = NumItemsAddedToRuntimeQueue + 1;
+            // The increment is atomic, so concurrent callers from different threads lose no
+            // counts.
+            Interlocked.Increment(ref _numItemsAddedToRuntimeQueue);
         }
 
         /// <summary>

@@ -100,6 +100,13 @@ namespace JaldeMex.SoftwareUpdate
             {
                 System.Windows.Application.Current.Dispatcher.Invoke(System.Windows.Input.CommandManager.InvalidateRequerySuggested);
             }
+
+            // Items queued after the loop found the queue empty, while the worker still counted
+            // as busy, were not picked up: the worker starts again for them.
+            if (DownloadQueue.UpdatesInQueue)
+            {
+                StartDownload();
+            }
         }
 
         /// <summary>
@@ -443,7 +450,7 @@ namespace JaldeMex.SoftwareUpdate
             if (IsBusy)
             {
                 _cancelAllDownloadsAsap = true;
-                if (_currentlyDownloading.UpdateInfo[0].IsDownloadBusy)
+                if (_currentlyDownloading != null && _currentlyDownloading.UpdateInfo[0].IsDownloadBusy)
                     _currentlyDownloading.PauseDownloadByProgram();
             }
             Global.Log.Info("StopAllDownloads: returning to caller, IsBusy=" + IsBusy);

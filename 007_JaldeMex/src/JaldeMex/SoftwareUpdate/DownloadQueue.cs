@@ -24,10 +24,14 @@ namespace JaldeMex.SoftwareUpdate
 
         public void EnqueueAll(IEnumerable<UpdateViewModel> updates)
         {
+            // Add reads the insert position before InsertItem takes the mutex, so the whole batch
+            // is added under it: a Dequeue in between would leave that position past the end.
+            Mutex.WaitOne();    // recursive entry allowed
             foreach(var update in updates)
             {
                 Add(update);
             }
+            Mutex.ReleaseMutex();
         }
 
         public UpdateViewModel Dequeue()

@@ -679,12 +679,14 @@ namespace JaldeMex.SoftwareUpdate
         private void HandlerUpdateManagerInformOnCheckForUpdatesFailed(object sender, EventArgs e)
         {
             Global.Log.Info("HandlerUpdateManagerInformOnCheckForUpdatesFailed");
-            // Unlike the other handlers, this one does not check Application.Current for null
-            // before using the dispatcher.
-            Application.Current.Dispatcher.Invoke(new Action(() =>
+            // Like the other handlers, this one skips the popup when there is no application.
+            if (Application.Current != null)
             {
-                PopupManager.Instance.ShowCheckForUpdatesFailed();
-            }));
+                Application.Current.Dispatcher.Invoke(new Action(() =>
+                {
+                    PopupManager.Instance.ShowCheckForUpdatesFailed();
+                }));
+            }
         }
 
         /// <summary>

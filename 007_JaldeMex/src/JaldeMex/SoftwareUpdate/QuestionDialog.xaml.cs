@@ -180,10 +180,11 @@ namespace JaldeMex.SoftwareUpdate
                 LeftButtonContent = Properties.Resources.General_Yes,
                 RightButtonContent = Properties.Resources.General_No,
             };
+            // The answer starts as "keep" (the field, since the property may only be set while the
+            // dialog is shown), so closing without a button does not delete the downloaded files.
+            questionDialog._questionDialogResult = true;
             questionDialog.ShowDialog();
 
-            // Closing without a button reports false, which callers treat as a request to delete
-            // the downloaded files.
             return questionDialog.QuestionDialogResult;
         }
 

@@ -83,8 +83,7 @@ namespace JaldeMex.SoftwareUpdate.ViewModels
 
         /// <summary>
         /// Unparsable text is silently ignored and nothing is saved, so the getter keeps showing
-        /// the old timestamp. Parsing uses the current culture while the getter formats with the
-        /// invariant culture, so the two may disagree.
+        /// the old timestamp. Parsing uses the invariant culture the getter formats with.
         /// </summary>
         public string FailedLastIncreased
         {
@@ -92,7 +91,7 @@ namespace JaldeMex.SoftwareUpdate.ViewModels
             set
             {
                 DateTime d;
-                if (DateTime.TryParse(value, out d))
+                if (DateTime.TryParse(value, CultureInfo.InvariantCulture, DateTimeStyles.None, out d))
                 {
                     UpdateManagerPersistent.CheckForUpdatesFailedLastIncreased = d;
                     UpdateManagerPersistent.Save();
@@ -428,10 +427,10 @@ namespace JaldeMex.SoftwareUpdate.ViewModels
             => UpdateManagerStatistic.GetNumCyclicChecksFailed().ToString();
 
         /// <summary>
-        /// "hh" is a 12-hour clock with no AM/PM marker, so 09:00 and 21:00 both show as 09:00.
+        /// "HH" is a 24-hour clock, so 09:00 and 21:00 read apart.
         /// </summary>
         public string LastStatisticUpload
-            => UpdateManagerStatistic.GetLastStatisticUpload().ToString(@"dd-MMM hh:mm");
+            => UpdateManagerStatistic.GetLastStatisticUpload().ToString(@"dd-MMM HH:mm");
 
         public ICommand RefreshStatistics => new RelayCommand(OnRefreshStatistics);
 

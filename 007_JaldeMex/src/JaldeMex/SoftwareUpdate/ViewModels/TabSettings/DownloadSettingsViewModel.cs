@@ -245,9 +245,12 @@ namespace JaldeMex.SoftwareUpdate.ViewModels.TabSettings
                 else
                 {
                     int valueToCheck;
-                    // The regex allows only digits, but a value too large for int makes TryParse
-                    // fail and leave 0.
-                    int.TryParse(input.ToString(), out valueToCheck);
+                    // The regex allows only digits; a value too large for int fails TryParse and is
+                    // taken as the largest int, so the size rule below refuses it.
+                    if (!int.TryParse(input.ToString(), out valueToCheck))
+                    {
+                        valueToCheck = int.MaxValue;
+                    }
 
                     if (valueToCheck < 1 && downloadDriveLetter == windowsDriveLetter)
                     {

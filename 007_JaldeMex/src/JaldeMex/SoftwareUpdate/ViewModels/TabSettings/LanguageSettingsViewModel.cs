@@ -26,6 +26,8 @@ namespace JaldeMex.SoftwareUpdate.ViewModels.TabSettings
         )
         {
             CheckLocaleOnVeryFirstStartUp();
+            // The first start may have set the language just now.
+            _selectedLanguage = LanguageSettingProperty.Language;
         }
 
         public CultureInfo SelectedCulture
@@ -163,6 +165,7 @@ namespace JaldeMex.SoftwareUpdate.ViewModels.TabSettings
         public override void ResetSettings()
         {
             base.ResetSettings();
+            _selectedLanguage = LanguageSettingProperty.Language;
             OnPropertyChanged("SelectedCulture");
         }
     }

@@ -236,8 +236,13 @@ namespace JaldeMex.SoftwareUpdate.ViewModels.TabUpdates
         private void OnStartInstall()
         {
             // Runs the worker in the background. CanStartInstall keeps this to Idle, and the retry
-            // from OnOpenInFolder is only reachable through the Idle-gated command.
-            _installWorker.RunWorkerAsync();
+            // from OnOpenInFolder is only reachable through the Idle-gated command. The state is
+            // still Idle while the worker starts the download, so a second click finds it busy
+            // and does nothing.
+            if (!_installWorker.IsBusy)
+            {
+                _installWorker.RunWorkerAsync();
+            }
         }
 
 

@@ -878,8 +878,8 @@ namespace JaldeMex.SoftwareUpdate.ViewModels.TabUpdates
                 }
                 else
                 {
-                    // Subscribed before starting so no stage event is lost. It is only detached on
-                    // PROGRESS_FINISHED.
+                    // Subscribed before starting so no stage event is lost. It is detached on
+                    // PROGRESS_FINISHED, or here when the start is refused.
                     UpdateInfo[0].DownloadProgress += HandlerInstallProgress;
 
                     var folder = Path.GetDirectoryName(LastSuccessfulDownloadPath);
@@ -893,11 +893,20 @@ namespace JaldeMex.SoftwareUpdate.ViewModels.TabUpdates
                         Mouse.OverrideCursor = Cursors.Wait;
                         _installRunning = true;
                     }
+                    else
+                    {
+                        UpdateInfo[0].DownloadProgress -= HandlerInstallProgress;
+                    }
                 }
             }
             catch (Exception ex)
             {
                 Global.Log.Error("Could not execute file", ex);
+                // The user is told that the install could not be started.
+                if (Application.Current != null)
+                {
+                    Application.Current.Dispatcher.Invoke(() => ErrorDialog.ShowInstallErrorDialog(ex.Message));
+                }
             }
         }
 
@@ -929,8 +938,10 @@ namespace JaldeMex.SoftwareUpdate.ViewModels.TabUpdates
                 {
                     InstallException = e.Exc;
                 }
-                // Unlike the other branches, this one does not check Application.Current.
-                Application.Current.Dispatcher.Invoke(delegate { Mouse.OverrideCursor = null; });
+                if (Application.Current != null)
+                {
+                    Application.Current.Dispatcher.Invoke(delegate { Mouse.OverrideCursor = null; });
+                }
                 //at least InstallExecutionStarted will be false and a specific error handling will happen in FinalizeInstall()
             }
             else if (e.Stage == DownloadStage.PROGRESS_EXECUTION)
@@ -972,24 +983,32 @@ namespace JaldeMex.SoftwareUpdate.ViewModels.TabUpdates
         {
             if (InstallException != null)
             {
-                Application.Current.Dispatcher.Invoke(() =>
+                // Without a WPF application (the unit-test path) no dialog is shown, and the
+                // install flag is still cleared.
+                if (Application.Current != null)
                 {
-                    if (MainWindow.IsMainWindowClosed)
+                    Application.Current.Dispatcher.Invoke(() =>
                     {
-                        MainWindow.Instance.ShowWindow(false);
-                    }
-                    if (!InstallExecutionStarted)
-                    {
-                        ErrorDialog.ShowValidateDownloadErrorDialog(InstallException.Message);
-                    }
-                    else
-                    {
-                        ErrorDialog.ShowInstallErrorDialog(InstallException.Message);
-                    }
-                });
+                        if (MainWindow.IsMainWindowClosed)
+                        {
+                            MainWindow.Instance.ShowWindow(false);
+                        }
+                        if (!InstallExecutionStarted)
+                        {
+                            ErrorDialog.ShowValidateDownloadErrorDialog(InstallException.Message);
+                        }
+                        else
+                        {
+                            ErrorDialog.ShowInstallErrorDialog(InstallException.Message);
+                        }
+                    });
+                }
                 _installRunning = false;
-                Application.Current.Dispatcher.Invoke(CommandManager.InvalidateRequerySuggested);
-                Application.Current.Dispatcher.Invoke(() => Mouse.OverrideCursor = null);
+                if (Application.Current != null)
+                {
+                    Application.Current.Dispatcher.Invoke(CommandManager.InvalidateRequerySuggested);
+                    Application.Current.Dispatcher.Invoke(() => Mouse.OverrideCursor = null);
+                }
             }
             else
             {
@@ -1113,8 +1132,8 @@ namespace JaldeMex.SoftwareUpdate.ViewModels.TabUpdates
 
         /// <summary>
         /// Clears the queued state and any earlier error. The progress handler is added on every
-        /// call, including the retries in StartDownloadAndWait. Exceptions are shown on the row as
-        /// an error and returned as Error.
+        /// call, including the retries in StartDownloadAndWait, after the one of an earlier call is
+        /// removed. Exceptions are shown on the row as an error and returned as Error.
         /// </summary>
         private StartDownloadResult StartDownload()
         {
@@ -1130,6 +1149,7 @@ namespace JaldeMex.SoftwareUpdate.ViewModels.TabUpdates
                     // Lets the download slow down while the main window is closed.
                     multiPlatformUpdate.ThrottleCallback = MustDownloadBeThrottled;
                 }
+                UpdateInfo[0].DownloadProgress -= availableUpdate_DownloadProgress;
                 UpdateInfo[0].DownloadProgress += availableUpdate_DownloadProgress;
                 returnStartDownloadResult = UpdateInfo[0].StartDownload(LocalDirectory, null, RegistryUtilities.GetProxyDescription(), false);
             }
@@ -1202,15 +1222,23 @@ namespace JaldeMex.SoftwareUpdate.ViewModels.TabUpdates
             {
                 // For any other result try a few more times before waiting for the download.
                 var i = 0;
-                while (StartDownload() != StartDownloadResult.OK && i <= 10)
+                StartDownloadResult retryResult;
+                while ((retryResult = StartDownload()) != StartDownloadResult.OK && i <= 10)
                 {
                     i += 1;
                     Global.Log.Warn("StartDownloadAndWait: starting download NOT succeeded, try to restart the download: " + UpdateInfo[0].Title);
                     Thread.Sleep(200);
                 }
-                Global.Log.Info("StartDownloadAndWait: starting download succeeded, now wait until Update is downloaded" + UpdateInfo[0].Title);
-                WaitToFinish();
-                Global.Log.Info("StartDownloadAndWait: downloading update finished: " + UpdateInfo[0].Title);
+                if (retryResult != StartDownloadResult.OK)
+                {
+                    Global.Log.Error("StartDownloadAndWait: starting download failed after retries for Update: " + UpdateInfo[0].Title);
+                }
+                else
+                {
+                    Global.Log.Info("StartDownloadAndWait: starting download succeeded, now wait until Update is downloaded" + UpdateInfo[0].Title);
+                    WaitToFinish();
+                    Global.Log.Info("StartDownloadAndWait: downloading update finished: " + UpdateInfo[0].Title);
+                }
             }
 
             // Just for statistics in runtime profile

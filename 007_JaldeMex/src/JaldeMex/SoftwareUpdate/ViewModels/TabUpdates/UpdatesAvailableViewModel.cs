@@ -341,7 +341,7 @@ namespace JaldeMex.SoftwareUpdate.ViewModels.TabUpdates
         private void DetermineNewState(object value)
         {
             // Refreshes _selectAll from the updates before comparing it with the requested value.
-            GetCurrentCheckedState();
+            _selectAll = GetCurrentCheckedState();
             // A null current state means the supported updates are partly checked; clicking then
             // applies the requested value as given, and a null request leaves everything
             // unchanged.
@@ -394,9 +394,9 @@ namespace JaldeMex.SoftwareUpdate.ViewModels.TabUpdates
             }
             else
             {
-                // Every update is set, including hidden, disabled or already downloaded ones, not
-                // only those counted for the select-all state.
-                foreach (var availableUpdate in AvailableUpdates)
+                // Checking reaches only the updates counted for the select-all state, not hidden,
+                // disabled or already downloaded ones; unchecking clears every update.
+                foreach (var availableUpdate in value ? availableSupportedUpdates : AvailableUpdates.ToList())
                 {
                     availableUpdate.IsChecked = value;
                 }
