@@ -39,8 +39,8 @@ namespace JaldeMex.Tests.DataCollectorBrick
         [Fact]
         public void RedirectHelper_TracesShowsAndInvalidatesTheCache()
         {
-            // A local server that redirects the ping page; 006's own RedirectFinder fills the cache
-            // (reached by reflection, since 004 holds a class of the same name).
+            // A local server that redirects the ping page; the data collector brick's own RedirectFinder fills the cache
+            // (reached by reflection, since SesuBrick holds a class of the same name).
             TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             int port = ((IPEndPoint)probe.LocalEndpoint).Port;

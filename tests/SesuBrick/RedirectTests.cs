@@ -9,7 +9,7 @@ using Xunit;
 namespace JaldeMex.Tests.SesuBrick
 {
     /// <summary>
-    /// 004's RedirectFinder (reached by reflection, since 006 holds a class of the same name) and its
+    /// SesuBrick's RedirectFinder (reached by reflection, since the data collector brick holds a class of the same name) and its
     /// cache, against an HTTP listener on 127.0.0.1.
     /// </summary>
     public class RedirectTests

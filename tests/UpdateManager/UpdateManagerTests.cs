@@ -14,7 +14,7 @@ namespace JaldeMex.Tests.UpdateManager
 
     /// <summary>
     /// The update manager's jobs, through UpdateManager and UpdateManagerPersistent (static state),
-    /// with the 005 mockups and a server folder made by each test (FLX_SERVER_DIR).
+    /// with the mockups and a server folder made by each test (FLX_SERVER_DIR).
     /// </summary>
     [Collection("FlxServer")]
     public class UpdateManagerTests : IDisposable
