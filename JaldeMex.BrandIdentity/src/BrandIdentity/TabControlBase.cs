@@ -14,9 +14,9 @@ namespace BrandIdentity
 
         private void OnSelectionChanged(object sender, EventArgs args)
         {
-            TabControl ItemsControl = sender as TabControl;
-            FrameworkElement SelectedItem = ItemsControl.ItemContainerGenerator.ContainerFromItem(ItemsControl.SelectedItem) as FrameworkElement;
-            SelectedItem?.BringIntoView();
+            TabControl tabControl = sender as TabControl;
+            FrameworkElement selectedContainer = tabControl.ItemContainerGenerator.ContainerFromItem(tabControl.SelectedItem) as FrameworkElement;
+            selectedContainer?.BringIntoView();
         }
     }
 }
