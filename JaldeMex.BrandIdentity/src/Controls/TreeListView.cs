@@ -182,7 +182,7 @@ namespace JaldeMex.BrandIdentity.Controls
 
             // Every row re-raises HasChildren, so expander glyphs reflect the current children.
             // The cost grows with the number of rows.
-            foreach (ListNode clone in (IEnumerable)this.ItemsSource)
+            foreach (ListNode clone in this.ItemsSource)
             {
                 clone.RaiseChildrenUpdated();
             }
@@ -255,13 +255,13 @@ namespace JaldeMex.BrandIdentity.Controls
         /// <returns>DependencyObject.</returns>
         protected override DependencyObject GetContainerForItemOverride()
         {
-            var tListViewItem = new TreeListViewItem();
+            var container = new TreeListViewItem();
             // Registers this control as a weak listener on every new container. The container's
             // expand and collapse requests then come back through ReceiveWeakEvent with the
             // container as sender.
-            RequestExpandStateEventManager.AddListener(tListViewItem, this);
-            RequestCollapseStateEventManager.AddListener(tListViewItem, this);
-            return tListViewItem;
+            RequestExpandStateEventManager.AddListener(container, this);
+            RequestCollapseStateEventManager.AddListener(container, this);
+            return container;
         }
 
         /// <summary>
@@ -333,13 +333,12 @@ namespace JaldeMex.BrandIdentity.Controls
         /// <param name="e">The <see cref="NotifyCollectionChangedEventArgs"/> instance containing the event data.</param>
         private void OnObservableCollectionCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            var eventArgs = e;
-            switch (eventArgs.Action)
+            switch (e.Action)
             {
                 case NotifyCollectionChangedAction.Add:
                     // The same handler serves the root collection and every subscribed Children
                     // collection, so NewItems may belong to any level.
-                    this.HandleNewlyAddedItems(eventArgs.NewItems);
+                    this.HandleNewlyAddedItems(e.NewItems);
                     break;
                 case NotifyCollectionChangedAction.Remove:
                     break;
@@ -420,21 +419,21 @@ namespace JaldeMex.BrandIdentity.Controls
         {
             // Children that do not raise collection changes are not subscribed, but the recursion
             // still descends through them.
-            var node = parentNode.Children as INotifyCollectionChanged;
-            if (node != null)
+            var observableChildren = parentNode.Children as INotifyCollectionChanged;
+            if (observableChildren != null)
             {
                 // Removing before adding keeps exactly one handler attached. A subtree can be
                 // subscribed both at load and again on expand, and without this each addition
                 // would be handled twice.
-                node.CollectionChanged -= this.OnObservableCollectionCollectionChanged;
-                node.CollectionChanged += this.OnObservableCollectionCollectionChanged;
+                observableChildren.CollectionChanged -= this.OnObservableCollectionCollectionChanged;
+                observableChildren.CollectionChanged += this.OnObservableCollectionCollectionChanged;
             }
 
             // Visits every descendant, so the recursion depth equals the tree depth and the cost
             // grows with the subtree size.
-            foreach (var node2 in parentNode.Children)
+            foreach (var child in parentNode.Children)
             {
-                this.RecursiveListenToCollectionChangedEvent(node2);
+                this.RecursiveListenToCollectionChangedEvent(child);
             }
         }
 
@@ -444,17 +443,17 @@ namespace JaldeMex.BrandIdentity.Controls
         /// <param name="parentNode">The parent node.</param>
         private void RecursiveStopListeningToCollectionChangedEvent(ITreeListViewModel parentNode)
         {
-            var node = parentNode.Children as INotifyCollectionChanged;
-            if (node != null)
+            var observableChildren = parentNode.Children as INotifyCollectionChanged;
+            if (observableChildren != null)
             {
                 // Mirrors the listen step, detaching the same handler at every level of the
                 // subtree.
-                node.CollectionChanged -= this.OnObservableCollectionCollectionChanged;
+                observableChildren.CollectionChanged -= this.OnObservableCollectionCollectionChanged;
             }
 
-            foreach (var node2 in parentNode.Children)
+            foreach (var child in parentNode.Children)
             {
-                this.RecursiveStopListeningToCollectionChangedEvent(node2);
+                this.RecursiveStopListeningToCollectionChangedEvent(child);
             }
         }
     }
