@@ -60,7 +60,7 @@ namespace JaldeMex.BrandIdentity.Common.Converters
                 // brush is frozen, and the original brush is left unchanged. Other brush settings,
                 // such as Opacity, carry over to the copy.
                 SolidColorBrush clonedBrush = originalBrush.Clone();
-                ((SolidColorBrush)clonedBrush).Color = Invert(originalBrush.Color);
+                clonedBrush.Color = Invert(originalBrush.Color);
 
                 convertedValue = clonedBrush;
             }
