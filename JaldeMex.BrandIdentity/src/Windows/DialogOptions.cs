@@ -21,7 +21,7 @@ namespace JaldeMex.BrandIdentity.Windows
         /// Backing fields for the notifying properties below; the caption fields stay null until
         /// the constructor assigns them.
         /// </summary>
-        private string oKButtonText;
+        private string okButtonText;
         private string cancelButtonText;
         private string yesButtonText;
         private string noButtonText;
@@ -82,14 +82,14 @@ namespace JaldeMex.BrandIdentity.Windows
         { 
             get
             {
-                return this.oKButtonText;
+                return this.okButtonText;
             }
 
             set
             {
                 // No equality check is made, so assigning the same text again still raises
                 // PropertyChanged.
-                this.oKButtonText = value;
+                this.okButtonText = value;
                 this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(this.OKButtonText)));
             }
         }
