@@ -56,9 +56,9 @@ namespace JaldeMex.BrandIdentity.Controls
           var treeListView = ItemsControl.ItemsControlFromItemContainer(treeListViewItem) as TreeListView;
           if (treeListView != null)
           {
-            // The object casts force reference equality, so only the same AssociatedNode instance
+            // == on the interface compares references, so only the same AssociatedNode instance
             // matches, not an equal copy.
-            var model = treeListView.FlattenedCollection.FirstOrDefault(x => (object)x == (object)affectedNode.AssociatedNode);
+            var model = treeListView.FlattenedCollection.FirstOrDefault(x => x == affectedNode.AssociatedNode);
             if (model != null)
             {
               var children = model.Children;
