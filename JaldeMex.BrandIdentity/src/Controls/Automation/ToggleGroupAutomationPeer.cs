@@ -34,9 +34,9 @@ namespace JaldeMex.BrandIdentity.Controls.Automation
         /// <returns></returns>
         protected override ItemAutomationPeer CreateItemAutomationPeer(object item)
         {
-			ToggleGroup tg = (ToggleGroup)Owner; 
+			ToggleGroup toggleGroup = (ToggleGroup)Owner; 
 
-			FrameworkElement element = tg.ItemContainerGenerator.ContainerFromItem(item) as FrameworkElement;
+			FrameworkElement element = toggleGroup.ItemContainerGenerator.ContainerFromItem(item) as FrameworkElement;
 
             return new ToggleGroupItemAutomationPeer(item, this);
         }
