@@ -33,10 +33,9 @@ namespace JaldeMex.SutContracts {
         /// </summary>
         public void TakeNewValue(double value) {
             if (this.NumberOfUpdates == 0) {
-                var defaultValue = value;
-                this.Min = defaultValue;
-                this.Max = defaultValue;
-                this.Avg = defaultValue;
+                this.Min = value;
+                this.Max = value;
+                this.Avg = value;
                 this.NumberOfUpdates = 1;
                 return;
             }

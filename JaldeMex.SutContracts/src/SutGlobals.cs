@@ -26,8 +26,8 @@ namespace JaldeMex.SutContracts {
         /// </summary>
         public static string ServiceDataFolder {
             get {
-                var asd = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
-                return Path.Combine(asd, @"JaldeMex\Software Update\SutService");
+                var commonAppData = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
+                return Path.Combine(commonAppData, @"JaldeMex\Software Update\SutService");
             }
         }
 
