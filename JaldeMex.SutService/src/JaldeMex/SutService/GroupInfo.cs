@@ -352,30 +352,25 @@ namespace JaldeMex.SutService
                 // Add numeric values
                 foreach (System.Collections.Generic.KeyValuePair<string, double> pair in NumericProductValues)
                 {
-                    double pairValue = pair.Value;
-                    string tmpdString = pairValue.ToString("F1", wg1NfInfo);
-                    CreateProfileEntry(dataCollectorBrick, GroupName, pair.Key, tmpdString);
-                    Global.Log.DebugFormat(@"Group; {0} item: {1} {2}", GroupName, pair.Key, tmpdString );
+                    string formattedValue = pair.Value.ToString("F1", wg1NfInfo);
+                    CreateProfileEntry(dataCollectorBrick, GroupName, pair.Key, formattedValue);
+                    Global.Log.DebugFormat(@"Group; {0} item: {1} {2}", GroupName, pair.Key, formattedValue );
                 }
 
                 // Add counters
                 foreach (System.Collections.Generic.KeyValuePair<string, double> pair in ProductCounters)
                 {
-                    double pairValue = pair.Value;
-                    string tmpdString = pairValue.ToString("F1", wg1NfInfo);
-                    CreateProfileEntry(dataCollectorBrick, GroupName, pair.Key, tmpdString);
-                    Global.Log.DebugFormat(@"Group; {0} item: {1} {2}", GroupName, pair.Key, tmpdString);
+                    string formattedValue = pair.Value.ToString("F1", wg1NfInfo);
+                    CreateProfileEntry(dataCollectorBrick, GroupName, pair.Key, formattedValue);
+                    Global.Log.DebugFormat(@"Group; {0} item: {1} {2}", GroupName, pair.Key, formattedValue);
                 }
 
                 // Add min avg max
                 foreach (System.Collections.Generic.KeyValuePair<string, MinMaxAvgNou> pair in ProductMinMaxAvgValues)
                 {
-                    double pairValue = pair.Value.Min;
-                    string minPairValue = pairValue.ToString("F1", wg1NfInfo);
-                    pairValue = pair.Value.Max;
-                    string maxPairValue = pairValue.ToString("F1", wg1NfInfo);
-                    pairValue = pair.Value.Avg;
-                    string avgPairValue = pairValue.ToString("F1", wg1NfInfo);
+                    string minPairValue = pair.Value.Min.ToString("F1", wg1NfInfo);
+                    string maxPairValue = pair.Value.Max.ToString("F1", wg1NfInfo);
+                    string avgPairValue = pair.Value.Avg.ToString("F1", wg1NfInfo);
 
                     string numOUpdatesVal = pair.Value.NumberOfUpdates.ToString();
 
@@ -415,11 +410,11 @@ namespace JaldeMex.SutService
     /// <summary>
     /// A failing entry is logged and skipped so one bad item does not stop the rest of the profile.
     /// </summary>
-    internal void CreateProfileEntry(SesuDataCollector col, string groupName, string itemName, string itemValue)
+    internal void CreateProfileEntry(SesuDataCollector dataCollector, string groupName, string itemName, string itemValue)
     {
         try
         {
-            col.Profile.CreateProfileData(groupName, itemName, itemValue);
+            dataCollector.Profile.CreateProfileData(groupName, itemName, itemValue);
         }
         catch (Exception ex)
         {
@@ -459,12 +454,9 @@ namespace JaldeMex.SutService
         //Then add the gathered values
         foreach (System.Collections.Generic.KeyValuePair<string, MinMaxAvgNou> pair in tmpMinMaxAvg)
         {
-            string pairValue = pair.Value.Min.ToString("F1", wg1NfInfo);
-            string strMinPairValue = pairValue;
-            pairValue = pair.Value.Max.ToString("F1", wg1NfInfo);
-            string strMaxPairValue = pairValue;
-            pairValue = pair.Value.Avg.ToString("F1", wg1NfInfo);
-            string strAvgPairValue = pairValue;
+            string strMinPairValue = pair.Value.Min.ToString("F1", wg1NfInfo);
+            string strMaxPairValue = pair.Value.Max.ToString("F1", wg1NfInfo);
+            string strAvgPairValue = pair.Value.Avg.ToString("F1", wg1NfInfo);
 
             string strNumOfUpdatesValue = pair.Value.NumberOfUpdates.ToString();
 
@@ -486,22 +478,22 @@ namespace JaldeMex.SutService
     /// </summary>
     private void AddAppCharacteristics(SesuDataCollector dataCollectorBrick)
     {
-        Dictionary<string, ValueCounter> tmpClCharr = new Dictionary<string, ValueCounter>();
+        Dictionary<string, ValueCounter> characteristicCounters = new Dictionary<string, ValueCounter>();
 
         foreach (ApplicationInfo app in ApplicationInfos.Values)
         {
             foreach (System.Collections.Generic.KeyValuePair<string, string> pair in app.ApplicationCharacteristics)
             {
-                if (!tmpClCharr.ContainsKey(pair.Key))
+                if (!characteristicCounters.ContainsKey(pair.Key))
                 {
-                    tmpClCharr.Add(pair.Key, new ValueCounter());
+                    characteristicCounters.Add(pair.Key, new ValueCounter());
                 }
 
-                tmpClCharr[pair.Key].AddVal(pair.Value); 
+                characteristicCounters[pair.Key].AddVal(pair.Value); 
             }
         }
 
-        foreach (System.Collections.Generic.KeyValuePair<string, ValueCounter> pairAppChar in tmpClCharr)
+        foreach (System.Collections.Generic.KeyValuePair<string, ValueCounter> pairAppChar in characteristicCounters)
         {
             foreach (System.Collections.Generic.KeyValuePair<string, int> pairCharrKeyVal in pairAppChar.Value.Counts)
             {
