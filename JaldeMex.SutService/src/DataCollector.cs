@@ -272,7 +272,7 @@ public sealed class UpdateService : ServiceBase
 public sealed class TypeWhitelistBinder : SerializationBinder
 {
     #region fields
-    private static TypeWhitelistBinder _tolerantSerializationBinder;
+    private static TypeWhitelistBinder _instance;
     #endregion
 
     #region constructors/destructors
@@ -313,11 +313,11 @@ public sealed class TypeWhitelistBinder : SerializationBinder
     /// </summary>
     public static TypeWhitelistBinder GetInstance()
     {
-        if (_tolerantSerializationBinder == null)
+        if (_instance == null)
         {
-            _tolerantSerializationBinder = new TypeWhitelistBinder();
+            _instance = new TypeWhitelistBinder();
         }
-        return _tolerantSerializationBinder;
+        return _instance;
     }
     #endregion
 }

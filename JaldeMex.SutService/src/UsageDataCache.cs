@@ -48,14 +48,14 @@ public sealed class UsageDataCache
     private readonly BackgroundWorker _DataCollect;   // Worker thread for Data collect
     private readonly BackgroundWorker _ArchivingData;  // Worker thread for archiving data
     /// <summary>
-    /// Inverted meaning: true asks DataCollect_DoWork to exit its loop. StartWorkers resets it to
+    /// True asks DataCollect_DoWork to exit its loop. StartWorkers resets it to
     /// false, StopWorkers sets it to true.
     /// </summary>
-    private bool _isDataCollectWorkerRunning = false;   // DataCOllect Thread status
-    private bool _isArchivingWorkerRunning = false; // Archiving Thread status
+    private bool _stopDataCollectWorker = false;   // DataCOllect Thread status
+    private bool _stopArchivingWorker = false; // Archiving Thread status
     private readonly object _locker = new object();
     // the timestamp of the last data file write
-    private DateTime _lastHomeFileReadTime = default(DateTime);
+    private DateTime _lastHomeFileWriteTime = default(DateTime);
     /// <summary>
     /// Both timestamps start at construction time. So the first flush by age waits one full
     /// FlushAgeLimit, and the first monthly export waits 30 days, unless ReloadData replaces the
@@ -140,9 +140,9 @@ public sealed class UsageDataCache
     public void StartWorkers()
     {
         Global.Log.Info("StartComponent FileSave:" + GetSaveLoopDelay().ToString() + ":DataStorage:" + GetLoadLoopDelay().ToString());
-        _isDataCollectWorkerRunning = false;
+        _stopDataCollectWorker = false;
         _DataCollect.RunWorkerAsync();
-        _isArchivingWorkerRunning = false;
+        _stopArchivingWorker = false;
         _ArchivingData.RunWorkerAsync();
     }
     /// <summary>
@@ -151,8 +151,8 @@ public sealed class UsageDataCache
     public void StopWorkers()
     {
         Global.Log.Info("Stop and start data collection thread.");
-        _isDataCollectWorkerRunning = true;
-        _isArchivingWorkerRunning = true;
+        _stopDataCollectWorker = true;
+        _stopArchivingWorker = true;
     }
     public bool HasActiveWorkers()
     {
@@ -160,11 +160,11 @@ public sealed class UsageDataCache
     }
     public DateTime GetLastWriteTime()
     {
-        return _lastHomeFileReadTime;
+        return _lastHomeFileWriteTime;
     }
     private void DataCollect_SetLastTimeCompleteData(DateTime lastTime)
     {
-        _lastHomeFileReadTime = lastTime;
+        _lastHomeFileWriteTime = lastTime;
     }
     /// <summary>
     /// Save loop. It writes the data file when more than 100 values are pending, or when some are
@@ -177,7 +177,7 @@ public sealed class UsageDataCache
         IsWorkerRunning = true;
         Global.Log.Info("Starting collecting data.  Current group counter:" + _groupCounter.ToString() + "|Current archived group counter:" + _archiveGroupCounter.ToString() + "  LastFileTime:" + GetLastWriteTime().ToString());
         bool result;
-        while (!_isDataCollectWorkerRunning)
+        while (!_stopDataCollectWorker)
         {
             try
             {
@@ -299,7 +299,7 @@ public sealed class UsageDataCache
         System.Threading.Thread.Sleep(3000);
         Global.Log.Info("Delete Local ReadXmlFromServer...");
         Archiving_PingServer();
-        while (!_isArchivingWorkerRunning)
+        while (!_stopArchivingWorker)
         {
             try
             {
@@ -375,9 +375,9 @@ public sealed class UsageDataCache
     /// </summary>
     public void ShiftTimestampsBack()
     {
-        _lastHomeFileReadTime = _lastHomeFileReadTime - new TimeSpan(40, 0, 0, 0);
+        _lastHomeFileWriteTime = _lastHomeFileWriteTime - new TimeSpan(40, 0, 0, 0);
         _lastArchiveTime = _lastArchiveTime - new TimeSpan(40, 0, 0, 0);
-        Global.Log.Info(StringResolver.GetString(1056263802) + _lastHomeFileReadTime.ToString() + StringResolver.GetString(1056263693) + _lastArchiveTime.ToString());
+        Global.Log.Info(StringResolver.GetString(1056263802) + _lastHomeFileWriteTime.ToString() + StringResolver.GetString(1056263693) + _lastArchiveTime.ToString());
     }
     private void Archiving_PingServer()
     {
