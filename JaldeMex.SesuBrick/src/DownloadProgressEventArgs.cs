@@ -49,9 +49,9 @@ namespace JaldeMex.SesuBrick
             get { return _currentSize; }
         }
 
-        internal void SetCurrentSize(long stage)
+        internal void SetCurrentSize(long currentSize)
         {
-            _currentSize = stage;
+            _currentSize = currentSize;
         }
 
         /// <summary>
@@ -62,9 +62,9 @@ namespace JaldeMex.SesuBrick
             get { return _totalSize; }
         }
 
-        internal void SetTotalSize(long stage)
+        internal void SetTotalSize(long totalSize)
         {
-            _totalSize = stage;
+            _totalSize = totalSize;
         }
 
         /// <summary>
@@ -78,9 +78,9 @@ namespace JaldeMex.SesuBrick
         /// <summary>
         /// This is private, so the exception can only be set through the constructor.
         /// </summary>
-        private void SetException(Exception stage)
+        private void SetException(Exception exception)
         {
-            _exception = stage;
+            _exception = exception;
         }
     }
 }

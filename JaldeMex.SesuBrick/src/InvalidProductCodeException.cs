@@ -75,9 +75,9 @@ namespace JaldeMex.SesuBrick
         /// <summary>
         /// This is only called from the productCode constructor.
         /// </summary>
-        private void SetProductCode(Guid stage)
+        private void SetProductCode(Guid productCode)
         {
-            _product = stage;
+            _product = productCode;
         }
 
         /// <summary>

@@ -61,9 +61,9 @@ namespace JaldeMex.SesuBrick
             get { return this._server; }
         }
 
-        private void SetServer(string stage)
+        private void SetServer(string server)
         {
-            this._server = stage;
+            this._server = server;
         }
 
         /// <summary>

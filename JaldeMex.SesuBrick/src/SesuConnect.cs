@@ -96,7 +96,7 @@ namespace JaldeMex.SesuBrick
         {
             get { return dirStoragePath; }
         }
-        void SetFncStoragePath(DirectoryInfo dboValue) { dirStoragePath = dboValue; }
+        void SetFncStoragePath(DirectoryInfo storagePath) { dirStoragePath = storagePath; }
 
         /// <summary>
         /// Gets or sets the Sesu proxy definition
@@ -129,7 +129,7 @@ namespace JaldeMex.SesuBrick
                 return _skipMultiPlatformUpdates;
             }
         }
-        void SetSkipMultiPlatformUpdates(bool dboValue) { _skipMultiPlatformUpdates = dboValue; }
+        void SetSkipMultiPlatformUpdates(bool skipMultiPlatformUpdates) { _skipMultiPlatformUpdates = skipMultiPlatformUpdates; }
 
 
         public string Version

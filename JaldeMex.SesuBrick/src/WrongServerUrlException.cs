@@ -64,7 +64,7 @@ namespace JaldeMex.SesuBrick
                 return _server;
             }
         }
-        void SetServer(string dboValue) { _server = dboValue; }
+        void SetServer(string server) { _server = server; }
 
         /// <summary>
         /// Sets the SerializationInfo object with the exception information.
