@@ -33,7 +33,7 @@ namespace JaldeMex.SesuBrick
 		/// <summary>
 		/// FlexConnect connection
 		/// </summary>		
-        private IConnect iConenct = null;
+        private IConnect iConnect = null;
 		private bool bDispose = false;
         private bool _skipMultiPlatformUpdates = false;
 
@@ -61,7 +61,7 @@ namespace JaldeMex.SesuBrick
             {
                 Directory.CreateDirectory(FncStoragePath.FullName);
             }
-            iConenct = CreateFlexConnectIfNotExist(FncStoragePath.FullName);
+            iConnect = CreateFlexConnectIfNotExist(FncStoragePath.FullName);
             connectionCache = new ConnectionCache(this.FncStoragePath);
         }
 
@@ -72,7 +72,7 @@ namespace JaldeMex.SesuBrick
             {
                 Directory.CreateDirectory(FncStoragePath.FullName);
             }
-            iConenct = CreateFlexConnectIfNotExist(FncStoragePath.FullName);
+            iConnect = CreateFlexConnectIfNotExist(FncStoragePath.FullName);
             connectionCache = new ConnectionCache(this.FncStoragePath);
         }
 
@@ -136,33 +136,33 @@ namespace JaldeMex.SesuBrick
         {
             get
             {
-                if (null == iConenct)
+                if (null == iConnect)
                 {
                     return "-1.-1.-1 [Unknown]";
                 }
-                return iConenct.Version;
+                return iConnect.Version;
             }
         }
         public string ClientId
         {
             get
             {
-                if (null == iConenct)
+                if (null == iConnect)
                 {
                     return "Unknown id";
                 }
-                return ((FlxConnectClient.IClient)iConenct).ClientId;
+                return ((FlxConnectClient.IClient)iConnect).ClientId;
             }
         }
         public string StoragePath
         {
             get
             {
-                if (null == iConenct)
+                if (null == iConnect)
                 {
                     return "StoragePath Unknown";
                 }
-                return iConenct.StoragePath;
+                return iConnect.StoragePath;
             }
         }
 	    #endregion // Properties
@@ -198,9 +198,9 @@ namespace JaldeMex.SesuBrick
 			    return;
 			
             // Release managed and unmanaged resources, holded by this object
-			if (disposing && null != iConenct)
+			if (disposing && null != iConnect)
 			{
-				iConenct = null;
+				iConnect = null;
 			}
 			bDispose = true;   // tell the class, that dispose is done
 		} // end Dispose()
@@ -346,7 +346,7 @@ namespace JaldeMex.SesuBrick
             
 		    try
 		    {
-                object mylock;
+                object productLock;
 
                 // The outer lock only guards the dictionary lookup and insertion. It is released
                 // before the per-product lock is taken, so a slow query for one product does not
@@ -355,16 +355,16 @@ namespace JaldeMex.SesuBrick
                 {
                     if (productLocks.ContainsKey(productCode))
                     {
-                        mylock = productLocks[productCode];
+                        productLock = productLocks[productCode];
                     }
                     else
                     {
-                        mylock = new object();
-                        productLocks.Add(productCode, mylock);
+                        productLock = new object();
+                        productLocks.Add(productCode, productLock);
                     }
                 }
 
-                lock (mylock)
+                lock (productLock)
                 {
                     // When multi-platform updates are skipped, mpupdates stays empty and the
                     // method returns an empty collection without contacting the server.
@@ -524,19 +524,19 @@ namespace JaldeMex.SesuBrick
                 // against the registry-configured server, even if another server was requested.
                 iConnect = connectionCache.GetOrCreateConnect(new Guid(fncProductId), fncProductVers, fncCultureId);
             }
-            catch (PublicConnectException PublicConnect)
+            catch (PublicConnectException connectException)
             {
                 Logger.LogError("Exception saying FNC is busy...");
-                Logger.LogError(PublicConnect.Message);
-                Logger.LogError("\tError code: " + PublicConnect.Code.ToString());
-                if ((int)PublicConnect.ErrorCode == 0x73000093)
+                Logger.LogError(connectException.Message);
+                Logger.LogError("\tError code: " + connectException.Code.ToString());
+                if ((int)connectException.ErrorCode == 0x73000093)
                 {
                     Logger.LogError("Throwing an exception!");
-                    throw new NoConnectionException(GetServerUrl(NotificationServer.FromRegistry), PublicConnect);
+                    throw new NoConnectionException(GetServerUrl(NotificationServer.FromRegistry), connectException);
                 }
                 else
                 {
-                    throw new UnknownSesuException(PublicConnect);
+                    throw new UnknownSesuException(connectException);
                 }
             }
 
@@ -574,10 +574,10 @@ namespace JaldeMex.SesuBrick
             // skipped.
             foreach (INotification inotif in collN ?? new List<INotification>())
             {
-                INotificationUpdate nofifUpdate = inotif as INotificationUpdate;
-                if (nofifUpdate != null)
+                INotificationUpdate notificationUpdate = inotif as INotificationUpdate;
+                if (notificationUpdate != null)
                 {
-                    mpupdates.Add(new MultiPlatformUpdate(nofifUpdate, this, notificationServer));
+                    mpupdates.Add(new MultiPlatformUpdate(notificationUpdate, this, notificationServer));
                     
                 }
             }
