@@ -11,8 +11,8 @@ internal sealed class ConnectionCache {
     private readonly DirectoryInfo storageDirectory;
 
     /// <summary>
-    /// Nested by plant id, then line, then pccs; inner maps are created only when a first
-    /// connection is added for that plant or line.
+    /// Nested by product code, then version, then culture id; inner maps are created only when a
+    /// first connection is added for that product or version.
     /// </summary>
     private readonly Dictionary<Guid, Dictionary<string, Dictionary<string,
               IConnect>>> connects = new Dictionary<Guid, Dictionary<string, Dictionary
@@ -29,30 +29,30 @@ internal sealed class ConnectionCache {
         this.storageDirectory = storageDirectory;
     }
 
-    private IConnect FindConnect(Guid plantId, string line, string pccs) {
+    private IConnect FindConnect(Guid productCode, string productVersion, string cultureId) {
         IConnect connect = null;
 
-        // Either level may be missing; both lookups must succeed before the pccs key is tried,
+        // Either level may be missing; both lookups must succeed before the culture key is tried,
         // otherwise the result stays null.
-        if (this.connects.TryGetValue(plantId, out Dictionary<string, Dictionary<string,
-            IConnect>> lines) && lines.TryGetValue(line, out Dictionary<string,
-            IConnect> pccsConnects)) {
-            pccsConnects.TryGetValue(pccs, out connect);
+        if (this.connects.TryGetValue(productCode, out Dictionary<string, Dictionary<string,
+            IConnect>> versions) && versions.TryGetValue(productVersion, out Dictionary<string,
+            IConnect> cultureConnects)) {
+            cultureConnects.TryGetValue(cultureId, out connect);
         }
 
         return connect;
     }
 
-    internal IConnect GetOrCreateConnect(Guid plantId, string line, string pccs) {
-        IConnect connect = this.FindConnect(plantId, line, pccs);
+    internal IConnect GetOrCreateConnect(Guid productCode, string productVersion, string cultureId) {
+        IConnect connect = this.FindConnect(productCode, productVersion, cultureId);
         if (connect == null) {
-            // Path is "<storage>\Plant{GUID in braces, upper case}\<line>\<pccs>", e.g.
-            // "D:\data\Plant{0A1B...}\L2\P07"; only one string is passed, so Path.Combine does no
+            // Path is "<storage>\Plant{GUID in braces, upper case}\<version>\<culture id>", e.g.
+            // "D:\data\Plant{0A1B...}\2.0.0\1033"; only one string is passed, so Path.Combine does no
             // joining here.
             DirectoryInfo folder = new DirectoryInfo(Path.Combine(new string[] { this.storageDirectory.
-                               FullName + "\\" + "Plant" + plantId.ToString("B").ToUpper(
-                               ) + "\\" + line + "\\" + pccs }));
-            // CreateDirectory also makes any missing parent folders, so the plant and line levels
+                               FullName + "\\" + "Plant" + productCode.ToString("B").ToUpper(
+                               ) + "\\" + productVersion + "\\" + cultureId }));
+            // CreateDirectory also makes any missing parent folders, so the product and version levels
             // need not exist first.
             if (!folder.Exists) {
                 Directory.CreateDirectory(folder.FullName);
@@ -60,46 +60,46 @@ internal sealed class ConnectionCache {
 
             connect = ConnectFactory.GetConnect(ClientSettings.DefaultConnectType, folder.FullName);
             
-            this.AddConnect(connect, plantId, line, pccs);
+            this.AddConnect(connect, productCode, productVersion, cultureId);
         } else {
 		    // These log lines run on the cache-hit path, where no connection is created.
-		    Logger.LogInfo("Plant:{" + plantId.ToString("B").ToUpper() + "} line{" + line
-		               + "} Pccs: {" + pccs);
+		    Logger.LogInfo("Plant:{" + productCode.ToString("B").ToUpper() + "} line{" + productVersion
+		               + "} Pccs: {" + cultureId);
 		    Logger.LogInfo("Create a connect to plant folder");
         }
         
         return connect;
     }
 
-    private void AddConnect(IConnect connect, Guid plantId, string line, string pccs) {
-        if (this.connects.TryGetValue(plantId, out Dictionary<string, Dictionary<string,
-            IConnect>> lines)) {
-            Logger.LogInfo("Find guid=" + plantId.ToString("B").ToUpper());
-            if (lines.TryGetValue(line, out Dictionary<string, IConnect> pccsConnects)) {
-                Logger.LogInfo("Find pccsno=" + line);
+    private void AddConnect(IConnect connect, Guid productCode, string productVersion, string cultureId) {
+        if (this.connects.TryGetValue(productCode, out Dictionary<string, Dictionary<string,
+            IConnect>> versions)) {
+            Logger.LogInfo("Find guid=" + productCode.ToString("B").ToUpper());
+            if (versions.TryGetValue(productVersion, out Dictionary<string, IConnect> cultureConnects)) {
+                Logger.LogInfo("Find pccsno=" + productVersion);
                 // Dictionary.Add throws on a duplicate key; this holds only because callers reach
                 // here after FindConnect found no entry for the same keys.
-                pccsConnects.Add(pccs, connect);
-                Logger.LogInfo("Add plant{" + plantId.ToString("B").ToUpper() + "} line{"
-                + line + "} with folder{" + pccs + "}");
+                cultureConnects.Add(cultureId, connect);
+                Logger.LogInfo("Add plant{" + productCode.ToString("B").ToUpper() + "} line{"
+                + productVersion + "} with folder{" + cultureId + "}");
             } else {
-                Logger.LogInfo("Not Find pccsno=" + line);
-                Dictionary<string, IConnect> newPccsConnects = new Dictionary<string, IConnect>() 
-                { { pccs, connect } };
-                lines.Add(line, newPccsConnects);
-                Logger.LogInfo("Add plant{" + plantId.ToString("B").ToUpper() + "} line{"
-                + line + "} Pccs: {" + pccs);
+                Logger.LogInfo("Not Find pccsno=" + productVersion);
+                Dictionary<string, IConnect> newCultureConnects = new Dictionary<string, IConnect>() 
+                { { cultureId, connect } };
+                versions.Add(productVersion, newCultureConnects);
+                Logger.LogInfo("Add plant{" + productCode.ToString("B").ToUpper() + "} line{"
+                + productVersion + "} Pccs: {" + cultureId);
             }
         } else {
-            Logger.LogInfo("Not Find guid=" + plantId.ToString("B").ToUpper());
+            Logger.LogInfo("Not Find guid=" + productCode.ToString("B").ToUpper());
 
-            Dictionary<string, IConnect> newPccsConnects = new Dictionary<string, IConnect>() 
-            { { pccs, connect } };
-            Dictionary<string, Dictionary<string, IConnect>> newLines = new Dictionary
-            <string, Dictionary<string, IConnect>>() { { line, newPccsConnects } };
-            this.connects.Add(plantId, newLines);
-            Logger.LogInfo("Add plant{" + plantId.ToString("B").ToUpper() + "} line{"
-                + line + "} Pccs: {" + pccs);
+            Dictionary<string, IConnect> newCultureConnects = new Dictionary<string, IConnect>() 
+            { { cultureId, connect } };
+            Dictionary<string, Dictionary<string, IConnect>> newVersions = new Dictionary
+            <string, Dictionary<string, IConnect>>() { { productVersion, newCultureConnects } };
+            this.connects.Add(productCode, newVersions);
+            Logger.LogInfo("Add plant{" + productCode.ToString("B").ToUpper() + "} line{"
+                + productVersion + "} Pccs: {" + cultureId);
         }
     }
 }
