@@ -162,14 +162,14 @@ internal sealed class NotificationUpdate : INotificationUpdate, INotification, I
         Collection<ISesuUpdate> updates = new Collection<ISesuUpdate>();
         if (productCode == Constants.ProductCodeUnitTestProduct1 && productVersion.Equals(Constants.ProductVersion_1_0, StringComparison.InvariantCulture))
         {
-            NotificationUpdate _notification = new NotificationUpdate(productCode, productVersion, "E");
-            updates.Add(new MultiPlatformUpdate(_notification, _sesuConnect, notificationServer));
-            _notification = new NotificationUpdate(productCode, productVersion, "1");
-            updates.Add(new MultiPlatformUpdate(_notification, _sesuConnect, notificationServer));
-            _notification = new NotificationUpdate(productCode, productVersion, "5");
-            updates.Add(new MultiPlatformUpdate(_notification, _sesuConnect, notificationServer));
-            _notification = new NotificationUpdate(productCode, productVersion, "10");
-            updates.Add(new MultiPlatformUpdate(_notification, _sesuConnect, notificationServer));
+            NotificationUpdate notification = new NotificationUpdate(productCode, productVersion, "E");
+            updates.Add(new MultiPlatformUpdate(notification, _sesuConnect, notificationServer));
+            notification = new NotificationUpdate(productCode, productVersion, "1");
+            updates.Add(new MultiPlatformUpdate(notification, _sesuConnect, notificationServer));
+            notification = new NotificationUpdate(productCode, productVersion, "5");
+            updates.Add(new MultiPlatformUpdate(notification, _sesuConnect, notificationServer));
+            notification = new NotificationUpdate(productCode, productVersion, "10");
+            updates.Add(new MultiPlatformUpdate(notification, _sesuConnect, notificationServer));
         }
         else
         {
@@ -182,27 +182,25 @@ internal sealed class NotificationUpdate : INotificationUpdate, INotification, I
 
             if (productCode == Constants.ProductCodeGuiUnitTestProduct1 && productVersion.Equals(Constants.ProductVersion_1_0, StringComparison.InvariantCulture))
             {
-                NotificationUpdate _notification = new NotificationUpdate(productCode, productVersion, "2");
-                updates.Add(new MultiPlatformUpdate(_notification, _sesuConnect, notificationServer));
-                _notification = new NotificationUpdate(productCode, productVersion, "3");
-                updates.Add(new MultiPlatformUpdate(_notification, _sesuConnect, notificationServer));
-                _notification = new NotificationUpdate(productCode, productVersion, "4");
-                updates.Add(new MultiPlatformUpdate(_notification, _sesuConnect, notificationServer));
-                _notification = new NotificationUpdate(productCode, productVersion, "5");
-                updates.Add(new MultiPlatformUpdate(_notification, _sesuConnect, notificationServer));
+                NotificationUpdate notification = new NotificationUpdate(productCode, productVersion, "2");
+                updates.Add(new MultiPlatformUpdate(notification, _sesuConnect, notificationServer));
+                notification = new NotificationUpdate(productCode, productVersion, "3");
+                updates.Add(new MultiPlatformUpdate(notification, _sesuConnect, notificationServer));
+                notification = new NotificationUpdate(productCode, productVersion, "4");
+                updates.Add(new MultiPlatformUpdate(notification, _sesuConnect, notificationServer));
+                notification = new NotificationUpdate(productCode, productVersion, "5");
+                updates.Add(new MultiPlatformUpdate(notification, _sesuConnect, notificationServer));
             }
             else if (productCode == Constants.ProductCodeFLM && productVersion.Equals("2.4.0", StringComparison.InvariantCulture))
             {
-                NotificationUpdate _notification = new NotificationUpdate(productCode, productVersion, "1");
-                updates.Add(new MultiPlatformUpdate(_notification, _sesuConnect, notificationServer));
-                _notification = new NotificationUpdate(productCode, productVersion, "E");
-                updates.Add(new MultiPlatformUpdate(_notification, _sesuConnect, notificationServer));
+                NotificationUpdate notification = new NotificationUpdate(productCode, productVersion, "1");
+                updates.Add(new MultiPlatformUpdate(notification, _sesuConnect, notificationServer));
+                notification = new NotificationUpdate(productCode, productVersion, "E");
+                updates.Add(new MultiPlatformUpdate(notification, _sesuConnect, notificationServer));
             }
             else
             {
-                const string message = "product code ";
-                Guid prodCode = productCode;
-                throw new InvalidProductCodeException(message + prodCode.ToString() + " is not supported!");
+                throw new InvalidProductCodeException("product code " + productCode.ToString() + " is not supported!");
             }
         }
 
@@ -517,7 +515,7 @@ internal sealed class NotificationUpdate : INotificationUpdate, INotification, I
         {
             long i;
             for (i = 0; i < downloadSize; i++)
-                _downloadStream.WriteByte((byte)0x41);
+                _downloadStream.WriteByte(0x41);
 
             _downloadStream.Close();
         }
@@ -544,7 +542,7 @@ internal sealed class NotificationUpdate : INotificationUpdate, INotification, I
     }
     private string GetUnitTestDownloadSpeedFactor()
     {
-        string SesuBrickUnitTestDownloadSpeedFactor = "1.0";
+        string speedFactor = "1.0";
         using (RegistryKey localMachineKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32))
         {
             using (RegistryKey subKey = localMachineKey.OpenSubKey("SOFTWARE\\JaldeMex\\Secure Download", false))
@@ -553,12 +551,12 @@ internal sealed class NotificationUpdate : INotificationUpdate, INotification, I
                 {
                     // Reads the 32-bit registry view, so on 64-bit Windows the value is looked up
                     // under the redirected node; a missing key or value keeps "1.0".
-                    SesuBrickUnitTestDownloadSpeedFactor = subKey.GetValue("SesuBrickUnitTestDownloadSpeedFactor", SesuBrickUnitTestDownloadSpeedFactor).ToString();
+                    speedFactor = subKey.GetValue("SesuBrickUnitTestDownloadSpeedFactor", speedFactor).ToString();
                 }
             }
         }
 
-        return SesuBrickUnitTestDownloadSpeedFactor;
+        return speedFactor;
     }
     void INotificationUpdate.Download(string localPath, string fileName, UpdateStatusDelegate statusCallback)
     {
@@ -658,14 +656,14 @@ internal sealed class NotificationUpdate : INotificationUpdate, INotification, I
     }
     public void Dispose()
     {
-        this.Dispose2(true);
+        this.Dispose(true);
         GC.SuppressFinalize(this);
     }
     /// <summary>
     /// Both the shared connection and the open download stream are released only on an explicit
     /// Dispose; nothing is released when disposing is false.
     /// </summary>
-    protected void Dispose2(bool disposing)
+    protected void Dispose(bool disposing)
     {
         if (disposing)
         {
