@@ -60,17 +60,17 @@ namespace JaldeMex.SesuBrick
             // their availability day, size factor and ID offset.
             if ((productCode == Constants.ProductCodeUnitTestProduct1) && productVersion.Equals(Constants.ProductVersion_1_0, StringComparison.InvariantCulture))
             {
-                MockupUpdate mockupUpdateUpdate1 = new MockupUpdate(productCode, productVersion, "XX");
-                updateList.Add(new MultiPlatformUpdate(mockupUpdateUpdate1, _connect, notificationServer));
+                MockupUpdate mockupUpdate1 = new MockupUpdate(productCode, productVersion, "XX");
+                updateList.Add(new MultiPlatformUpdate(mockupUpdate1, _connect, notificationServer));
 
-                MockupUpdate mockupUpdateUpdate2 = new MockupUpdate(productCode, productVersion, "01");
-                updateList.Add(new MultiPlatformUpdate(mockupUpdateUpdate2, _connect, notificationServer));
+                MockupUpdate mockupUpdate2 = new MockupUpdate(productCode, productVersion, "01");
+                updateList.Add(new MultiPlatformUpdate(mockupUpdate2, _connect, notificationServer));
 
-                MockupUpdate mockupUpdateUpdate3 = new MockupUpdate(productCode, productVersion, "02");
-                updateList.Add(new MultiPlatformUpdate(mockupUpdateUpdate3, _connect, notificationServer));
+                MockupUpdate mockupUpdate3 = new MockupUpdate(productCode, productVersion, "02");
+                updateList.Add(new MultiPlatformUpdate(mockupUpdate3, _connect, notificationServer));
 
-                MockupUpdate mockupUpdateUpdate4 = new MockupUpdate(productCode, productVersion, "03");
-                updateList.Add(new MultiPlatformUpdate(mockupUpdateUpdate4, _connect, notificationServer));
+                MockupUpdate mockupUpdate4 = new MockupUpdate(productCode, productVersion, "03");
+                updateList.Add(new MultiPlatformUpdate(mockupUpdate4, _connect, notificationServer));
             }
             else if ((productCode == Constants.ProductCodeUnitTestProduct1) && !productVersion.Equals("1.1", StringComparison.InvariantCulture))
             {
@@ -81,27 +81,27 @@ namespace JaldeMex.SesuBrick
             else if ((productCode == Constants.ProductCodeGuiUnitTestProduct1) && productVersion.Equals(Constants.ProductVersion_1_0, StringComparison.InvariantCulture))
             {
                 // 4 updates for the Graphical UI Test
-                MockupUpdate mockupUpdateUpdate1 = new MockupUpdate(productCode, productVersion, "1");
+                MockupUpdate mockupUpdate1 = new MockupUpdate(productCode, productVersion, "1");
                 // Suffixes 1 to 4 give IDs 99911 to 99914, availability dates 1 to 4 May 2015 and
                 // sizes from 113664 to 454656 bytes (suffix times 111 KiB).
-                updateList.Add(new MultiPlatformUpdate(mockupUpdateUpdate1, _connect, notificationServer));
+                updateList.Add(new MultiPlatformUpdate(mockupUpdate1, _connect, notificationServer));
 
-                MockupUpdate mockupUpdateUpdate2 = new MockupUpdate(productCode, productVersion, "2");
-                updateList.Add(new MultiPlatformUpdate(mockupUpdateUpdate2, _connect, notificationServer));
+                MockupUpdate mockupUpdate2 = new MockupUpdate(productCode, productVersion, "2");
+                updateList.Add(new MultiPlatformUpdate(mockupUpdate2, _connect, notificationServer));
 
-                MockupUpdate mockupUpdateUpdate3 = new MockupUpdate(productCode, productVersion, "3");
-                updateList.Add(new MultiPlatformUpdate(mockupUpdateUpdate3, _connect, notificationServer));
+                MockupUpdate mockupUpdate3 = new MockupUpdate(productCode, productVersion, "3");
+                updateList.Add(new MultiPlatformUpdate(mockupUpdate3, _connect, notificationServer));
 
-                MockupUpdate mockupUpdateUpdate4 = new MockupUpdate(productCode, productVersion, "4");
-                updateList.Add(new MultiPlatformUpdate(mockupUpdateUpdate4, _connect, notificationServer));
+                MockupUpdate mockupUpdate4 = new MockupUpdate(productCode, productVersion, "4");
+                updateList.Add(new MultiPlatformUpdate(mockupUpdate4, _connect, notificationServer));
             }
             else if ((productCode == Constants.ProductCodeFLM) && productVersion.Equals("1.6.0.0", StringComparison.InvariantCulture))
             {
-                MockupUpdate mockupUpdateUpdate1 = new MockupUpdate(productCode, productVersion, "2015_01");
-                updateList.Add(new MultiPlatformUpdate(mockupUpdateUpdate1, _connect, notificationServer));
+                MockupUpdate mockupUpdate1 = new MockupUpdate(productCode, productVersion, "2015_01");
+                updateList.Add(new MultiPlatformUpdate(mockupUpdate1, _connect, notificationServer));
 
-                MockupUpdate mockupUpdateUpdate2 = new MockupUpdate(productCode, productVersion, "01");
-                updateList.Add(new MultiPlatformUpdate(mockupUpdateUpdate2, _connect, notificationServer));
+                MockupUpdate mockupUpdate2 = new MockupUpdate(productCode, productVersion, "01");
+                updateList.Add(new MultiPlatformUpdate(mockupUpdate2, _connect, notificationServer));
             }
             else
             {
@@ -235,8 +235,7 @@ namespace JaldeMex.SesuBrick
         string INotification.AdditionalInfoURL { get { return _additionalInfoURL; } }
 
         /// <summary>
-        /// Formatted with the current culture's short date pattern, unlike ID, which uses the
-        /// invariant culture.
+        /// Formatted with the invariant culture's short date pattern, like ID.
         /// </summary>
         string INotification.AvailabilityDate { get { return _availabilityDate.ToString("d", CultureInfo.InvariantCulture); } }
 
@@ -522,7 +521,7 @@ namespace JaldeMex.SesuBrick
         {
             // Defaults to "1" when the key or value is missing; the 32-bit registry view is opened
             // explicitly, so a 64-bit process reads the same value a 32-bit one would.
-            string DownloadSpeed = "1";
+            string downloadSpeed = "1";
             using (RegistryKey baseKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32))
             {
                 using (RegistryKey registryKey = baseKey.OpenSubKey("Software\\JaldeMex\\Software Update\\", false))
@@ -531,11 +530,11 @@ namespace JaldeMex.SesuBrick
                     {
                         // The stored value is turned into text whatever its registry type, so
                         // Download's parsing always receives a string.
-                        DownloadSpeed = registryKey.GetValue("MockupDownloadSpeed", DownloadSpeed).ToString();
+                        downloadSpeed = registryKey.GetValue("MockupDownloadSpeed", downloadSpeed).ToString();
                     }
                 }
             }
-            return DownloadSpeed;
+            return downloadSpeed;
         }
 
         void INotificationUpdate.Download(string targetFolderPath, string targetFileName, UpdateStatusDelegate statusDelegate)
