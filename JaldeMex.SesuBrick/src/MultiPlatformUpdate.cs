@@ -26,15 +26,15 @@ namespace JaldeMex.SesuBrick
         private DateTime? _lastReceivedProgressEventTime;
         private string _productName = string.Empty;
 
-        internal MultiPlatformUpdate(INotificationUpdate update, SesuConnect connect, NotificationServer s)
+        internal MultiPlatformUpdate(INotificationUpdate update, SesuConnect connect, NotificationServer server)
         {
-            // Only connect is checked here; update and s may be null.
+            // Only connect is checked here; update may be null.
             if (connect == null)
             {
                 throw new ArgumentNullException(Resources.ConnectNullException);
             }
             this.Connect = connect;
-            this.Server = s;
+            this.Server = server;
             FlxUpdate = update;
             ErrorsDuringLastDownload = string.Empty;
         }
