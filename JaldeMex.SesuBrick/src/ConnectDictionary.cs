@@ -47,15 +47,15 @@ namespace JaldeMex.SesuBrick
         {
             IConnect Connect = null;
             // Check for product code
-            Dictionary<string, Dictionary<string, IConnect>> Tmp1;
-            if (_fncConnects.TryGetValue(productCode, out Tmp1))
+            Dictionary<string, Dictionary<string, IConnect>> TmpVersion;
+            if (_fncConnects.TryGetValue(productCode, out TmpVersion))
             {
                 // Check for product version
-                Dictionary<string, IConnect> Tmp2;
-                if (Tmp1.TryGetValue(productVersion, out Tmp2))
+                Dictionary<string, IConnect> TmpLanguage;
+                if (TmpVersion.TryGetValue(productVersion, out TmpLanguage))
                 {
                     //  Check for language specific IConnect
-                    Tmp2.TryGetValue(productLanguage, out Connect);
+                    TmpLanguage.TryGetValue(productLanguage, out Connect);
 
                 }
             }
