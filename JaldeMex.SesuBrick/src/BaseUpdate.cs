@@ -111,7 +111,7 @@ namespace JaldeMex.SesuBrick
             public string TargetFileName;
             public string DownloadAddress;
         }
-        internal StartDownloadResult StartDownload(BaseUpdate.DownloadProperties downloadProperties, bool executeAfterDownload, DoWorkEventHandler doWorkEventHandler, ProxyDescription pDescription)
+        internal StartDownloadResult StartDownload(BaseUpdate.DownloadProperties downloadProperties, bool executeAfterDownload, DoWorkEventHandler doWorkEventHandler, ProxyDescription proxyDescription)
         {
             StartDownloadResult returnValue = StartDownloadResult.Succeeded;
             // Clears the error text from the previous download, since the setter treats an empty
@@ -182,11 +182,11 @@ namespace JaldeMex.SesuBrick
                     // and credentials are reset so settings from a reused context do not carry
                     // over.
                     currentSessionDownloadContext.Communicator.ProxyUseDefaultCredentials = true;
-                    if (pDescription != null)
+                    if (proxyDescription != null)
                     {
-                        currentSessionDownloadContext.Communicator.Server = pDescription.ProxyAddress;
-                        currentSessionDownloadContext.Communicator.ProxyCredentials = pDescription.ProxyCredential;
-                        Logger.LogInfo("INFO proxyAddress=" + pDescription.ProxyAddress);
+                        currentSessionDownloadContext.Communicator.Server = proxyDescription.ProxyAddress;
+                        currentSessionDownloadContext.Communicator.ProxyCredentials = proxyDescription.ProxyCredential;
+                        Logger.LogInfo("INFO proxyAddress=" + proxyDescription.ProxyAddress);
                     }
                     else
                     {
