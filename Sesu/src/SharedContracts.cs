@@ -50,11 +50,11 @@ public interface ISettingsItem
     /// The dynamic members let each item expose its own value type, such as string or the item
     /// itself.
     /// </summary>
-    dynamic RegistryValue2 { get; set; }
+    dynamic SettingsValue { get; set; }
 
-    dynamic DefaultValueStore2 { get; set; }
+    dynamic DefaultValue { get; set; }
 
-    dynamic FileValue2 { get; set; }
+    dynamic SettingsValueInFile { get; set; }
 }
 
 #if OTHER_VERSION_CONTRACTS

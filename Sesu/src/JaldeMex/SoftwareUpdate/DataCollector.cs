@@ -894,9 +894,9 @@ namespace JaldeMex.SoftwareUpdate
                     {
                         if (IsAllowedDataCollectorServiceSetting(settingsItem))
                         {
-                            CollectAndUploadSetting(settingsItem.ReadSettingsName(), settingsItem.RegistryValue2);
+                            CollectAndUploadSetting(settingsItem.ReadSettingsName(), settingsItem.SettingsValue);
 
-                            Global.Log.InfoFormat("Uploading Settings {0}: {1}", settingsItem.ReadSettingsName(), settingsItem.RegistryValue2);
+                            Global.Log.InfoFormat("Uploading Settings {0}: {1}", settingsItem.ReadSettingsName(), settingsItem.SettingsValue);
                         }
                     }
                 }

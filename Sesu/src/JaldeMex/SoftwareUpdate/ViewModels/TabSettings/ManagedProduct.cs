@@ -63,13 +63,13 @@ namespace JaldeMex.SoftwareUpdate.ViewModels.TabSettings
 
         public ManagedProduct SettingsValue
         {
-            get { return ((ISettingsItem)this).RegistryValue2; }
+            get { return ((ISettingsItem)this).SettingsValue; }
         }
 
         /// <summary>
         /// The item is its own value; writes to these slots are ignored.
         /// </summary>
-        object ISettingsItem.FileValue2
+        object ISettingsItem.SettingsValueInFile
         {
             get { return this; }
             set { }
@@ -84,13 +84,13 @@ namespace JaldeMex.SoftwareUpdate.ViewModels.TabSettings
         {
         }
 
-        object ISettingsItem.RegistryValue2
+        object ISettingsItem.SettingsValue
         {
             get { return this; }
             set { }
         }
 
-        object ISettingsItem.DefaultValueStore2
+        object ISettingsItem.DefaultValue
         {
             get { return attachedData; }
             // This slot stores arbitrary data for the row instead of a default value.

@@ -31,20 +31,20 @@ namespace JaldeMex.SoftwareUpdate.ViewModels.TabSettings
 
         public string SettingsValue
         {
-            get { return ((ISettingsItem)this).RegistryValue2; }
-            set { ((ISettingsItem)this).RegistryValue2 = value; }
+            get { return ((ISettingsItem)this).SettingsValue; }
+            set { ((ISettingsItem)this).SettingsValue = value; }
         }
 
         public string SettingsValueInFile
         {
-            get { return ((ISettingsItem)this).FileValue2; }
-            set { ((ISettingsItem)this).FileValue2 = value; }
+            get { return ((ISettingsItem)this).SettingsValueInFile; }
+            set { ((ISettingsItem)this).SettingsValueInFile = value; }
         }
 
         public string DefaultValue
         {
-            get { return ((ISettingsItem)this).DefaultValueStore2; }
-            set { ((ISettingsItem)this).DefaultValueStore2 = value; }
+            get { return ((ISettingsItem)this).DefaultValue; }
+            set { ((ISettingsItem)this).DefaultValue = value; }
         }
 
         string ISettingsItem.ReadSettingsName()
@@ -57,7 +57,7 @@ namespace JaldeMex.SoftwareUpdate.ViewModels.TabSettings
             _settingsName = name;
         }
 
-        object ISettingsItem.RegistryValue2
+        object ISettingsItem.SettingsValue
         {
             // Every read goes to the registry; nothing is cached.
             get { return RegistryUtilities.ReadSettingFromRegistry(SettingsName, DefaultValue); }
@@ -78,7 +78,7 @@ namespace JaldeMex.SoftwareUpdate.ViewModels.TabSettings
             }
         }
 
-        object ISettingsItem.FileValue2
+        object ISettingsItem.SettingsValueInFile
         {
             get
             {
@@ -97,7 +97,7 @@ namespace JaldeMex.SoftwareUpdate.ViewModels.TabSettings
             }
         }
 
-        dynamic ISettingsItem.DefaultValueStore2
+        dynamic ISettingsItem.DefaultValue
         {
             get { return _defaultValue; }
             set { _defaultValue = value; }

@@ -56,7 +56,7 @@ namespace JaldeMex.SoftwareUpdate.ViewModels.TabSettings
             {
                 foreach (ISettingsProperty setting in Settings)
                 {
-                    setting.RegistryValue2 = setting.DefaultValueStore2;
+                    setting.SettingsValue = setting.DefaultValue;
                 }
             }
         }
