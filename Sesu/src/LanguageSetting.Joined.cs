@@ -31,7 +31,7 @@ public sealed partial class LanguageSetting
         /// <summary>
         /// True for the culture with the LCID this matcher looks for.
         /// </summary>
-        public bool pq(CultureInfo culture)
+        public bool Matches(CultureInfo culture)
         {
             return culture.LCID == Lcid;
         }

@@ -36,7 +36,7 @@ public sealed partial class LanguageSetting : RegistrySetting
         };
 
 
-    public LanguageSetting() : base(AppKeys.LookupKey02, new CultureInfo(DefaultCultureName).LCID.ToString(CultureInfo.InvariantCulture))
+    public LanguageSetting() : base(AppKeys.LanguageKey, new CultureInfo(DefaultCultureName).LCID.ToString(CultureInfo.InvariantCulture))
     {
     }
 
@@ -86,7 +86,7 @@ public sealed partial class LanguageSetting : RegistrySetting
         handler?.Invoke(null, EventArgs.Empty);
     }
 
-    private System.Int32 GetLcid()
+    private int GetLcid()
     {
         int lcid;
         try
@@ -109,11 +109,11 @@ public sealed partial class LanguageSetting : RegistrySetting
         return lcid;
     }
 
-    private bool IsSupported(System.Int32 lcid)
+    private bool IsSupported(int lcid)
     {
         var matcher = new LanguageIdMatcher();
         matcher.Lcid = lcid;
-        return Languages.Any(matcher.pq);
+        return Languages.Any(matcher.Matches);
     }
 
     private sealed partial class LanguageIdMatcher
