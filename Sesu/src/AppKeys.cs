@@ -10,7 +10,7 @@ public static class AppKeys
     /// runs once per field.
     /// </summary>
     public static string LookupKey01 = StringLookup.qh(1046457192);
-    public static string LookupKey02 = StringLookup.qh(1046458974);
+    public static string LanguageKey = StringLookup.qh(1046458974);
     /// <summary>
     /// DailyUpdateTask passes this literal to its base constructor, so renaming it changes the
     /// daily task's key.
@@ -26,7 +26,7 @@ public static class AppKeys
     public static string LookupKey07 = StringLookup.qh(1046459085);
     public static string LookupKey08 = StringLookup.qh(1046459067);
     public static string LookupKey09 = StringLookup.qh(1046459043);
-    public static string LookupKey10 = StringLookup.qh(1046459020);
+    public static string ProfileActivationKey = StringLookup.qh(1046459020);
     public static string LookupKey11 = StringLookup.qh(1046459246);
     public static string LookupKey12 = StringLookup.qh(1046459214);
     public static string LookupKey13 = StringLookup.qh(1046459187);

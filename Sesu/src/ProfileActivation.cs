@@ -7,7 +7,7 @@ using JaldeMex.SoftwareUpdate.ViewModels.TabSettings;
 
 public sealed class ProfileActivation : RegistrySetting
 {
-    public ProfileActivation() : base(AppKeys.LookupKey10, StringLookup.qh(1046456921))
+    public ProfileActivation() : base(AppKeys.ProfileActivationKey, StringLookup.qh(1046456921))
     {
     }
 
