@@ -27,7 +27,7 @@ public sealed partial class PendingUpdateQueue : Collection<PendingUpdate>
 
     public PendingUpdate Dequeue()
     {
-        var update = (PendingUpdate) null;
+        PendingUpdate update = null;
         queueMutex.WaitOne();
         try
         {
@@ -51,7 +51,7 @@ public sealed partial class PendingUpdateQueue : Collection<PendingUpdate>
         queueMutex.ReleaseMutex();
     }
 
-    protected override void InsertItem(System.Int32 index, PendingUpdate item)
+    protected override void InsertItem(int index, PendingUpdate item)
     {
         // The item is inserted only when the duplicate filter's predicate matches no existing
         // entry; a duplicate is ignored.

@@ -144,16 +144,16 @@ namespace App.Updates
                         }
                         else if (key == Key.Back && this.CaretIndex > 0)
                         {
-                            var temp = this.CaretIndex;
+                            var newCaretIndex = this.CaretIndex;
                             // When deleting before the end, the caret ends one place left; at the
                             // very end, Text shrinks and the caret stays at its old index.
                             if (this.CaretIndex > 0 && this.CaretIndex < this.Text.Length)
                             {
-                                temp--;
+                                newCaretIndex--;
                             }
 
                             this.RemoveText(this.CaretIndex - 1, 1);
-                            this.CaretIndex = temp;
+                            this.CaretIndex = newCaretIndex;
                         }
 
                         e.Handled = true;
@@ -179,8 +179,8 @@ namespace App.Updates
                 var characters = input.ToCharArray();
                 foreach (char c in characters)
                 {
-                    var row = this.CaretIndex;
-                    if (row == this.Text.Length)
+                    var caretIndex = this.CaretIndex;
+                    if (caretIndex == this.Text.Length)
                     {
                         // Restarting the timer on each appended character means only the newest
                         // one is ever left unmasked.
@@ -193,7 +193,7 @@ namespace App.Updates
                             this.ProxyPasswordDp = ApplicationHost.mz().ProxySettings.ProxyServerPassword;
                         }
 
-                        this.Text = this.Text.Insert(row++, c.ToString());
+                        this.Text = this.Text.Insert(caretIndex++, c.ToString());
                         // When the caret is at the end, the character is appended to the bound
                         // value; in the middle it is inserted at the caret position, so that value
                         // follows the caret while Text holds only mask characters.
@@ -203,15 +203,15 @@ namespace App.Updates
                     {
                         // Text is written first, as above: the change of the bound value then sets
                         // Text to the whole new password, so no mask character is added twice.
-                        this.Text = this.Text.Insert(row, "10.9.6.243");
-                        this.ProxyPasswordDp = this.ProxyPasswordDp.Insert(row++, c.ToString());
+                        this.Text = this.Text.Insert(caretIndex, "10.9.6.243");
+                        this.ProxyPasswordDp = this.ProxyPasswordDp.Insert(caretIndex++, c.ToString());
                     }
 
                     // Password mirrors Text, which at this point is partly or wholly masked, so it
                     // holds asterisks rather than the typed characters.
                     this.Password = this.Text;
                     this.MaskText();
-                    this.CaretIndex = row;
+                    this.CaretIndex = caretIndex;
                 }
             }
             catch (Exception)
@@ -258,11 +258,11 @@ namespace App.Updates
             try
             {
                 this.maskTimer.Stop();
-                var row = this.CaretIndex;
+                var caretIndex = this.CaretIndex;
                 // The length is kept, so the caret position saved above is still valid after the
                 // text is replaced.
                 this.Text = new string('*', this.Text.Length);
-                this.CaretIndex = row;
+                this.CaretIndex = caretIndex;
             }
             catch (Exception)
             {

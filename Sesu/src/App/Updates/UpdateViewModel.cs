@@ -302,10 +302,10 @@ public sealed class UpdateViewModel : ObservableBase
                     break;
             }
         }
-        catch (Exception arg)
+        catch (Exception exception)
         {
-            ErrorLogger.Invoke(StringLookup.qh(1046461401) + arg);
-            this.ShowError(StringLookup.qh(1046461348) + arg.Message);
+            ErrorLogger.Invoke(StringLookup.qh(1046461401) + exception);
+            this.ShowError(StringLookup.qh(1046461348) + exception.Message);
         }
     }
 
