@@ -92,7 +92,7 @@ namespace JaldeMex.SoftwareUpdate
 
         #region Methods
 
-        private bool CheckIfScheduleInEffect()
+        private bool IsProfileUploadActivated()
 		{
 			ProfileActivation profileActivation = new ProfileActivation();
 			return profileActivation.IsActivated;
@@ -130,7 +130,7 @@ namespace JaldeMex.SoftwareUpdate
 			CollectAndUploadWin32_ProcessorProfileData();
             CollectAndUploadSystemParametersProfileData();
 
-			if (CheckIfScheduleInEffect() == true)
+			if (IsProfileUploadActivated() == true)
 			{
 				_profiler.Profile.UploadProfileData(false);
 			}
@@ -276,7 +276,7 @@ namespace JaldeMex.SoftwareUpdate
 
             AddProfileValue(DataCollectorNames.FncClientIds, GetFncClientIds());
 
-			if (CheckIfScheduleInEffect() == true)
+			if (IsProfileUploadActivated() == true)
 			{
 				_profiler.Profile.UploadProfileData(false);
 			}
@@ -314,7 +314,7 @@ namespace JaldeMex.SoftwareUpdate
 		private string GetDotPerInch()
 		{
 			string dotPerInch = string.Empty;
-			double x = -1;
+			double scale = -1;
 			
             try
 			{
@@ -325,19 +325,19 @@ namespace JaldeMex.SoftwareUpdate
                     new Action(
                         delegate
                         {
-                            x = GetWindowsResolutionScale();
+                            scale = GetWindowsResolutionScale();
                         }
                         ));
 
-                // x stays -1 when there is no main window or no presentation source, and the
+                // scale stays -1 when there is no main window or no presentation source, and the
                 // caller then skips the DotsPerInch entry.
-                if (x > 0)
+                if (scale > 0)
                 {
 					// The scale factor is rounded to the nearest quarter before it becomes DPI.
 					// For example, 1.25 gives round(5.0) = 5, and 5 / 0.04 = 125, so "125" is
 					// reported. This matches 1.25 * 96 = 120 DPI only approximately, which shows
 					// the value is a percentage-like figure rather than true DPI.
-					dotPerInch = Convert.ToString(Convert.ToInt32(Math.Round(x * 4.0, 0) / 0.04), CultureInfo.InvariantCulture);
+					dotPerInch = Convert.ToString(Convert.ToInt32(Math.Round(scale * 4.0, 0) / 0.04), CultureInfo.InvariantCulture);
 				}
 			}
 			catch (Exception ex)
@@ -350,16 +350,16 @@ namespace JaldeMex.SoftwareUpdate
 
         private double GetWindowsResolutionScale()
         {
-            double x = -1;
+            double scale = -1;
             try
             {
-                Application aCurrent = Application.Current;
-                if (aCurrent != null && aCurrent.MainWindow != null)
+                Application application = Application.Current;
+                if (application != null && application.MainWindow != null)
                 {
                     PresentationSource source = PresentationSource.FromVisual(Application.Current.MainWindow);
                     if (source != null)
                     {
-                        x = source.CompositionTarget.TransformToDevice.M11;
+                        scale = source.CompositionTarget.TransformToDevice.M11;
                     }
                 }
             }
@@ -367,7 +367,7 @@ namespace JaldeMex.SoftwareUpdate
             {
                 Global.Log.Error("GetWindowsResolutionScale_old failed", ex);
             }
-            return x;
+            return scale;
         }
 
         private string GetUserGeoRegion()
@@ -444,24 +444,24 @@ namespace JaldeMex.SoftwareUpdate
                     // The search runs on the lowercased path for the last "exe", so the cut keeps
                     // everything up to and including "exe" and drops icon index suffixes such as
                     // ",0". A leading "@" is skipped.
-                    int stPos = sesuPath.LastIndexOf("exe");
+                    int exePos = sesuPath.LastIndexOf("exe");
 
-                    if (stPos > 0)
+                    if (exePos > 0)
                     {
-                        string sesuPathFolder = string.Empty;
-                        bool iRet = sesuPath.StartsWith("@");
-                        int startIndex = iRet ? 1 : 0;
-                        sesuPathFolder = sesuPath.Substring(startIndex, stPos + 3 - startIndex);
-                        string sessuFileName = Path.GetFileName(sesuPathFolder);
+                        string sesuExePath = string.Empty;
+                        bool startsWithAt = sesuPath.StartsWith("@");
+                        int startIndex = startsWithAt ? 1 : 0;
+                        sesuExePath = sesuPath.Substring(startIndex, exePos + 3 - startIndex);
+                        string sesuFileName = Path.GetFileName(sesuExePath);
                         
-                        if (!string.IsNullOrEmpty(sessuFileName))
+                        if (!string.IsNullOrEmpty(sesuFileName))
                         {
-                            stPos = sessuFileName.LastIndexOf("exe");
+                            exePos = sesuFileName.LastIndexOf("exe");
                             // The package code is the file name without "exe"; the dot before it
                             // is kept. For example, "sesu.exe" gives "sesu.".
-                            sesuPackageCode = sessuFileName.Substring(0, stPos);
+                            sesuPackageCode = sesuFileName.Substring(0, exePos);
                             
-                            FileVersionInfo fileVersionInfo = FileVersionInfo.GetVersionInfo(sesuPathFolder);
+                            FileVersionInfo fileVersionInfo = FileVersionInfo.GetVersionInfo(sesuExePath);
                             sesuPackageVersion = fileVersionInfo.ProductVersion;
                         }
                     }
@@ -619,7 +619,6 @@ namespace JaldeMex.SoftwareUpdate
                     // admin-type SID found ends the search with "Yes".
                     foreach (System.DirectoryServices.AccountManagement.Principal p in user.GetAuthorizationGroups())
                     {
-                        var sid = p.Sid;
                         if (p.Sid.IsWellKnown(WellKnownSidType.BuiltinAdministratorsSid)
                             || p.Sid.IsWellKnown(WellKnownSidType.AccountDomainAdminsSid)
                             || p.Sid.IsWellKnown(WellKnownSidType.AccountAdministratorSid) 
@@ -750,20 +749,20 @@ namespace JaldeMex.SoftwareUpdate
                     int readIdPatternPos = contents.IndexOf(readIdPattern, 0, StringComparison.InvariantCultureIgnoreCase);
                     if (readIdPatternPos >= 0)
                     {
-                        string strId = contents.Substring(readIdPatternPos + readIdPattern.Length);
-                        readIdPatternPos = strId.IndexOf("<", 0, StringComparison.InvariantCultureIgnoreCase);
+                        string idAndRest = contents.Substring(readIdPatternPos + readIdPattern.Length);
+                        readIdPatternPos = idAndRest.IndexOf("<", 0, StringComparison.InvariantCultureIgnoreCase);
                         if (readIdPatternPos >= 0)
                         {
-                            string rtfId = strId.Substring(0, readIdPatternPos);
+                            string clientId = idAndRest.Substring(0, readIdPatternPos);
                             // Contains is a substring test on the joined list, so an id that is
                             // part of an id already added is also skipped.
-                            if (!_fncClientIds.Contains(rtfId)) //do not duplicate
+                            if (!_fncClientIds.Contains(clientId)) //do not duplicate
                             {
                                 if (_fncClientIds.Length > 0)
                                 {
                                     _fncClientIds += FncHelper.EnumeratedFormatDelimiter;
                                 }
-                                _fncClientIds += rtfId;
+                                _fncClientIds += clientId;
                             }
                         }
                         else
@@ -843,7 +842,7 @@ namespace JaldeMex.SoftwareUpdate
                 _profiler.Profile.CreateProfileData(Constants.LicensingIds, Constants.FulfillmentLicensingIdsUploadDisabled, ex.Message);
             }
 
-            if (CheckIfScheduleInEffect())
+            if (IsProfileUploadActivated())
             {
                 _profiler.Profile.UploadProfileData(false);
             }
@@ -902,32 +901,32 @@ namespace JaldeMex.SoftwareUpdate
                 }
             }
 
-            ProxyEnabledSetting globalSettings = ProxySettingViewModel.ProxyEnabledSetting;
-            CollectAndUploadSetting(globalSettings.SettingsName, globalSettings.SettingsValue);
+            ProxyEnabledSetting proxyEnabledSetting = ProxySettingViewModel.ProxyEnabledSetting;
+            CollectAndUploadSetting(proxyEnabledSetting.SettingsName, proxyEnabledSetting.SettingsValue);
 
-            Global.Log.InfoFormat("Uploading Settings {0}: {1}", globalSettings.SettingsName, globalSettings.SettingsValue);
+            Global.Log.InfoFormat("Uploading Settings {0}: {1}", proxyEnabledSetting.SettingsName, proxyEnabledSetting.SettingsValue);
 
             CollectAndUploadSettingsGlobal();
 
-            if (CheckIfScheduleInEffect() == true)
+            if (IsProfileUploadActivated() == true)
             {
                 _profiler.Profile.UploadProfileData(false);
             }
         }
 
-        private bool IsAllowedDataCollectorService(SettingsBaseViewModel application)
+        private bool IsAllowedDataCollectorService(SettingsBaseViewModel settingGroup)
         {
-            return application is NotificationSettingsViewModel || application is LanguageSettingsViewModel ||
-                   application is DownloadSettingsViewModel || application is DownloadBehaviourViewModel;
+            return settingGroup is NotificationSettingsViewModel || settingGroup is LanguageSettingsViewModel ||
+                   settingGroup is DownloadSettingsViewModel || settingGroup is DownloadBehaviourViewModel;
         }
 
-        private bool IsAllowedDataCollectorServiceSetting(ISettingsItem dataCollectorSettings)
+        private bool IsAllowedDataCollectorServiceSetting(ISettingsItem settingsItem)
         {
             bool RetVal = true;
 
             // The download folder and the profile activation are excluded from upload even within
             // allowed groups.
-            if (dataCollectorSettings is DownloadLocationSettingProperty || dataCollectorSettings is ProfileActivation)
+            if (settingsItem is DownloadLocationSettingProperty || settingsItem is ProfileActivation)
             {
                 RetVal = false;
             }
@@ -1086,13 +1085,13 @@ namespace JaldeMex.SoftwareUpdate
                 RuntimeQueueItem item;
                 // The count is read once so that items enqueued by other threads during this pass
                 // wait for the next cycle. This keeps the loop bounded.
-                int items = _itemsRelatedToUploading.Count;
+                int itemCount = _itemsRelatedToUploading.Count;
                 bool dataCreated = false;
 
                 // check for queued items to be handed to the profile
                 // only dequeue the number of items currently in the queue. if more items are added while processing
                 // then that is awesome, but need to cap the logic at some point to allow update check cycles to proceed
-                for (int i = 0; i < items; i++)
+                for (int i = 0; i < itemCount; i++)
                 {
                     // TryDequeue can still return false if another consumer drained the queue. The
                     // loop then just moves on without counting the item.
@@ -1103,15 +1102,13 @@ namespace JaldeMex.SoftwareUpdate
                         _profiler.Profile.CreateProfileData(DataCollectorTypes.Sesu, item.Name, item.GetValue());
                         LastValueReadFromRuntimeQueue = item.GetValue();
 
-                        int numItemsReadFromRuntimeQueue = this.NumItemsReadFromRuntimeQueue;
-                        NumItemsReadFromRuntimeQueue = numItemsReadFromRuntimeQueue + 1;
+                        NumItemsReadFromRuntimeQueue++;
 
                         // Counts the dequeued items whose name equals ImplicitDownloadError,
                         // compared case-sensitively.
                         if (!string.IsNullOrEmpty(item.Name) && item.Name.Equals(ImplicitDownloadError))
                         {
-                            int numImplicitDownloadErrors = this.NumImplicitDownloadErrorsReadFromRuntimeQueue;
-                            NumImplicitDownloadErrorsReadFromRuntimeQueue = numImplicitDownloadErrors + 1;
+                            NumImplicitDownloadErrorsReadFromRuntimeQueue++;
                         }
 
                         dataCreated = true;
@@ -1127,9 +1124,9 @@ namespace JaldeMex.SoftwareUpdate
 					}
 				}
 			
-				if (CheckIfScheduleInEffect() == true)
+				if (IsProfileUploadActivated() == true)
 				{
-                    Global.Log.Info("items=" + items + " _sendProfileDataRequired=" + _sendProfileDataRequired);
+                    Global.Log.Info("items=" + itemCount + " _sendProfileDataRequired=" + _sendProfileDataRequired);
 
                     _profiler.Profile.UploadProfileData(false);
                     // The pending flag is cleared only after an upload that did not throw. If
