@@ -342,7 +342,7 @@ namespace JaldeMex.SoftwareUpdate
                             {
                                 if (DataCollector.LastInstanciated != null)
                                 {
-                                    UploadError("ImplicitDownloadError", currentUpdate);
+                                    UploadError(DataCollector.ImplicitDownloadError, currentUpdate);
                                 }
                             }
                             if (loginNotified) // but also user needs the popup so login error can be corrected

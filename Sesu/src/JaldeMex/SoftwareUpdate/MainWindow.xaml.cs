@@ -709,7 +709,7 @@ namespace JaldeMex.SoftwareUpdate
                 if (!string.IsNullOrEmpty(warning) && (DateTime.Now - _lastUnexpectedPingErrorUpload > new TimeSpan(24, 0, 0)) && (DataCollector.LastInstanciated != null))
                 {
                     // This log is strangely missing, it is not contained in any dump, too, but as custom profile value
-                    DataCollector.LastInstanciated.EnqueueRuntimeProfileValue("UnexpectedPingError", warning);
+                    DataCollector.LastInstanciated.EnqueueRuntimeProfileValue(DataCollector.UnexpectedPingError, warning);
                     _lastUnexpectedPingErrorUpload = DateTime.Now;
                 }
                 // Automatic downloads start only when the server answers. An unreachable server
