@@ -18,13 +18,13 @@ namespace JaldeMex.SoftwareUpdate
         }
 
         // Key needed to set read-only property.
-        private static readonly DependencyPropertyKey HasOverflowPropertyKey = DependencyProperty.RegisterAttachedReadOnly("IsTextTrimmed", typeof (bool), typeof (TextBlockService), new PropertyMetadata(false));
+        private static readonly DependencyPropertyKey IsTextTrimmedPropertyKey = DependencyProperty.RegisterAttachedReadOnly("IsTextTrimmed", typeof (bool), typeof (TextBlockService), new PropertyMetadata(false));
 
         /// <summary>
         /// Public read-only view of the flag; only this class can set it, through
-        /// HasOverflowPropertyKey.
+        /// IsTextTrimmedPropertyKey.
         /// </summary>
-        public static readonly DependencyProperty IsTextTrimmedProperty = HasOverflowPropertyKey.DependencyProperty;
+        public static readonly DependencyProperty IsTextTrimmedProperty = IsTextTrimmedPropertyKey.DependencyProperty;
 
         [AttachedPropertyBrowsableForType(typeof (TextBlock))]
         public static bool GetIsTextTrimmed(TextBlock target)
@@ -75,16 +75,16 @@ namespace JaldeMex.SoftwareUpdate
             // skipped.
             if (textBlock.TextTrimming == TextTrimming.None)
             {
-                textBlock.SetValue(HasOverflowPropertyKey, false);
+                textBlock.SetValue(IsTextTrimmedPropertyKey, false);
                 return;
             }
 
             // Dispatcher.Invoke is synchronous, so the result is set before this handler returns,
             // at DataBind priority.
-            var o = textBlock.Dispatcher.Invoke(
+            var isTextTrimmed = textBlock.Dispatcher.Invoke(
                 new TextTrimmedPredicate(IsTextTrimmed), DispatcherPriority.DataBind, textBlock);
 
-            textBlock.SetValue(HasOverflowPropertyKey, o);
+            textBlock.SetValue(IsTextTrimmedPropertyKey, isTextTrimmed);
         }
 
         private static bool IsTextTrimmed(TextBlock textBlock)
@@ -114,11 +114,11 @@ namespace JaldeMex.SoftwareUpdate
             var flags = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
             // Reads a non-public TextBlock field by reflection; if the field is absent the result
             // is always false.
-            FieldInfo textDispayChars = textBlock.GetType().GetField("_cachedDisplayChars", flags);
+            FieldInfo cachedDisplayChars = textBlock.GetType().GetField("_cachedDisplayChars", flags);
             // Trimmed means the rendered characters contain the ellipsis "…".
-            return textDispayChars != null && textDispayChars.GetValue(textBlock).ToString().Contains("…");
+            return cachedDisplayChars != null && cachedDisplayChars.GetValue(textBlock).ToString().Contains("…");
         }
 
-        public delegate bool TextTrimmedPredicate(TextBlock p0);
+        public delegate bool TextTrimmedPredicate(TextBlock textBlock);
     }
 }

@@ -99,11 +99,11 @@ namespace JaldeMex.SoftwareUpdate.Popups
 			string header;
 			// Set when a shown group still has an update left to download. It is the only thing
 			// that keeps the download button visible.
-			bool pswdProtected = false;
+			bool anyUpdateDownloadable = false;
 
-			ReadOnlyCollection<ISesuUpdate> ncu = PopupManager.Instance.NewCriticalUpdates;
-			ReadOnlyCollection<ISesuUpdate> ac = PopupManager.Instance.AvailableCriticalUpdates;
-			ReadOnlyCollection<ISesuUpdate> nn = PopupManager.Instance.NewNormalUpdates;
+			ReadOnlyCollection<ISesuUpdate> newCritical = PopupManager.Instance.NewCriticalUpdates;
+			ReadOnlyCollection<ISesuUpdate> availableCritical = PopupManager.Instance.AvailableCriticalUpdates;
+			ReadOnlyCollection<ISesuUpdate> newNormal = PopupManager.Instance.NewNormalUpdates;
 
 			bool skipNewCritical = true;
 			bool skipAvailbaleCritical = true;
@@ -113,24 +113,24 @@ namespace JaldeMex.SoftwareUpdate.Popups
 			// three rows. A flag whose list is empty is logged and its row treated as skipped.
 			if ((kind & InformOnUpdateKind.InformOnNewCritical) == InformOnUpdateKind.InformOnNewCritical)
 			{
-				if (ncu.Count > 0)
+				if (newCritical.Count > 0)
 				{
-					header = ncu.Count == 1 ? JaldeMex.SoftwareUpdate.Properties.Resources.PopupManager_NewCriticalUpdateAvailable : JaldeMex.SoftwareUpdate.Properties.Resources.PopupManager_NewCriticalUpdatesAvailable;
+					header = newCritical.Count == 1 ? JaldeMex.SoftwareUpdate.Properties.Resources.PopupManager_NewCriticalUpdateAvailable : JaldeMex.SoftwareUpdate.Properties.Resources.PopupManager_NewCriticalUpdatesAvailable;
 
 					// The "ready to be installed" header replaces the plain "available" header
 					// only when every update in the group is fully downloaded. For a group that is
 					// partly downloaded, the "available" wording stays.
-					if (this.AreAllUpdatesDownloaded(ncu))
+					if (this.AreAllUpdatesDownloaded(newCritical))
 					{
-						header = ncu.Count == 1 ? JaldeMex.SoftwareUpdate.Properties.Resources.PopupManager_NewCriticalUpdateReadyToBeInstalled : JaldeMex.SoftwareUpdate.Properties.Resources.PopupManager_NewCriticalUpdatesReadyToBeInstalled;
+						header = newCritical.Count == 1 ? JaldeMex.SoftwareUpdate.Properties.Resources.PopupManager_NewCriticalUpdateReadyToBeInstalled : JaldeMex.SoftwareUpdate.Properties.Resources.PopupManager_NewCriticalUpdatesReadyToBeInstalled;
 					}
-					else if (this.IsOneUpdateDownloadable(ncu))
+					else if (this.IsOneUpdateDownloadable(newCritical))
 					{
-						pswdProtected = true;
+						anyUpdateDownloadable = true;
 					}
 
-					this.tblContentNewCritical.Text = GetText(header, ncu);
-					this.tblContentNewCritical.Tag = GetTagForToolTip(header, ncu);
+					this.tblContentNewCritical.Text = GetText(header, newCritical);
+					this.tblContentNewCritical.Tag = GetTagForToolTip(header, newCritical);
 					skipNewCritical = false;
 				}
 				else
@@ -141,21 +141,21 @@ namespace JaldeMex.SoftwareUpdate.Popups
 
 			if ((kind & InformOnUpdateKind.InformOnAvailableCritical) == InformOnUpdateKind.InformOnAvailableCritical)
 			{
-				if (ac.Count > 0)
+				if (availableCritical.Count > 0)
 				{
-					header = ac.Count == 1 ? JaldeMex.SoftwareUpdate.Properties.Resources.PopupManager_CriticalUpdateAvailable : JaldeMex.SoftwareUpdate.Properties.Resources.PopupManager_CriticalUpdatesAvailable;
+					header = availableCritical.Count == 1 ? JaldeMex.SoftwareUpdate.Properties.Resources.PopupManager_CriticalUpdateAvailable : JaldeMex.SoftwareUpdate.Properties.Resources.PopupManager_CriticalUpdatesAvailable;
 
-					if (this.AreAllUpdatesDownloaded(ac))
+					if (this.AreAllUpdatesDownloaded(availableCritical))
 					{
-						header = ac.Count == 1 ? JaldeMex.SoftwareUpdate.Properties.Resources.PopupManager_CriticalUpdateReadyToBeInstalled : JaldeMex.SoftwareUpdate.Properties.Resources.PopupManager_CriticalUpdatesReadyToBeInstalled;
+						header = availableCritical.Count == 1 ? JaldeMex.SoftwareUpdate.Properties.Resources.PopupManager_CriticalUpdateReadyToBeInstalled : JaldeMex.SoftwareUpdate.Properties.Resources.PopupManager_CriticalUpdatesReadyToBeInstalled;
 					}
-					else if (this.IsOneUpdateDownloadable(ac))
+					else if (this.IsOneUpdateDownloadable(availableCritical))
 					{
-						pswdProtected = true;
+						anyUpdateDownloadable = true;
 					}
 
-					this.tblContentAvailableCritical.Text = GetText(header, ac);
-					this.tblContentAvailableCritical.Tag = GetTagForToolTip(header, ac);
+					this.tblContentAvailableCritical.Text = GetText(header, availableCritical);
+					this.tblContentAvailableCritical.Tag = GetTagForToolTip(header, availableCritical);
 					skipAvailbaleCritical = false;
 				}
 				else
@@ -166,21 +166,21 @@ namespace JaldeMex.SoftwareUpdate.Popups
 
 			if ((kind & InformOnUpdateKind.InformOnNewNormal) == InformOnUpdateKind.InformOnNewNormal)
 			{
-				if (nn.Count > 0)
+				if (newNormal.Count > 0)
 				{
-					header = nn.Count == 1 ? JaldeMex.SoftwareUpdate.Properties.Resources.PopupManager_NewNormalUpdateAvailable : JaldeMex.SoftwareUpdate.Properties.Resources.PopupManager_NewNormalUpdatesAvailable;
+					header = newNormal.Count == 1 ? JaldeMex.SoftwareUpdate.Properties.Resources.PopupManager_NewNormalUpdateAvailable : JaldeMex.SoftwareUpdate.Properties.Resources.PopupManager_NewNormalUpdatesAvailable;
 
-					if (this.AreAllUpdatesDownloaded(nn))
+					if (this.AreAllUpdatesDownloaded(newNormal))
 					{
-						header = nn.Count == 1 ? JaldeMex.SoftwareUpdate.Properties.Resources.PopupManager_NewNormalUpdateReadyToBeInstalled : JaldeMex.SoftwareUpdate.Properties.Resources.PopupManager_NewNormalUpdatesReadyToBeInstalled;
+						header = newNormal.Count == 1 ? JaldeMex.SoftwareUpdate.Properties.Resources.PopupManager_NewNormalUpdateReadyToBeInstalled : JaldeMex.SoftwareUpdate.Properties.Resources.PopupManager_NewNormalUpdatesReadyToBeInstalled;
 					}
-					else if (this.IsOneUpdateDownloadable(nn))
+					else if (this.IsOneUpdateDownloadable(newNormal))
 					{
-						pswdProtected = true;
+						anyUpdateDownloadable = true;
 					}
 
-					this.tblContentNewNormal.Text = GetText(header, nn);
-					this.tblContentNewNormal.Tag = GetTagForToolTip(header, nn);
+					this.tblContentNewNormal.Text = GetText(header, newNormal);
+					this.tblContentNewNormal.Tag = GetTagForToolTip(header, newNormal);
 					skipNewNormal = false;
 				}
 				else
@@ -212,7 +212,7 @@ namespace JaldeMex.SoftwareUpdate.Popups
 
 			// The button is hidden, not collapsed, so it still takes up its layout space.
 			// Centering the details button keeps the remaining layout balanced.
-			if (!pswdProtected)
+			if (!anyUpdateDownloadable)
 			{
 				this.btnStartDownload.Visibility = Visibility.Hidden;
 				this.btnShowDetails.HorizontalAlignment = HorizontalAlignment.Center;
