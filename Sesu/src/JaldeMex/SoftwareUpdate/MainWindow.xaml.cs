@@ -488,7 +488,7 @@ namespace JaldeMex.SoftwareUpdate
             if (UpdateManager.LastCheckForUpdatesResult == CheckForUpdatesResult.Succeeded && UpdateManager.AvailableUpdates.Count > 0)
             {
                 // Restart SESU with command line hidden
-                RestartSesu.RestartSesuWithArguments("hidden");
+                RestartSesu.RestartSesuWithArguments(LaunchManager.ArgumentHidden);
                 // Returning false lets the pending close proceed while the restarted instance
                 // takes over.
                 doCancelClosingOfMainWindow = false;

@@ -279,13 +279,13 @@ namespace JaldeMex.SoftwareUpdate.Popups
 			StringBuilder sb = new StringBuilder(header + " ");
 			bool first = true;
 
-			System.Collections.Generic.List<string> cache = new System.Collections.Generic.List<string>();
+			System.Collections.Generic.List<string> listedProducts = new System.Collections.Generic.List<string>();
 
 			foreach (ISesuUpdate update in updates)
 			{
 				// Product names are deduplicated in order of first appearance, using ordinal
 				// string equality. A List is enough for the short lists a popup shows.
-				if (!cache.Contains(update.ProductName))
+				if (!listedProducts.Contains(update.ProductName))
 				{
 					if (first)
 					{
@@ -297,7 +297,7 @@ namespace JaldeMex.SoftwareUpdate.Popups
 					}
 
 					sb.Append(update.ProductName);
-					cache.Add(update.ProductName);
+					listedProducts.Add(update.ProductName);
 				}
 			}
 
@@ -316,14 +316,14 @@ namespace JaldeMex.SoftwareUpdate.Popups
 			// example, products A, B and A give "header\n- A\n- B".
 			StringBuilder sb = new StringBuilder(header);
 
-			System.Collections.Generic.List<string> cache = new System.Collections.Generic.List<string>();
+			System.Collections.Generic.List<string> listedProducts = new System.Collections.Generic.List<string>();
 
 			foreach (ISesuUpdate update in updates)
 			{
-				if (!cache.Contains(update.ProductName))
+				if (!listedProducts.Contains(update.ProductName))
 				{
 					sb.Append("\n- " + update.ProductName);
-					cache.Add(update.ProductName);
+					listedProducts.Add(update.ProductName);
 				}
 			}
 
