@@ -187,17 +187,17 @@ namespace JaldeMex.SesuBricksCommonCode
                 }
                 if (!string.IsNullOrEmpty(proxyAddress))
                 {
-                    WebProxy wp = new WebProxy();
-                    wp.Address = new Uri(@"http://" + proxyAddress);
+                    WebProxy webProxy = new WebProxy();
+                    webProxy.Address = new Uri(@"http://" + proxyAddress);
                     if (proxyCredential != null)
                     {
-                        wp.Credentials = proxyCredential;
+                        webProxy.Credentials = proxyCredential;
                     }
                     else
                     {
-                        wp.UseDefaultCredentials = true;
+                        webProxy.UseDefaultCredentials = true;
                     }
-                    webRequest.Proxy = wp;
+                    webRequest.Proxy = webProxy;
                 }
                 webResponse = (HttpWebResponse)webRequest.GetResponse();
 
