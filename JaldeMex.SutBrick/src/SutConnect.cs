@@ -153,9 +153,9 @@ namespace JaldeMex.SutBrick
                 {
                     returnValue = Proxy.GetProductCounter(groupSelector, valueName, out value);
                 }
-                catch (Exception exx)
+                catch (Exception ex)
                 {
-                    Logger.LogError("Service call GetProductCounter failed >> " + exx.Message);
+                    Logger.LogError("Service call GetProductCounter failed >> " + ex.Message);
                     ResetServiceProxy();
                 }
             }
@@ -173,9 +173,9 @@ namespace JaldeMex.SutBrick
                 {
                     returnValue = Proxy.GetProductMinMaxAvgValue(groupSelector, valueName, out MinMaxAvg);
                 }
-                catch (Exception exx)
+                catch (Exception ex)
                 {
-                    Logger.LogError("Service call GetProductMinMaxAvgValue failed >> " + exx.Message);
+                    Logger.LogError("Service call GetProductMinMaxAvgValue failed >> " + ex.Message);
                     ResetServiceProxy();
                 }
             }
@@ -230,8 +230,8 @@ namespace JaldeMex.SutBrick
             {
                 try
                 {
-                    int oid = Process.GetCurrentProcess().Id;
-                    returnValue = Proxy.Ping(oid);
+                    int pid = Process.GetCurrentProcess().Id;
+                    returnValue = Proxy.Ping(pid);
                     errorMessage = string.Empty;
                 }
                 catch (Exception ex)
@@ -274,7 +274,7 @@ namespace JaldeMex.SutBrick
         {
             // MinValue makes the first pass notify immediately, because the elapsed time is always
             // at least 20 seconds.
-            var lastWarn = DateTime.MinValue;
+            var lastNotify = DateTime.MinValue;
             while (keepRunning)
             {
                 QueueItems queueItem = null;
@@ -309,9 +309,9 @@ namespace JaldeMex.SutBrick
                 }
                 // Every 20 seconds the watcher is notified with true, whether or not upload is
                 // allowed.
-                if ((DateTime.Now - lastWarn).TotalSeconds >= 20)
+                if ((DateTime.Now - lastNotify).TotalSeconds >= 20)
                 {
-                    lastWarn = DateTime.Now;
+                    lastNotify = DateTime.Now;
                     ImprovementProgramWatcher.NotifyUploadAllowedChanged(true);
                 }
             }
