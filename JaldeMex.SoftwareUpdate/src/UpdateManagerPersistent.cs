@@ -800,23 +800,23 @@ namespace JaldeMex.SoftwareUpdate
       /// The first argument is the plain file that is read; the second is the gzip file that is
       /// written.
       /// </summary>
-      private static void Compress(string compressedFilePath, string decompressedFilePath)
+      private static void Compress(string decompressedFilePath, string compressedFilePath)
       {
-         using (FileStream sourceFile2 = File.OpenRead(compressedFilePath))
+         using (FileStream sourceFile = File.OpenRead(decompressedFilePath))
          {
             // File.Create fails on an existing hidden file, so the hidden flag is removed first and
             // put back at the end.
-            if (File.Exists(decompressedFilePath))
+            if (File.Exists(compressedFilePath))
             {
-               File.SetAttributes(decompressedFilePath, File.GetAttributes(decompressedFilePath) & ~FileAttributes.Hidden);
+               File.SetAttributes(compressedFilePath, File.GetAttributes(compressedFilePath) & ~FileAttributes.Hidden);
             }
-            using (GZipStream newFile = new GZipStream(File.Create(decompressedFilePath),
+            using (GZipStream newFile = new GZipStream(File.Create(compressedFilePath),
                                                        CompressionMode.Compress))
             {
                byte[] buffer = new byte[2048];
                int nRead = -1;
 
-               while ((nRead = sourceFile2.Read(buffer, 0, buffer.Length)) != 0)
+               while ((nRead = sourceFile.Read(buffer, 0, buffer.Length)) != 0)
                {
                   newFile.Write(buffer, 0, nRead);
                }
@@ -827,16 +827,16 @@ namespace JaldeMex.SoftwareUpdate
          // access control lists are not supported (Mono), the file keeps its default rights.
          try
          {
-            FileSecurity fileSecurity = File.GetAccessControl(decompressedFilePath);
+            FileSecurity fileSecurity = File.GetAccessControl(compressedFilePath);
             SecurityIdentifier sid = WindowsIdentity.GetCurrent().User;
             fileSecurity.AddAccessRule(new FileSystemAccessRule(sid, FileSystemRights.FullControl, AccessControlType.Allow));
-            File.SetAccessControl(decompressedFilePath, fileSecurity);
+            File.SetAccessControl(compressedFilePath, fileSecurity);
          }
          catch (PlatformNotSupportedException ex)
          {
             Global.Log.Warn("Access rights of the data file not set: " + ex.Message);
          }
-         File.SetAttributes(decompressedFilePath, File.GetAttributes(decompressedFilePath) | FileAttributes.Hidden);
+         File.SetAttributes(compressedFilePath, File.GetAttributes(compressedFilePath) | FileAttributes.Hidden);
       }
 
       private static void Decompress(string compressedFilePath, string decompressedFilePath)
