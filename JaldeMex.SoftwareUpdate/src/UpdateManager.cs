@@ -208,7 +208,7 @@ public static class UpdateManager
         DateTime nowStart = DateTime.Now;
 
         // True if no check for updates was started here
-        bool informUserThatWeCheckedForUpdates = true;
+        bool uploadStatisticHere = true;
         if (MainWindow != null && MainWindow.IsBackgroundCheckForUpdatesAllowed())
         {
             informOnUpdateKind = CalculateInformKind();
@@ -251,7 +251,7 @@ public static class UpdateManager
                 {
                     // A started check reports statistics from FinalizeUpdatesCheck instead, so the
                     // upload here is skipped to avoid doing it twice.
-                    informUserThatWeCheckedForUpdates = false;
+                    uploadStatisticHere = false;
                 }
             }
             else
@@ -268,7 +268,7 @@ public static class UpdateManager
             Global.Log.Info("Entered cyclic check but did not perform any check because background check for updates is not allowed");
         }
 
-        if (informUserThatWeCheckedForUpdates)
+        if (uploadStatisticHere)
         {
             UpdateManagerStatistic.UploadInternetConnectionStatisticIfNeeded();
         }
