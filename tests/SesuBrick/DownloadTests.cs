@@ -62,6 +62,8 @@ namespace JaldeMex.Tests.SesuBrick
                 Assert.Equal(DownloadStage.DOWNLOAD_CANCELLED, events.Last().Stage);
                 Assert.DoesNotContain(events, e => e.Stage == DownloadStage.FNC_DOWNLOAD_END);
                 Assert.True(new FileInfo(update.LastTriedDownloadPath).Length < 200000);
+                // The worker may still be finishing after its last event.
+                SpinWait.SpinUntil(() => !update.IsDownloadBusy, 5000);
                 Assert.False(update.CancelDownloadAsap());
             }
         }
