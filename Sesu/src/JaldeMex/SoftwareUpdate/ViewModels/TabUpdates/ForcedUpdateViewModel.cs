@@ -271,7 +271,7 @@ namespace JaldeMex.SoftwareUpdate.ViewModels.TabUpdates
                 // The download goes into a per-update subfolder under the configured download
                 // location.
                 var res = ForcedUpdate.StartDownload(filepath, null, RegistryUtilities.GetProxyDescription(), true);
-                if (res == SesuBrick.StartDownloadResult.Success)
+                if (res == SesuBrick.StartDownloadResult.Succeeded)
                 {
                     CurrentState = State.WorkerStarted;
                     // The handler is attached only after a successful start and is detached again
@@ -297,7 +297,7 @@ namespace JaldeMex.SoftwareUpdate.ViewModels.TabUpdates
 
             // Logs every non-progress stage, but progress events only on calls 1, 2 and every 5th
             // call, to keep the log small.
-            if (e.Stage != SesuBrick.DownloadStage.DownloadProgress ||
+            if (e.Stage != SesuBrick.DownloadStage.FNC_DOWNLOADING ||
                 _numDownloadProgressCalled < 3 ||
                 _numDownloadProgressCalled % 5 == 0)
             {
@@ -306,7 +306,7 @@ namespace JaldeMex.SoftwareUpdate.ViewModels.TabUpdates
 
             switch (e.Stage)
             {
-                case SesuBrick.DownloadStage.DownloadProgress:
+                case SesuBrick.DownloadStage.FNC_DOWNLOADING:
                     // Example: 2,500,000 of 10,000,000 bytes gives 25. A TotalSize of 0 makes this
                     // NaN or infinity, so 0 <= size is not assumed.
                     var percentage = (double)e.CurrentSize / (double)e.TotalSize * 100;
@@ -322,18 +322,18 @@ namespace JaldeMex.SoftwareUpdate.ViewModels.TabUpdates
                         }
                     }
                     break;
-                case SesuBrick.DownloadStage.DownloadEnded:
+                case SesuBrick.DownloadStage.FNC_DOWNLOAD_END:
                     ProgressBarValue = 100;
                     // Saves 100% and the byte count so the download's progress outlives the
                     // session.
                     UpdateManagerPersistent.SetDownloadProgress(ForcedUpdate, ForcedUpdate.LastTriedDownloadPath, ProgressBarValue, BytesReceived, false);
                     UpdateManagerPersistent.Save();
                     break;
-                case SesuBrick.DownloadStage.DownloadExecuting:
+                case SesuBrick.DownloadStage.FNC_EXECUTION_START:
                     CurrentState = State.InstallStarted;
                     _installExecutionStarted = true;
                     break;
-                case SesuBrick.DownloadStage.DownloadAndExecutionFinished:
+                case SesuBrick.DownloadStage.WORKER_ENDING:
                     ForcedUpdate.DownloadProgress -= ForcedUpdate_DownloadProgress;
 
                     var downloadPath = UpdateManagerPersistent.GetLastSuccessfulDownloadPath(ForcedUpdate);
@@ -344,22 +344,22 @@ namespace JaldeMex.SoftwareUpdate.ViewModels.TabUpdates
 
                     CurrentState = State.Idle;
                     break;
-                case SesuBrick.DownloadStage.Aborted:
+                case SesuBrick.DownloadStage.WORKER_DOWNLOAD_CANCELLED:
                     ForcedUpdate.DownloadProgress -= ForcedUpdate_DownloadProgress;
                     CurrentState = State.Idle;
                     break;
-                case SesuBrick.DownloadStage.ValidationFailed:
+                case SesuBrick.DownloadStage.FNC_DOWNLOAD_FAIL:
                     // Clears the stored path so Open in Folder does not point at a file that
                     // failed.
                     UpdateManagerPersistent.SetLastSuccessfulDownloadPath(ForcedUpdate, string.Empty);
                     UpdateManagerPersistent.Save();
                     CurrentState = State.Idle;
                     ShowDownloadFailMessage(ForcedUpdate.ErrorsDuringLastDownload);
-                    // Stops the later OtherError stage from showing a second dialog for the same
+                    // Stops the later WORKER_EXCEPTION stage from showing a second dialog for the same
                     // failure.
                     _errorMessageAlreadyShown = true;
                     break;
-                case SesuBrick.DownloadStage.OtherError:
+                case SesuBrick.DownloadStage.WORKER_EXCEPTION:
                     UpdateManagerPersistent.SetLastSuccessfulDownloadPath(ForcedUpdate, string.Empty);
                     UpdateManagerPersistent.Save();
                     // Shows a dialog only when an exception is attached and no validation dialog
@@ -389,7 +389,7 @@ namespace JaldeMex.SoftwareUpdate.ViewModels.TabUpdates
                 Application.Current.Dispatcher.Invoke(new Action(() =>
                                                                {
                                                                    // Decides which dialog to show by whether the
-                                                                   // DownloadExecuting stage was reached.
+                                                                   // FNC_EXECUTION_START stage was reached.
                                                                    if (!_installExecutionStarted)
                                                                    {
                                                                        ErrorDialog.ShowValidateDownloadErrorDialog(ex.Message);

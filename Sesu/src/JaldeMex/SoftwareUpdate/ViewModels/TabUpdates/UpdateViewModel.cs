@@ -462,7 +462,7 @@ namespace JaldeMex.SoftwareUpdate.ViewModels.TabUpdates
         /// </summary>
         private bool CanExecuteCancelDownload()
         {
-            bool returnValue = (UpdateInfo[0].IsDownloadBusy && CurrentStage == DownloadStage.PROGRESS_DOWNLOAD) || (!UpdateInfo[0].IsDownloadBusy && !InQueue) || InQueue;
+            bool returnValue = (UpdateInfo[0].IsDownloadBusy && CurrentStage == DownloadStage.FNC_DOWNLOADING) || (!UpdateInfo[0].IsDownloadBusy && !InQueue) || InQueue;
             CancelVisibility = returnValue ? Visibility.Visible : Visibility.Collapsed;
             return returnValue;
         }
@@ -539,7 +539,7 @@ namespace JaldeMex.SoftwareUpdate.ViewModels.TabUpdates
         /// </summary>
         private bool CanExecutePauseDownload()
         {
-            bool returnvalue = UpdateInfo[0].IsDownloadBusy && (CurrentStage == DownloadStage.PROGRESS_DOWNLOAD);
+            bool returnvalue = UpdateInfo[0].IsDownloadBusy && (CurrentStage == DownloadStage.FNC_DOWNLOADING);
             returnvalue = returnvalue || InQueue;
             PauseVisibility = returnvalue ? Visibility.Visible : Visibility.Collapsed;
             return returnvalue;
@@ -879,16 +879,16 @@ namespace JaldeMex.SoftwareUpdate.ViewModels.TabUpdates
                 else
                 {
                     // Subscribed before starting so no stage event is lost. It is detached on
-                    // PROGRESS_FINISHED, or here when the start is refused.
+                    // WORKER_ENDING, or here when the start is refused.
                     UpdateInfo[0].DownloadProgress += HandlerInstallProgress;
 
                     var folder = Path.GetDirectoryName(LastSuccessfulDownloadPath);
                     var fileName = Path.GetFileName(LastSuccessfulDownloadPath);
                     var result = UpdateInfo[0].StartDownload(folder, fileName, RegistryUtilities.GetProxyDescription(), true);
                     Global.Log.Info("StartInstall: result from StartDownloadAndExecute was " + result);
-                    if (result == StartDownloadResult.OK)
+                    if (result == StartDownloadResult.Succeeded)
                     {
-                        // The wait cursor stays until PROGRESS_EXECUTION or ERROR_VALIDATION
+                        // The wait cursor stays until FNC_EXECUTION_START or FNC_DOWNLOAD_FAIL
                         // clears it.
                         Mouse.OverrideCursor = Cursors.Wait;
                         _installRunning = true;
@@ -927,12 +927,12 @@ namespace JaldeMex.SoftwareUpdate.ViewModels.TabUpdates
         private void HandlerInstallProgress(object sender, DownloadProgressEventArgs e)
         {
             Global.Log.Info("HandlerInstallProgress: stage = " + e.Stage + " for Update " + UpdateInfo[0].Title);
-            if (e.Stage == DownloadStage.PROGRESS_FINISHED)
+            if (e.Stage == DownloadStage.WORKER_ENDING)
             {
                 UpdateInfo[0].DownloadProgress -= HandlerInstallProgress;
                 FinalizeInstall();
             }
-            else if (e.Stage == DownloadStage.ERROR_VALIDATION)
+            else if (e.Stage == DownloadStage.FNC_DOWNLOAD_FAIL)
             {
                 if (e.Exc != null)
                 {
@@ -944,7 +944,7 @@ namespace JaldeMex.SoftwareUpdate.ViewModels.TabUpdates
                 }
                 //at least InstallExecutionStarted will be false and a specific error handling will happen in FinalizeInstall()
             }
-            else if (e.Stage == DownloadStage.PROGRESS_EXECUTION)
+            else if (e.Stage == DownloadStage.FNC_EXECUTION_START)
             {
                 InstallExecutionStarted = true;
                 if (Application.Current != null)
@@ -1157,7 +1157,7 @@ namespace JaldeMex.SoftwareUpdate.ViewModels.TabUpdates
             {
                 Global.Log.Error("UpdateViewModel: exception caught in StartDownload", ex);
                 SetUpdateAppearanceToErrorState(ex.Message);
-                returnStartDownloadResult = StartDownloadResult.Error;
+                returnStartDownloadResult = StartDownloadResult.Failed;
             }
             return returnStartDownloadResult;
         }
@@ -1203,16 +1203,16 @@ namespace JaldeMex.SoftwareUpdate.ViewModels.TabUpdates
                 UpdateManagerPersistent.Save();
             }
             var startDownloadResult = StartDownload();
-            if (startDownloadResult == StartDownloadResult.Error)
+            if (startDownloadResult == StartDownloadResult.Failed)
             {
                 Global.Log.Error("StartDownloadAndWait: starting download failed for Update: " + UpdateInfo[0].Title);
             }
-            else if (startDownloadResult == StartDownloadResult.AlreadyRunning)
+            else if (startDownloadResult == StartDownloadResult.LastWasAborted)
             {
                 MessageBox.Show("Sorry, the download of this update could not be started, because the last download was aborted and not all needed resources could be freed.\n\nPlease check again for Updates and then try to re-start this download.",
                     Properties.Resources.General_SesuProductName, MessageBoxButton.OK, MessageBoxImage.Hand);
             }
-            else if (startDownloadResult == StartDownloadResult.OK)
+            else if (startDownloadResult == StartDownloadResult.Succeeded)
             {
                 Global.Log.Info("StartDownloadAndWait: starting download succeeded, now wait until update is downloaded: " + UpdateInfo[0].Title);
                 WaitToFinish();
@@ -1223,13 +1223,13 @@ namespace JaldeMex.SoftwareUpdate.ViewModels.TabUpdates
                 // For any other result try a few more times before waiting for the download.
                 var i = 0;
                 StartDownloadResult retryResult;
-                while ((retryResult = StartDownload()) != StartDownloadResult.OK && i <= 10)
+                while ((retryResult = StartDownload()) != StartDownloadResult.Succeeded && i <= 10)
                 {
                     i += 1;
                     Global.Log.Warn("StartDownloadAndWait: starting download NOT succeeded, try to restart the download: " + UpdateInfo[0].Title);
                     Thread.Sleep(200);
                 }
-                if (retryResult != StartDownloadResult.OK)
+                if (retryResult != StartDownloadResult.Succeeded)
                 {
                     Global.Log.Error("StartDownloadAndWait: starting download failed after retries for Update: " + UpdateInfo[0].Title);
                 }
@@ -1294,7 +1294,7 @@ namespace JaldeMex.SoftwareUpdate.ViewModels.TabUpdates
                         UpdateInfo[0].AbortDownload("Download was aborted because no data was received during the last hour.");
                         // Resets the timer so the abort is not repeated on every poll while the
                         // download winds down.
-                        lastIncrease = DateTime.Now; // avoid setting ERROR_ABORT_DL repeatedly
+                        lastIncrease = DateTime.Now; // avoid setting WORKER_EXCEPTION repeatedly
                     }
                 }
             }
@@ -1323,13 +1323,13 @@ namespace JaldeMex.SoftwareUpdate.ViewModels.TabUpdates
             CurrentStage = e.Stage;
             switch (e.Stage)
             {
-                case DownloadStage.PROGRESS_STARTED:
+                case DownloadStage.FNC_DOWNLOAD_START:
                     if (Application.Current != null)
                     {
                         Application.Current.Dispatcher.BeginInvoke(new Action(delegate { DownloadStatus = Properties.Resources.UpdatesTab_Downloading; }));
                     }
                     break;
-                case DownloadStage.PROGRESS_DOWNLOAD:
+                case DownloadStage.FNC_DOWNLOADING:
                     ProgressBarValue = CalculateProgressInPercent(e.CurrentSize, e.TotalSize);
                     CheckBoxVisibility = Visibility.Collapsed;
                     BytesReceived = e.CurrentSize;
@@ -1339,7 +1339,7 @@ namespace JaldeMex.SoftwareUpdate.ViewModels.TabUpdates
                         Application.Current.Dispatcher.BeginInvoke(new Action(delegate { DownloadStatus = Properties.Resources.UpdatesTab_Downloading; }));
                     }
                     break;
-                case DownloadStage.PROGRESS_VALIDATION:
+                case DownloadStage.FNC_DOWNLOAD_END:
                     ProgressBarValue = 100;
                     ProgressBarVisibility = Visibility.Collapsed;
                     WaitIconVisibility = Visibility.Collapsed;
@@ -1352,7 +1352,7 @@ namespace JaldeMex.SoftwareUpdate.ViewModels.TabUpdates
                     UpdateManagerPersistent.SetDownloadProgress(UpdateInfo[0], UpdateInfo[0].LastTriedDownloadPath, ProgressBarValue, BytesReceived, IsPaused);
                     UpdateManagerPersistent.Save();
                     break;
-                case DownloadStage.DOWNLOAD_CANCELLED:
+                case DownloadStage.WORKER_DOWNLOAD_CANCELLED:
                     if (Application.Current != null)
                     {
                         Application.Current.Dispatcher.BeginInvoke(new Action(delegate { DownloadStatus = Properties.Resources.UpdatesTab_Paused; }));
@@ -1369,8 +1369,8 @@ namespace JaldeMex.SoftwareUpdate.ViewModels.TabUpdates
                     UpdateManagerPersistent.SetDownloadProgress(UpdateInfo[0], String.Empty, ProgressBarValue, BytesReceived, IsPaused);
                     UpdateManagerPersistent.Save();
                     break;
-                case DownloadStage.ERROR_ABORT_DL:
-                case DownloadStage.ERROR_VALIDATION:
+                case DownloadStage.WORKER_EXCEPTION:
+                case DownloadStage.FNC_DOWNLOAD_FAIL:
                     Global.Log.Error("An error occurred during the download: " + UpdateInfo[0].Title, e.Exc);
                     WaitIconVisibility = Visibility.Collapsed;
                     ProgressBarVisibility = Visibility.Collapsed;
@@ -1385,10 +1385,10 @@ namespace JaldeMex.SoftwareUpdate.ViewModels.TabUpdates
                     UpdateManagerPersistent.SetLastSuccessfulDownloadPath(UpdateInfo[0], String.Empty);
                     UpdateManagerPersistent.Save();
                     break;
-                case DownloadStage.PROGRESS_FINISHED:
+                case DownloadStage.WORKER_ENDING:
                     UpdateInfo[0].DownloadProgress -= availableUpdate_DownloadProgress;
                     break;
-                case DownloadStage.PROGRESS_EXECUTION:
+                case DownloadStage.FNC_EXECUTION_START:
                     break;
             }
         }
