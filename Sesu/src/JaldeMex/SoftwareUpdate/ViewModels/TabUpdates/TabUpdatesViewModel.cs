@@ -400,10 +400,10 @@ namespace JaldeMex.SoftwareUpdate.ViewModels.TabUpdates {
 		/// Used when no check result is at hand; during a recheck it returns the checking view.
 		/// </summary>
 		private object GetAppropriateStateEx(bool startedViaBalloon) {
-            var CurrentState = GetAppropriatedStateBase(startedViaBalloon);
+            var state = GetAppropriatedStateBase(startedViaBalloon);
 			// Member "new" package state is used by called methods and must be evaluated after determining current state (required for OnUpdateSelectionChanged)
 			OnPropertyChanged("DownloadButtonVisibility");
-			return CurrentState;
+			return state;
 		}
 
 		/// <summary>
@@ -413,7 +413,7 @@ namespace JaldeMex.SoftwareUpdate.ViewModels.TabUpdates {
 		/// <param name="checkResult">Result of periodically update check (from background worker)</param>
 		/// <returns></returns>
 		private object GetAppropriateStateEx(bool startedViaBalloon, CheckForUpdatesResult checkResult) {
-			object CurrentState;
+			object state;
 			// Unknown, Aborted and Error show the error view directly, and NoConnection shows the
 			// no-connection view. Succeeded and any other result, such as NoSuchCollection, go
 			// through GetAppropriatedStateBase, which reads
@@ -422,16 +422,16 @@ namespace JaldeMex.SoftwareUpdate.ViewModels.TabUpdates {
                 case CheckForUpdatesResult.Unknown:
                 case CheckForUpdatesResult.Aborted:
                 case CheckForUpdatesResult.Error:
-					CurrentState = _unknownErrorViewModel;
+					state = _unknownErrorViewModel;
 					break;
                 case CheckForUpdatesResult.Succeeded:
-                    CurrentState = GetAppropriatedStateBase(startedViaBalloon);
+                    state = GetAppropriatedStateBase(startedViaBalloon);
                     break;
                 case CheckForUpdatesResult.NoConnection:
-					CurrentState = _noConnectionViewModel;
+					state = _noConnectionViewModel;
 					break;
  				default:
-					CurrentState = GetAppropriatedStateBase(startedViaBalloon);
+					state = GetAppropriatedStateBase(startedViaBalloon);
 					break;
             }
 			// Member "new" package state is used by called methods and must be evaluated after determining current state (required for OnUpdateSelectionChanged)
@@ -439,7 +439,7 @@ namespace JaldeMex.SoftwareUpdate.ViewModels.TabUpdates {
 			// Lets the recheck and download commands pick up the flags changed before this
 			// refresh.
 			CommandManager.InvalidateRequerySuggested();
-			return CurrentState;
+			return state;
 		}
 
 		/// <summary>
@@ -450,60 +450,60 @@ namespace JaldeMex.SoftwareUpdate.ViewModels.TabUpdates {
 		/// </returns>
 		private object GetAppropriatedStateBase(bool startedViaBalloon) {
 			Global.Log.Info("Determine current state of Sesu");
-			object CurrentState;
+			object state;
 			// The manual flag overrides any stored result, so during a flagged check the checking
 			// view is always shown.
 			if (_manualCheckTriggered) {
 				// Manual check requested by the user
 				Global.Log.Info("Manual check for updates triggered, CurrentState=CheckingForUpdatesViewModel");
-				CurrentState = _checkingForUpdatesViewModel;
+				state = _checkingForUpdatesViewModel;
 			} else if (UpdateManager.LastCheckForUpdatesResult == CheckForUpdatesResult.Succeeded) {
 				// Product Checking Succeeded
 				if (UpdateManager.CheckedProducts == null) {
-					CurrentState = GetViewIfUpdatesAvailable(startedViaBalloon);
+					state = GetViewIfUpdatesAvailable(startedViaBalloon);
 				} else if (UpdateManager.NumberOfCheckedProducts == 0) {
 					Global.Log.Info("No products are available to be checked, CurrentState=NoProductsToCheckViewModel");
-					CurrentState = _noProductsToCheckViewModel;
+					state = _noProductsToCheckViewModel;
 				} else {
-					CurrentState = GetViewIfUpdatesAvailable(startedViaBalloon);
+					state = GetViewIfUpdatesAvailable(startedViaBalloon);
 				}
 			} else {
 				// Product Checking Aborted or Error occured
-				CurrentState = GetViewIfErrorOccurred();
+				state = GetViewIfErrorOccurred();
 			}
-			return CurrentState;
+			return state;
 		}
 
 		private object GetViewIfErrorOccurred() {
 			Global.Log.Info("Error occurred during last update check");
-            object CurrentState;
+            object state;
             // Here Aborted is shown as no connection, whereas GetAppropriateStateEx with a result
             // maps Aborted to the error view.
             switch (UpdateManager.LastCheckForUpdatesResult)
             {
                 case CheckForUpdatesResult.NoConnection:
                 case CheckForUpdatesResult.Aborted:
-                    CurrentState = _noConnectionViewModel;
+                    state = _noConnectionViewModel;
                     break;
                 case CheckForUpdatesResult.NoSuchCollection:
-                    CurrentState = _noSuchCollectionFncError;
+                    state = _noSuchCollectionFncError;
                     break;
                 default:
-                    CurrentState = _unknownErrorViewModel;
+                    state = _unknownErrorViewModel;
                     break;
             }
-            return CurrentState;
+            return state;
 		}
 
         private object GetViewIfUpdatesAvailable(bool startedViaBalloon)
         {
-            object CurrentState = null;
+            object state = null;
             // A forced update takes precedence over all other available updates.
             ISesuUpdate lsForcedUpdate = UpdateManager.GetForcedUpdateFromCollection(UpdateManager.AvailableUpdates);
             if (lsForcedUpdate != null)
             {
                 _forcedUpdateViewModel.SetForcedUpdate(lsForcedUpdate);
-                CurrentState = _forcedUpdateViewModel;
+                state = _forcedUpdateViewModel;
             }
             else
             {
@@ -514,16 +514,16 @@ namespace JaldeMex.SoftwareUpdate.ViewModels.TabUpdates {
                     // Sets the field without a change notification; the GetAppropriateStateEx
                     // overloads raise it afterwards.
                     _downloadButtonVisibility = Visibility.Visible;
-                    CurrentState = _updatesAvailableViewModel;
+                    state = _updatesAvailableViewModel;
                 }
                 else
                 {
                     Global.Log.Info("No Updates available in the UpdateManager, CurrentState=NoUpdatesAvailableViewModel");
                     _downloadButtonVisibility = Visibility.Hidden;
-                    CurrentState = _noUpdatesAvailableViewModel;
+                    state = _noUpdatesAvailableViewModel;
                 }
             }
-            return CurrentState;
+            return state;
         }
 
 		private void TabUpdatesViewModel_UpdateSelectionChanged(object sender, EventArgs e) {
