@@ -514,9 +514,9 @@ namespace JaldeMex.SoftwareUpdate.ViewModels.TabUpdates
                 var di = new DirectoryInfo(LocalDirectory);
                 if (di.Exists)
                 {
-                    foreach (var x in di.GetFiles())
+                    foreach (var file in di.GetFiles())
                     {
-                        x.Delete();
+                        file.Delete();
                     }
                 }
 
@@ -602,12 +602,12 @@ namespace JaldeMex.SoftwareUpdate.ViewModels.TabUpdates
         /// 31 to 130. Two Ids that differ only in dropped or removed characters map to the same
         /// folder.
         /// </summary>
-        public static string GenerateDownloadFolder(string path)
+        public static string GenerateDownloadFolder(string updateId)
         {
             //see http://stackoverflow.com/questions/309485/c-sharp-sanitize-file-name
 
             // remove all invalid chars
-            var downloadFolderLastPart = string.Join("", path.Split(Path.GetInvalidFileNameChars()));
+            var downloadFolderLastPart = string.Join("", updateId.Split(Path.GetInvalidFileNameChars()));
 
             // shorten the "dir string"
             while (downloadFolderLastPart.Length > 100)

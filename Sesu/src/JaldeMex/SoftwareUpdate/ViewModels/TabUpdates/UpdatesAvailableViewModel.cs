@@ -517,7 +517,7 @@ namespace JaldeMex.SoftwareUpdate.ViewModels.TabUpdates
             {
                 // Preselection applies only after a start by balloon click; updates are matched to
                 // the popup list by Id.
-                var updatesToSelect = AvailableUpdates.Where(w1 => PopupManager.Instance.UpdatesToBeShownInPopup.Any(w2 => w1.UpdateInfo[0].Id == w2.Id)).ToList();
+                var updatesToSelect = AvailableUpdates.Where(availableUpdate => PopupManager.Instance.UpdatesToBeShownInPopup.Any(popupUpdate => availableUpdate.UpdateInfo[0].Id == popupUpdate.Id)).ToList();
                 // Everything is unchecked first, so that after a balloon start only the updates
                 // shown in the popup remain selected.
                 foreach (var update in AvailableUpdates)
