@@ -213,7 +213,7 @@ namespace JaldeMex.SoftwareUpdate.ViewModels
 
         void OnFireCyclicCheck()
         {
-            Global.Log.Info((@"OnFireCyclicCheck"));
+            Global.Log.Info(@"OnFireCyclicCheck");
             UpdateManager.FireCyclicCheckTimerElapsed(TabSettings.TabSettingsViewModel.Instance.NotificationSettings, TabSettings.TabSettingsViewModel.Instance.DownloadBehaviour);
         }
 

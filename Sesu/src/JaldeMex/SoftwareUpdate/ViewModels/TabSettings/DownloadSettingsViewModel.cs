@@ -183,16 +183,15 @@ namespace JaldeMex.SoftwareUpdate.ViewModels.TabSettings
             }
             set
             {
-                var newValue = value;
                 // An invalid entry is not stored, so the registry keeps the last valid value while
                 // the error view is shown.
-                if (!ValidateInput(newValue))
+                if (!ValidateInput(value))
                 {      
                     DisOrEnableDiskSpaceErrorView(true);
                 }
                 else
                 {
-                    MinimumFreeDiskSpaceSettingProperty.SettingsValue = newValue;
+                    MinimumFreeDiskSpaceSettingProperty.SettingsValue = value;
                     DisOrEnableDiskSpaceErrorView(false);
                 }
                 OnPropertyChanged("MinimumDiskSpace");
@@ -247,7 +246,7 @@ namespace JaldeMex.SoftwareUpdate.ViewModels.TabSettings
                     int valueToCheck;
                     // The regex allows only digits; a value too large for int fails TryParse and is
                     // taken as the largest int, so the size rule below refuses it.
-                    if (!int.TryParse(input.ToString(), out valueToCheck))
+                    if (!int.TryParse(input, out valueToCheck))
                     {
                         valueToCheck = int.MaxValue;
                     }
@@ -283,8 +282,7 @@ namespace JaldeMex.SoftwareUpdate.ViewModels.TabSettings
             get
             {
                 // Whole gigabytes, truncated: less than 1 GB free reads as 0.
-                var freeSpace = NativeMethods.GetCurrentDiskInfo(DownloadLocation.FullName).FreeBytesAvailable / (1024 * 1024 * 1024);
-                return freeSpace;
+                return NativeMethods.GetCurrentDiskInfo(DownloadLocation.FullName).FreeBytesAvailable / (1024 * 1024 * 1024);
             }
         }
 

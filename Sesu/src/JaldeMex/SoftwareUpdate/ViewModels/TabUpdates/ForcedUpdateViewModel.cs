@@ -309,7 +309,7 @@ namespace JaldeMex.SoftwareUpdate.ViewModels.TabUpdates
                 case SesuBrick.DownloadStage.FNC_DOWNLOADING:
                     // Example: 2,500,000 of 10,000,000 bytes gives 25. A TotalSize of 0 makes this
                     // NaN or infinity, so 0 <= size is not assumed.
-                    var percentage = (double)e.CurrentSize / (double)e.TotalSize * 100;
+                    var percentage = (double)e.CurrentSize / e.TotalSize * 100;
                     // Zero and NaN are skipped, so the bar does not appear before any bytes
                     // arrive.
                     if (percentage > 0)

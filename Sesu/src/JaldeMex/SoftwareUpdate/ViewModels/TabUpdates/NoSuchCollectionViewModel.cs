@@ -42,8 +42,7 @@ namespace JaldeMex.SoftwareUpdate.ViewModels.TabUpdates
         {
             try
             {
-                var fncStoragePath = Constants.FncStoragePath;
-                Directory.Delete(fncStoragePath, true);
+                Directory.Delete(Constants.FncStoragePath, true);
             }
             catch (Exception ex)
             {

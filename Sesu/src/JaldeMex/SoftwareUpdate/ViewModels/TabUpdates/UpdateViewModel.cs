@@ -1436,8 +1436,7 @@ namespace JaldeMex.SoftwareUpdate.ViewModels.TabUpdates
 
         private bool CanHideUpdate()
         {
-            bool returnValue = !UpdateInfo[0].IsDownloadBusy;
-            return returnValue;
+            return !UpdateInfo[0].IsDownloadBusy;
         }
 
         /// <summary>
