@@ -158,11 +158,11 @@ namespace JaldeMex.SoftwareUpdate.ViewModels.TabSettings
                 // Falls back to the first entry (Keep) when no entry matches, so the combo box
                 // always has a selection.
                 KeepUpdatesSelectableValue selectedValue = KeepUpdatesSelectableValues[0];
-                foreach (KeepUpdatesSelectableValue s in KeepUpdatesSelectableValues)
+                foreach (KeepUpdatesSelectableValue selectableValue in KeepUpdatesSelectableValues)
                 {
-                    if (s.EnumValue == value)
+                    if (selectableValue.EnumValue == value)
                     {
-                        selectedValue = s;
+                        selectedValue = selectableValue;
                         break;
                     }
                 }

@@ -37,19 +37,19 @@ namespace JaldeMex.SoftwareUpdate.ViewModels.TabSettings
         {
             var observableCollection = new ObservableCollection<ManagedProduct>();
 
-            var externalMPs = new List<ManagedProduct>();
+            var managedProducts = new List<ManagedProduct>();
             if (UpdateManager.CheckedProducts != null)
             {
-                externalMPs.AddRange(UpdateManager.CheckedProducts.Select(desc => new ManagedProduct(desc)));
+                managedProducts.AddRange(UpdateManager.CheckedProducts.Select(desc => new ManagedProduct(desc)));
             }
 
             // Culture-aware sort by display name so the order matches what the user reads in the
             // current UI language.
-            externalMPs.Sort((x, y) => string.Compare(x.ProductDisplayName, y.ProductDisplayName, StringComparison.CurrentCulture));
+            managedProducts.Sort((x, y) => string.Compare(x.ProductDisplayName, y.ProductDisplayName, StringComparison.CurrentCulture));
 
-            foreach (var externalMP in externalMPs)
+            foreach (var managedProduct in managedProducts)
             {
-                observableCollection.Add(externalMP);
+                observableCollection.Add(managedProduct);
             }
 
             Settings = new ObservableCollection<ISettingsProperty>(observableCollection);
@@ -64,11 +64,11 @@ namespace JaldeMex.SoftwareUpdate.ViewModels.TabSettings
         {
             foreach(var settingsProperty in Settings.Where(settingsProperty => settingsProperty as ManagedProduct != null))
             {
-                var manProduct = settingsProperty as ManagedProduct;
+                var managedProduct = settingsProperty as ManagedProduct;
 
-                if(manProduct!=null)
+                if(managedProduct!=null)
                 {
-                    manProduct.IsManaged = true;
+                    managedProduct.IsManaged = true;
                 }
 
                 OnPropertyChanged("IsManaged");
