@@ -34,12 +34,5 @@ namespace JaldeMex.SesuBrick
         /// StartDownload was called, but the last usage of this update object was interupted when the caller used AbortDownload
         /// </summary>
         LastWasAborted,
-
-        // The names that the app's screens read (TabUpdates/UpdateViewModel.cs and
-        // ForcedUpdateViewModel.cs), for the results above.
-        OK = Succeeded,
-        Success = Succeeded,
-        Error = Failed,
-        AlreadyRunning = LastWasAborted,
     }
 }

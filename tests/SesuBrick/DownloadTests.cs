@@ -59,7 +59,7 @@ namespace JaldeMex.Tests.SesuBrick
                 List<DownloadProgressEventArgs> events = TestServer.Download(update, Path.Combine(server.Root, "dl"));
 
                 Assert.True(cancelAccepted);
-                Assert.Equal(DownloadStage.DOWNLOAD_CANCELLED, events.Last().Stage);
+                Assert.Equal(DownloadStage.WORKER_DOWNLOAD_CANCELLED, events.Last().Stage);
                 Assert.DoesNotContain(events, e => e.Stage == DownloadStage.FNC_DOWNLOAD_END);
                 Assert.True(new FileInfo(update.LastTriedDownloadPath).Length < 200000);
                 // The worker may still be finishing after its last event.
@@ -148,7 +148,7 @@ namespace JaldeMex.Tests.SesuBrick
 
                 update.AbortDownload("timeout");
 
-                Assert.Equal(new[] { DownloadStage.ERROR_VALIDATION }, stages.ToArray());
+                Assert.Equal(new[] { DownloadStage.FNC_DOWNLOAD_FAIL }, stages.ToArray());
                 Assert.Contains("timeout", update.ErrorsDuringLastDownload);
                 Assert.Equal(StartDownloadResult.LastWasAborted, update.StartDownload(Path.Combine(server.Root, "dl"), null));
                 Assert.False(Directory.Exists(Path.Combine(server.Root, "dl")));
@@ -167,7 +167,7 @@ namespace JaldeMex.Tests.SesuBrick
 
                 List<DownloadProgressEventArgs> events = TestServer.Download(update, folder, true);
 
-                Assert.Equal(new[] { DownloadStage.PROGRESS_VALIDATION, DownloadStage.PROGRESS_EXECUTION, DownloadStage.FNC_EXECUTION_END, DownloadStage.PROGRESS_FINISHED },
+                Assert.Equal(new[] { DownloadStage.FNC_DOWNLOAD_END, DownloadStage.FNC_EXECUTION_START, DownloadStage.FNC_EXECUTION_END, DownloadStage.WORKER_ENDING },
                     events.Select(e => e.Stage).Where(s => s != DownloadStage.FNC_DOWNLOADING && s != DownloadStage.FNC_DOWNLOAD_START).ToArray());
                 for (int i = 0; i < 150 && !File.Exists(marker); i++)
                 {
