@@ -44,17 +44,17 @@ namespace JaldeMex.BrandIdentity.Common.Localization
 
         public bool ReceiveWeakEvent(Type managerType, object sender, EventArgs e)
         {
-            bool receiveWeakEvent = false;
+            bool handled = false;
 
             // The method returns true only for this manager, which tells WPF the event was
             // handled. Events from other manager types are ignored.
             if (managerType == typeof(CultureChangeEventManager))
             {
-                receiveWeakEvent = true;
+                handled = true;
                 PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("Value"));
             }
 
-            return receiveWeakEvent;
+            return handled;
         }
     }
 }
