@@ -95,12 +95,12 @@ namespace JaldeMex.BrandIdentity.Controls
         {
             // The cast throws if the adorned element isn't a FrameworkElement; ActualWidth and
             // ActualHeight give the list's rendered size.
-            var minX = ((FrameworkElement)this.AdornedElement).ActualWidth;
-            var minY = ((FrameworkElement)this.AdornedElement).ActualHeight;
+            var adornedWidth = ((FrameworkElement)this.AdornedElement).ActualWidth;
+            var adornedHeight = ((FrameworkElement)this.AdornedElement).ActualHeight;
 
             // Places the button so its right and bottom edges sit 15 units inside the adorned
             // element's. For a 300×200 list and a 56×56 size, the rect starts at (229, 129).
-            this.fab.Arrange(new Rect(minX - finalSize.Width - 15, minY - finalSize.Height - 15, finalSize.Width, finalSize.Height));
+            this.fab.Arrange(new Rect(adornedWidth - finalSize.Width - 15, adornedHeight - finalSize.Height - 15, finalSize.Width, finalSize.Height));
 
             // Returns the button's rendered size after arranging, so the adorner claims the same
             // space as the button.
