@@ -35,18 +35,18 @@ namespace JaldeMex.BrandIdentity.Controls
             {
                 // values[0] must be the item's index and values[1] the current index, both boxed
                 // ints; any other type throws InvalidCastException.
-                int i = (int)values[0];
+                int itemIndex = (int)values[0];
                 int currentItemIndex = (int)values[1];
                 // With the flag set, only the item at the current index is true: with current
                 // index 2, item 2 gives true and item 1 gives false.
                 if (isItemIsIndex)
                 {
-                    if (i == currentItemIndex)
+                    if (itemIndex == currentItemIndex)
                     {
                         isCurrent = true;
                     }
                 }
-                else if (i < currentItemIndex)
+                else if (itemIndex < currentItemIndex)
                 {
                     // Otherwise every item before the current one is true and the current one
                     // itself is false: with current index 2, items 0 and 1 give true and item 2
