@@ -11,7 +11,7 @@ namespace JaldeMex.BrandIdentity.Common.Helpers
     {
         /// <summary>
         /// Check if the parent visual component is of type defined by generic parameter.
-        /// If yes - returns the parent otherwise, call GetAncestorInTree recursivly on all 
+        /// If yes - returns the parent otherwise, call GetVisualAncestor recursivly on all 
         /// ancestor parents to look for the requested type.
         /// </summary>
         /// <typeparam name="T"></typeparam>
@@ -39,7 +39,7 @@ namespace JaldeMex.BrandIdentity.Common.Helpers
         /// Method Overloading to support finding immediate parent from tree.
         /// In WPF this approach is used to support overoading in absence of default parameters.
         /// Check if the parent visual component is of type defined by generic parameter.
-        /// If yes - returns the parent otherwise, call GetAncestorInTree recursivly on all 
+        /// If yes - returns the parent otherwise, call GetVisualAncestor recursivly on all 
         /// ancestor parents to look for the requested type till the level count specified by user.
         /// </summary>
         /// <typeparam name="T"></typeparam>
