@@ -29,7 +29,7 @@ public static class AppKeys
     public static string ProfileActivationKey = StringLookup.qh(1046459020);
     public static string LookupKey11 = StringLookup.qh(1046459246);
     public static string LookupKey12 = StringLookup.qh(1046459214);
-    public static string LookupKey13 = StringLookup.qh(1046459187);
+    public static string ProxyEnabledKey = StringLookup.qh(1046459187);
     public static string LookupKey14 = StringLookup.qh(1046459168);
     public static string LookupKey15 = StringLookup.qh(1046459149);
     public static string LookupKey16 = StringLookup.qh(1046459389);

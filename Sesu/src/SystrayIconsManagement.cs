@@ -246,9 +246,9 @@ public static class SystrayManager
     private static readonly System.Windows.Controls.ContextMenu downloadMenu;
 }
 
-public sealed class ProfileSettingEntry : JaldeMex.SoftwareUpdate.ViewModels.TabSettings.RegistrySetting
+public sealed class ProxyEnabledEntry : JaldeMex.SoftwareUpdate.ViewModels.TabSettings.RegistrySetting
 {
-    public ProfileSettingEntry() : base(AppKeys.LookupKey13, StringLookup.qh(1046456933))
+    public ProxyEnabledEntry() : base(AppKeys.ProxyEnabledKey, StringLookup.qh(1046456933))
     {
     }
 
