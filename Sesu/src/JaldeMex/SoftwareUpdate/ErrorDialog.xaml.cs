@@ -250,10 +250,9 @@ namespace JaldeMex.SoftwareUpdate
 
         public static void ShowUrlCantBeDisplayedErrorDialog(string errorDescription, string url)
         {
-            var tempString = Properties.Resources.ErrorMessage_UrlCantBeDisplayedErrorDescription;
             // The resource text takes the url as the first placeholder and the error text as the
             // second.
-            var errDescription = string.Format(tempString, url, errorDescription);
+            var errDescription = string.Format(Properties.Resources.ErrorMessage_UrlCantBeDisplayedErrorDescription, url, errorDescription);
             // No solution lines are set, so only the title and details can show.
             var dialog = new ErrorDialog
             {

@@ -395,8 +395,7 @@ namespace JaldeMex.SoftwareUpdate
         public bool IsBackgroundCheckForUpdatesAllowed()
         {
             // Background checks are skipped while the window is open or a download is running.
-            bool isAllowed = IsMainWindowClosed && (! DownloadManager.IsBusy);
-            return isAllowed;
+            return IsMainWindowClosed && (! DownloadManager.IsBusy);
         }
 
         public CultureInfo GetPreferredGuiCulture()
