@@ -524,13 +524,13 @@ namespace JaldeMex.SesuBrick
             string downloadSpeed = "1";
             using (RegistryKey baseKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32))
             {
-                using (RegistryKey registryKey = baseKey.OpenSubKey("Software\\JaldeMex\\Software Update\\", false))
+                using (RegistryKey registryKey = baseKey.OpenSubKey(Constants.FncUrlRegistryKeyName, false))
                 {
                     if (registryKey != null)
                     {
                         // The stored value is turned into text whatever its registry type, so
                         // Download's parsing always receives a string.
-                        downloadSpeed = registryKey.GetValue("MockupDownloadSpeed", downloadSpeed).ToString();
+                        downloadSpeed = registryKey.GetValue(Constants.MockupDownloadSpeedRegistryValueName, downloadSpeed).ToString();
                     }
                 }
             }

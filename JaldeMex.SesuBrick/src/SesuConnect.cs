@@ -647,7 +647,7 @@ namespace JaldeMex.SesuBrick
                         // from the WOW6432Node branch.
                         using (RegistryKey localKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32))
 
-                        using (RegistryKey regkeyValues = localKey.OpenSubKey(@"SOFTWARE\JaldeMex\Sesu", false))
+                        using (RegistryKey regkeyValues = localKey.OpenSubKey(Constants.RegistryKeyApplicationSesuFull, false))
                         {
                             if (regkeyValues != null)
                             {
