@@ -28,11 +28,6 @@ namespace JaldeMex.SesuBrick
         /// <summary>
         /// FNC web update
         /// </summary>
-        WebUpdate,
-
-        // The names that the update manager (UpdateManagerPersistent, no implicit download) and the
-        // app's popup (not downloadable) read: a web update is opened in the browser, not downloaded.
-        FirmWatch = WebUpdate,
-        InformationOnly = WebUpdate
+        WebUpdate
     }
 }

@@ -377,7 +377,7 @@ namespace JaldeMex.SoftwareUpdate
          }
 
          // no download for some update types
-         if (update.UpdateType == JaldeMex.SesuBrick.UpdateType.FirmWatch)
+         if (update.UpdateType == JaldeMex.SesuBrick.UpdateType.WebUpdate)
          {
             Global.Log.Info("Implicit downloads deactivated for update type: " + update.Title);
             result = false;

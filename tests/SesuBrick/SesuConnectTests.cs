@@ -56,7 +56,7 @@ namespace JaldeMex.Tests.SesuBrick
                 ISesuUpdate web = updates[1];
                 Assert.Equal(SeverityType.Normal, web.Severity);
                 Assert.Equal(SecurityType.NotSigned, web.SecurityType);
-                Assert.Equal(UpdateType.InformationOnly, web.UpdateType);
+                Assert.Equal(UpdateType.WebUpdate, web.UpdateType);
                 Assert.Empty(new SesuConnect(true).GetUpdates(server.Product, TestServer.Version));
             }
         }

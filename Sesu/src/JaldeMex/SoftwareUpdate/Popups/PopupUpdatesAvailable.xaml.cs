@@ -254,9 +254,9 @@ namespace JaldeMex.SoftwareUpdate.Popups
 			bool res = false;
 			foreach (ISesuUpdate update in updates)
 			{
-				// An update qualifies only if it is both not fully downloaded and not
-				// InformationOnly. The loop stops at the first match.
-				if (!UpdateManagerPersistent.IsFullyDownloaded(update) && update.UpdateType != UpdateType.InformationOnly)
+				// An update qualifies only if it is both not fully downloaded and not a
+				// web update. The loop stops at the first match.
+				if (!UpdateManagerPersistent.IsFullyDownloaded(update) && update.UpdateType != UpdateType.WebUpdate)
 				{
 					res = true;
 					break;
