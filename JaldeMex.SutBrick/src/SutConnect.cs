@@ -68,10 +68,9 @@ namespace JaldeMex.SutBrick
                 {
                     try
                     {
-                        var address = "net.pipe://localhost/SutService";
                         NetNamedPipeBinding binding =
                             new NetNamedPipeBinding(NetNamedPipeSecurityMode.Transport);
-                        EndpointAddress endpointAddress = new EndpointAddress(address);
+                        EndpointAddress endpointAddress = new EndpointAddress(SutGlobals.ServiceAddress);
                         proxy = ChannelFactory<ISutService>.CreateChannel(binding, endpointAddress);
                     }
                     catch (Exception ex)

@@ -175,7 +175,7 @@ namespace JaldeMex.SutService
 
                 // A local-machine named-pipe address. Clients must use this same URI with the
                 // ISutService contract.
-                string wcfUrlToHost = "net.pipe://localhost/SutService";
+                string wcfUrlToHost = SutGlobals.ServiceAddress;
                 var interfaceImpl = new SutServiceImpl();
 
                 // Passing an instance requires the Single instance mode declared on
@@ -245,7 +245,7 @@ namespace JaldeMex.SutService
         private void InitializeComponent()
         {
             components = new Container();
-            ServiceName = "JaldeMex SUT Service";
+            ServiceName = SutGlobals.SutServiceName;
         }
     }
 }
