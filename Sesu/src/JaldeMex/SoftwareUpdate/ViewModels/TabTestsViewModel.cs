@@ -178,7 +178,7 @@ namespace JaldeMex.SoftwareUpdate.ViewModels
 
         void OnRestartSesu()
         {
-            RestartSesu.RestartSesuWithArguments("adgs");
+            RestartSesu.RestartSesuWithArguments(LaunchManager.ArgumentTestTab);
         }
 
         public ICommand ResetLastTime => new RelayCommand<string>(OnResetLastTime);
