@@ -257,9 +257,9 @@ namespace JaldeMex.SoftwareUpdate.ViewModels.TabSettings
                         isValid = false;
                     }
 
-                    var diskSpaceInBytes = NativeMethods.GetCurrentDiskInfo(DownloadLocation.FullName);
+                    var diskInfo = NativeMethods.GetCurrentDiskInfo(DownloadLocation.FullName);
                     // Integer division truncates, e.g. 500,107,862,016 bytes gives 465 GB.
-                    ulong totalGb = diskSpaceInBytes.TotalNumberOfBytes / (1024 * 1024 * 1024);
+                    ulong totalGb = diskInfo.TotalNumberOfBytes / (1024 * 1024 * 1024);
                     var total = Convert.ToInt32(totalGb);
                     if (valueToCheck > total)
                     {
@@ -351,8 +351,8 @@ namespace JaldeMex.SoftwareUpdate.ViewModels.TabSettings
                     string currentRegistryDownloadLocation = RegistryUtilities.ReadSettingFromRegistry(RegistryKeys.RegistyKeyDownloadLocation, string.Empty);
                     Global.Log.Info($"AdaptDownloadLocationToSesu2dot1: current DownloadLocation={currentRegistryDownloadLocation}");
                     var sesu20DownloadDir = Path.Combine(JaldeMex.SesuBrick.Constants.SesuLocalAppDataDirectory, @"Downloads");
-                    var newLocation = new DirectoryInfo(sesu20DownloadDir).FullName;
-                    if (string.Compare(currentRegistryDownloadLocation, newLocation, StringComparison.OrdinalIgnoreCase) == 0)
+                    var sesu20DownloadLocation = new DirectoryInfo(sesu20DownloadDir).FullName;
+                    if (string.Compare(currentRegistryDownloadLocation, sesu20DownloadLocation, StringComparison.OrdinalIgnoreCase) == 0)
                     {
                         Global.Log.Info("AdaptDownloadLocationToSesu2dot1: old value is modified to new default");
                         RegistryUtilities.WriteSettingToRegistry(RegistryKeys.RegistyKeyDownloadLocation, DownloadLocationSettingProperty.DefaultDownloadLocation);

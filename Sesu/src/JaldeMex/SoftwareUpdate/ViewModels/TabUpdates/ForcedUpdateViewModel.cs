@@ -267,10 +267,10 @@ namespace JaldeMex.SoftwareUpdate.ViewModels.TabUpdates
             {
                 var folder = UpdateViewModel.GenerateDownloadFolder(ForcedUpdate.Id);
                 var downloadSettingsProperty = new DownloadLocationSettingProperty();
-                var filepath = System.IO.Path.Combine(downloadSettingsProperty.DownloadLocation.FullName, folder);
+                var localDirectory = System.IO.Path.Combine(downloadSettingsProperty.DownloadLocation.FullName, folder);
                 // The download goes into a per-update subfolder under the configured download
                 // location.
-                var res = ForcedUpdate.StartDownload(filepath, null, RegistryUtilities.GetProxyDescription(), true);
+                var res = ForcedUpdate.StartDownload(localDirectory, null, RegistryUtilities.GetProxyDescription(), true);
                 if (res == SesuBrick.StartDownloadResult.Succeeded)
                 {
                     CurrentState = State.WorkerStarted;
