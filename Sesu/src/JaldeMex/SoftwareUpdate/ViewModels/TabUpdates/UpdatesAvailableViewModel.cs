@@ -253,7 +253,7 @@ namespace JaldeMex.SoftwareUpdate.ViewModels.TabUpdates
             FilterEnabled = true;
             // After a download finishes, updates may have become disabled or been downloaded, so
             // both select-all values are recomputed.
-            GetSelectAllEnabledState();
+            UpdateSelectAllEnabledState();
             SelectAll = GetCurrentCheckedState();
         }
 
@@ -453,7 +453,7 @@ namespace JaldeMex.SoftwareUpdate.ViewModels.TabUpdates
 
             // Select all is refreshed even when only counting, because the enabled state of
             // updates may have changed since the last refresh.
-            GetSelectAllEnabledState();
+            UpdateSelectAllEnabledState();
             SelectAll = GetCurrentCheckedState();
             return counter;
         }
@@ -531,7 +531,7 @@ namespace JaldeMex.SoftwareUpdate.ViewModels.TabUpdates
                 }
             }
 
-            GetSelectAllEnabledState();
+            UpdateSelectAllEnabledState();
         }
 
         /// <summary>
@@ -619,7 +619,7 @@ namespace JaldeMex.SoftwareUpdate.ViewModels.TabUpdates
             {
                 update.UpdateSelectionChanged += availableUpdate_UpdateSelectionChanged;
                 // UpdateEnabledChanged is never unsubscribed, so a reused wrapper gains one more
-                // handler on each synchronization and GetSelectAllEnabledState can run several
+                // handler on each synchronization and UpdateSelectAllEnabledState can run several
                 // times per change.
                 update.UpdateEnabledChanged += availableUpdate_UpdateEnabledChanged;
             }
@@ -636,7 +636,7 @@ namespace JaldeMex.SoftwareUpdate.ViewModels.TabUpdates
         /// </param>
         private void availableUpdate_UpdateEnabledChanged(object sender, EventArgs e)
         {
-            GetSelectAllEnabledState();
+            UpdateSelectAllEnabledState();
         }
 
         /// <summary>
@@ -653,14 +653,14 @@ namespace JaldeMex.SoftwareUpdate.ViewModels.TabUpdates
             // Raising the change makes the binding read the getter again, which recomputes the
             // three-state value from the updates.
             OnPropertyChanged("SelectAll");
-            GetSelectAllEnabledState();
+            UpdateSelectAllEnabledState();
             OnUpdateSelectionChanged();
         }
 
         /// <summary>
-        /// Gets the select all enabled state
+        /// Sets the select all enabled state
         /// </summary>
-        private void GetSelectAllEnabledState()
+        private void UpdateSelectAllEnabledState()
         {
             var availableSupportedUpdates = AvailableUpdates.Where(availableUpdate =>
                 availableUpdate.UpdateVisibility == Visibility.Visible
